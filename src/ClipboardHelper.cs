@@ -1,0 +1,240 @@
+using App.Controls;
+using Morph.CSContracts.Util;
+using Morph.FSContracts;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+/// <summary>
+/// Clipboard copying for grid cells and columns; failures go to the optional error handler and are
+/// then shown to the user.
+/// </summary>
+internal static class ClipboardHelper
+{
+    private static Action<System.Exception> errorHandler;
+
+    public static Action<System.Exception> ErrorHandler()
+    {
+        return errorHandler;
+    }
+    public static void ErrorHandler(Action<System.Exception> handler)
+    {
+        errorHandler = handler;
+    }
+
+    public static void CopyToClipboard(string text)
+    {
+        try
+        {
+            // The two numbers are passed through unchanged to WinFormsUtil.CopyToClipboard.
+            Morph.CSContracts.Util.WinFormsUtil.CopyToClipboard(text, 10, 10);
+        }
+        catch (System.Exception ex)
+        {
+            ErrorHandler()?.Invoke(ex);
+
+
+            MessageDialogs.ShowError("Error when copying a string to the clipboard: " + ex.Message);
+        }
+    }
+
+    public static bool HasValidCell(DataGridControl grid)
+    {
+        return grid.CurrentRowIndex() > -1 && grid.CurrentColumnIndex() > -1;
+    }
+    public static void CopyCellText(DataGridControl grid)
+    {
+        var s = grid.GetCurrentCellText();
+        if (s != null)
+        {
+            CopyToClipboard(s);
+        }
+    }
+
+
+    public static bool CanCopySelectedColumn(DataGridControl grid)
+    {
+        return grid.HasColumnSelection() && grid.RowCount() > 0 && grid.CurrentColumnIndex() > -1 && grid.SelectedColumns().Contains(grid.CurrentColumnIndex());
+    }
+    /// <summary>
+    /// async void: exceptions inside are caught here, since a caller cannot await this method.
+    /// </summary>
+    public static async void CopyColumnsAsync(Morph.FSContracts.IDataset dataset, System.Collections.Generic.List<int> columns)
+    {
+        if (dataset == null || dataset.Fields.Length == 0 || columns.IsListNullOrEmpty())
+        {
+            return;
+        }
+        // Counts rows times chosen columns; 2000 rows by 50 columns reaches the 100000 limit and
+        // asks for confirmation.
+        var b = dataset.Length * columns.Count >= 100000;
+        if (b)
+        {
+            if (!MessageDialogs.ConfirmYesNo("Copy over 100 000 cells can be long (This may take several minutes).\nDo you want to continue?", null))
+            {
+                return;
+            }
+        }
+        Mouse.OverrideCursor = Cursors.Wait;
+        DialogHost.ShowBusy("Copy in progress (please wait)...", null, null, 500);
+        string r;
+        try
+        {
+            // The text is built off the UI thread; the clipboard call runs after the await, back
+            // on the calling context.
+            r = await Task.Run(() =>
+            {
+                return BuildColumnsText(dataset, columns);
+            });
+            DialogHost.CloseBusy();
+            if (!string.IsNullOrEmpty(r))
+            {
+                WinFormsUtil.CopyToClipboard(r, 10, 10);
+            }
+            Mouse.OverrideCursor = null;
+        }
+        catch (System.Exception ex)
+        {
+            Mouse.OverrideCursor = null;
+            DialogHost.CloseBusy();
+            ErrorHandler()?.Invoke(ex);
+
+
+            MessageDialogs.ShowError("Error when generating and copying data: " + ex.Message);
+        }
+    }
+
+    public static bool IsColumnSelected(DataGridControl grid)
+    {
+        return grid.HasColumnSelection() && grid.CurrentColumnIndex() > -1 && grid.SelectedColumns().Contains(grid.CurrentColumnIndex());
+    }
+
+    public static void CopyLines(System.Collections.Generic.List<string> lines)
+    {
+        if (!lines.IsListNullOrEmpty())
+        {
+            CopyToClipboard(string.Join("\r\n", lines));
+        }
+    }
+
+    /// <summary>
+    /// Output is tab-separated with a header row of field names and CRLF between rows.
+    /// </summary>
+    internal static string BuildColumnsText(Morph.FSContracts.IDataset dataset, System.Collections.Generic.List<int> columns)
+    {
+        var s = new StringBuilder();
+
+        var metas = new List<MetaColumn>();
+        for (var n = 0; n <= columns.Count - 1; n++)
+        {
+            var c = columns[n];
+
+            var m = dataset.Fields[c].MetaColumn;
+            s.Append(dataset.Fields[c].Name);
+            if (n < columns.Count - 1)
+            {
+                s.Append('\t');
+            }
+
+            metas.Add(m);
+        }
+
+        for (var r = 0; r <= dataset.Length - 1; r++)
+        {
+            // The header always makes the builder non-empty when columns are given, so each data
+            // row starts with a line break.
+            if (s.Length > 0)
+            {
+                s.Append("\r\n");
+            }
+            for (var n = 0; n <= columns.Count - 1; n++)
+            {
+                var c = columns[n];
+
+                var g = Morph.CSContracts.Util.ContractsUtil.GetCell(dataset, c, r);
+                var t = Morph.CSContracts.Util.ContractsUtil.GetCellText(g, metas[n].Format, null);
+
+                // Double quotes are doubled inside cells, although the cells themselves are not
+                // wrapped in quotes.
+                t = t.Replace("\"", "\"\"");
+
+                s.Append(t);
+                if (n < columns.Count - 1)
+                {
+                    s.Append('\t');
+                }
+            }
+        }
+
+        return s.ToString();
+    }
+
+
+    public static string JoinCells(System.Collections.Generic.IEnumerable<Morph.FSContracts.Cell> cells)
+    {
+        if (cells.IsEnumerableNullOrEmpty())
+        {
+            return string.Empty;
+        }
+
+        var s = new StringBuilder();
+
+        foreach (var k in cells)
+        {
+            if (s.Length > 0)
+            {
+                s.Append("\r\n");
+            }
+            s.Append(k.ToString());
+        }
+
+        return s.ToString();
+    }
+
+    public static async void CopyCellsAsync(System.Collections.Generic.IEnumerable<Morph.FSContracts.Cell> cells)
+    {
+        if (cells.IsEnumerableNullOrEmpty())
+        {
+            return;
+        }
+        // Count() enumerates cells once here and JoinCells enumerates them again.
+        var b = cells.Count() >= 100000;
+        if (b)
+        {
+            if (!MessageDialogs.ConfirmYesNo("Copy over 100 000 cells can be long (This may take several minutes).\nDo you want to continue?", null))
+            {
+                return;
+            }
+        }
+        Mouse.OverrideCursor = Cursors.Wait;
+        DialogHost.ShowBusy("Copy in progress (please wait)...", null, null, 500);
+        string r;
+        try
+        {
+            r = await Task.Run(() =>
+            {
+                return JoinCells(cells);
+            });
+            DialogHost.CloseBusy();
+            if (!string.IsNullOrEmpty(r))
+            {
+                WinFormsUtil.CopyToClipboard(r, 10, 10);
+            }
+            Mouse.OverrideCursor = null;
+
+        }
+        catch (System.Exception ex)
+        {
+            Mouse.OverrideCursor = null;
+            DialogHost.CloseBusy();
+            ErrorHandler()?.Invoke(ex);
+
+
+            MessageDialogs.ShowError("Error when generating and copying data: " + ex.Message);
+        }
+    }
+
+}

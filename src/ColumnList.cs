@@ -1,0 +1,20 @@
+using System.Collections.ObjectModel;
+
+/// <summary>
+/// Represents a collection of column definitions.
+/// </summary>
+internal sealed class ColumnList : Collection<ColumnDefinition>
+{
+    #region Public Methods
+
+    /// <summary>
+    /// Adds a new column definition to the collection.
+    /// </summary>
+    public void AddColumn(string name, string header, int width)
+    {
+        // Convenience wrapper so callers need not construct the definition themselves.
+        Add(new ColumnDefinition(name, header, width));
+    }
+
+    #endregion
+}
