@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 [assembly: AssemblyVersion("1.3.0.0")]
 [assembly: AssemblyFileVersion("1.3.0.0")]
@@ -9,3 +10,6 @@ using System.Reflection;
 [assembly: AssemblyTitle("Dalnetix CSViewer")]
 [assembly: AssemblyTrademark("Morph")]
 [assembly: AssemblyCulture("")]
+
+// The tests reach the program's internal types (GenerateAssemblyInfo is off, so the csproj cannot add this).
+[assembly: InternalsVisibleTo("CSViewer.Tests")]

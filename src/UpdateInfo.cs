@@ -84,6 +84,11 @@ internal sealed class UpdateInfo
 
 
 
+    /// <summary>
+    /// "1" for a 64-bit release, "0" for a 32-bit one.
+    /// </summary>
+    public string Is64Bit { get; private set; } = string.Empty;
+
     public System.Collections.Generic.List<string> Tags()
     {
         return this.tags;
@@ -109,6 +114,8 @@ internal sealed class UpdateInfo
         this.ReleaseDate(XmlUtil.GetXElementDateTimeValue(element, "ReleaseDate", default(System.DateTime)));
 
         this.Notes(XmlUtil.GetXElementValue(element, "VersionSignature", string.Empty));
+
+        this.Is64Bit = XmlUtil.GetXElementValue(element, "Is64Bit", string.Empty);
 
         // Tags are cleared first so loading twice replaces the previous notes instead of appending
         // to them.
