@@ -17,19 +17,20 @@ namespace Morph.CSContracts.Actions
         public string CustomSeparator { get; set; } = string.Empty;
 
         /// <summary>
-        /// The characters that separate values; empty for 次数, and for Custom with no characters.
+        /// The text that separates values: empty for 次数, and for Custom with no characters. Custom
+        /// characters separate as one sequence, in their order.
         /// </summary>
-        public char[] GetSeparatorChars()
+        public string GetSeparatorString()
         {
             switch (SeparatorType)
             {
-                case TextSeparatorType.Comma: return new[] { ',' };
-                case TextSeparatorType.Semicolon: return new[] { ';' };
-                case TextSeparatorType.Tab: return new[] { '\t' };
-                case TextSeparatorType.Space: return new[] { ' ' };
-                case TextSeparatorType.Pipe: return new[] { '|' };
-                case TextSeparatorType.Custom: return HexStringToChars(CustomSeparator);
-                default: return new char[0];
+                case TextSeparatorType.Comma: return ",";
+                case TextSeparatorType.Semicolon: return ";";
+                case TextSeparatorType.Tab: return "\t";
+                case TextSeparatorType.Space: return " ";
+                case TextSeparatorType.Pipe: return "|";
+                case TextSeparatorType.Custom: return new string(HexStringToChars(CustomSeparator));
+                default: return string.Empty;
             }
         }
 
