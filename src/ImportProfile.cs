@@ -127,7 +127,7 @@ internal sealed class ImportProfile : IXmlPersistable
     /// </summary>
     public string SourceDirectory()
     {
-        if (this.Settings().Source().GetMode() == SelectionMode2.PhysicalFile)
+        if (this.Settings().Source().GetMode() == SelectionMode2.Single)
         {
             return System.IO.Path.GetDirectoryName(this.Settings().Source().FileName);
         }
@@ -240,7 +240,7 @@ internal sealed class ImportProfile : IXmlPersistable
         var r = q.GetMode() == other.GetMode();
         if (r)
         {
-            if (q.GetMode() == SelectionMode2.PhysicalFile)
+            if (q.GetMode() == SelectionMode2.Single)
             {
                 r = q.FileName == other.FileName;
             }

@@ -1,3 +1,5 @@
+using Microsoft.FSharp.Core;
+
 namespace Morph.FSContracts
 {
     /// <summary>
@@ -50,6 +52,11 @@ namespace Morph.FSContracts
         {
             get { return cells[row]; }
         }
+
+        /// <summary>
+        /// The column's figures, once FullTableProfileCalculator has worked them out.
+        /// </summary>
+        public FSharpOption<ColumnProfile> Profile { get; set; }
     }
 
     /// <summary>
