@@ -1,6 +1,12 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
+using Morph.FSContracts;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 
 /// <summary>
@@ -157,6 +163,64 @@ internal sealed class ExportSettings : IXmlPersistable
         settings.SetWriteBom(GetWriteBom());
         settings.SetTrimValues(GetTrimValues());
         return settings;
+    }
+
+    #endregion
+
+    #region Writing
+
+    /// <summary>
+    /// Writes the dataset to the file, a row of its column names first. Values that hold the
+    /// separator, a quote or a line break are quoted; with FixedWidth every value is padded to the
+    /// width of its column.
+    /// </summary>
+    public void WriteFile(IDataset dataset)
+    {
+        string separator = GetTextSeparator().GetSeparatorString();
+        List<string[]> lines = new List<string[]> { dataset.Fields.Select(field => FormatValue(field.Name, separator)).ToArray() };
+        for (int row = 0; row < dataset.Length; row++)
+        {
+            lines.Add(Enumerable.Range(0, dataset.Width).Select(column => FormatValue(FormatCell(dataset[column, row]), separator)).ToArray());
+        }
+        if (GetWrapTextMode() == WrapTextMode.FixedWidth)
+        {
+            int[] widths = Enumerable.Range(0, dataset.Width).Select(column => lines.Max(line => line[column].Length)).ToArray();
+            lines = lines.Select(line => line.Select((value, column) => value.PadRight(widths[column])).ToArray()).ToList();
+        }
+
+        StringBuilder text = new StringBuilder();
+        foreach (string[] line in lines)
+        {
+            text.Append(string.Join(separator, line)).Append("\r\n");
+        }
+        Encoding encoding = GetTextEncoding().GetEncoding();
+        byte[] bom = GetWriteBom() && GetTextEncoding().CanWriteBom ? encoding.GetPreamble() : new byte[0];
+        File.WriteAllBytes(FileName, bom.Concat(encoding.GetBytes(text.ToString())).ToArray());
+    }
+
+    /// <summary>
+    /// A number is written with the decimal separator of these settings.
+    /// </summary>
+    private string FormatCell(Cell cell)
+    {
+        if (cell.Type != CellType.Number)
+        {
+            return cell.Text;
+        }
+        return cell.Number.ToString(CultureInfo.InvariantCulture).Replace(".", GetDecimalSeparator() == DecimalSeparator.Comma ? "," : ".");
+    }
+
+    private string FormatValue(string value, string separator)
+    {
+        if (GetTrimValues())
+        {
+            value = value.Trim();
+        }
+        if ((separator.Length > 0 && value.Contains(separator)) || value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0)
+        {
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+        return value;
     }
 
     #endregion

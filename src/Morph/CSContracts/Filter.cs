@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
@@ -54,10 +53,7 @@ namespace Morph.CSContracts
             };
             if (includeValues)
             {
-                foreach (XElement value in element.Elements("Value"))
-                {
-                    filter.Values.Add(new Cell(value.GetXAttributeEnumValue("Type", CellType.Text), value.Value, 0m, default(System.DateTime)));
-                }
+                filter.Values.Read(element);
             }
             return filter;
         }
@@ -73,7 +69,7 @@ namespace Morph.CSContracts
                 new XAttribute("SortOrder", SortOrder));
             if (includeValues)
             {
-                element.Add(Values.Select(cell => new XElement("Value", new XAttribute("Type", cell.Type), cell.Text)));
+                element.Add(Values.Save());
             }
             return element;
         }

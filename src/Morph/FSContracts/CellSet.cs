@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Morph.CSContracts.Util;
 
 namespace Morph.FSContracts
 {
     /// <summary>
-    /// A set of values, such as those selected in a column.
+    /// A set of values, such as those selected in a column; saved as Value elements with their kind.
     /// </summary>
     internal sealed class CellSet : HashSet<Cell>
     {
@@ -14,6 +17,22 @@ namespace Morph.FSContracts
         public CellSet(IEnumerable<Cell> cells)
             : base(cells)
         {
+        }
+
+        /// <summary>
+        /// Adds the values saved under the element.
+        /// </summary>
+        public void Read(XElement element)
+        {
+            foreach (XElement value in element.Elements("Value"))
+            {
+                Add(new Cell(value.GetXAttributeEnumValue("Type", CellType.Text), value.Value, 0m, default(System.DateTime)));
+            }
+        }
+
+        public IEnumerable<XElement> Save()
+        {
+            return this.Select(cell => new XElement("Value", new XAttribute("Type", cell.Type), cell.Text));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Morph.FSContracts;
 
 namespace Morph.CSContracts.Actions
@@ -10,7 +11,7 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Reads one or several delimited text files into one dataset.
     /// </summary>
-    internal sealed class ImportDelimitedTextAction
+    internal sealed class ImportDelimitedTextAction : ActionBase
     {
         /// <summary>
         /// The name of the column with each row's file, when the files' paths are included.
@@ -54,6 +55,24 @@ namespace Morph.CSContracts.Actions
         public StringCollection ColumnNames { get; set; } = new StringCollection();
 
         public MetaColumnCollection MetaColumns { get; private set; } = new MetaColumnCollection();
+
+        public override XElement Save(string name)
+        {
+            return new XElement(name,
+                InputFileDefinition.Save("InputFileDefinition"),
+                new XAttribute("SkipLines", SkipLines.Value),
+                new XAttribute("MaxLines", MaxLines.Value),
+                Separator.Save("Separator"),
+                Encoding.Save("Encoding"),
+                new XAttribute("DecimalSeparator", DecimalSeparator),
+                new XAttribute("ShowParsingErrors", ShowParsingErrors),
+                new XAttribute("IgnoreQuoting", IgnoreQuoting),
+                new XAttribute("AddColumnsWhenRowsHaveMoreValuesThanHeaders", AddColumnsWhenRowsHaveMoreValuesThanHeaders),
+                new XAttribute("ColumnsDontHaveHeaders", ColumnsDontHaveHeaders),
+                new XAttribute("LoadAllColumns", LoadAllColumns),
+                ColumnNames.Save("ColumnNames"),
+                new XElement("MetaColumns", MetaColumns.Select(column => new XElement("MetaColumn", new XAttribute("Name", column.Key), new XAttribute("Width", column.Value.Width)))));
+        }
 
         /// <summary>
         /// Reads the files into one dataset; columns of the same name are joined, and a column that a

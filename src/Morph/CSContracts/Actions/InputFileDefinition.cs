@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace Morph.CSContracts.Actions
 {
@@ -35,6 +36,19 @@ namespace Morph.CSContracts.Actions
         /// Whether the dataset gets a column with the file of each row.
         /// </summary>
         public bool IncludeFilePaths { get; set; }
+
+        public XElement Save(string name)
+        {
+            return new XElement(name,
+                new XAttribute("Mode", Mode),
+                FileName == null ? null : new XAttribute("FileName", FileName.Path),
+                FolderPath == null ? null : new XAttribute("FolderPath", FolderPath.Path),
+                FileNames.Save("FileNames"),
+                new XAttribute("SearchString", SearchString),
+                new XAttribute("SearchExtension", SearchExtension),
+                new XAttribute("SearchMode", SearchMode),
+                new XAttribute("IncludeFilePaths", IncludeFilePaths));
+        }
 
         /// <summary>
         /// The paths of the files to read; a search reads the folder, by InputFileSettings' rules.
