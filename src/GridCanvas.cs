@@ -20,7 +20,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     /// <summary>
     /// Stores the specified default font family
     /// </summary>
-    private string mDefaultFontFamily = ResourceStrings.acl(1641166518);
+    private string mDefaultFontFamily = ResourceStrings.GetString(1641166518);
 
     /// <summary>
     /// Stores the specified default font size
@@ -155,7 +155,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     /// <summary>
     /// Stores the text shown when there are no columns
     /// </summary>
-    private string mEmptyText = ResourceStrings.acl(1641164098);
+    private string mEmptyText = ResourceStrings.GetString(1641164098);
 
     /// <summary>
     /// Stores the specified number of visible rows
@@ -346,10 +346,10 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         // The factor is computed once per process for the default family at size 11.
         // SetFontFamilyName and SetFontSize do not recompute it, so the cut-off in FormatCellText
         // keeps following these defaults.
-        SetTextWidthFactor(CountFittingChars(ResourceStrings.acl(1641166518), 11, new SolidColorBrush(Colors.Black)));
+        SetTextWidthFactor(CountFittingChars(ResourceStrings.GetString(1641166518), 11, new SolidColorBrush(Colors.Black)));
         // The line height is shared by all instances. Every text baseline is centred as (row
         // height - textLineHeight) / 2.
-        textLineHeight = GetLineHeight(ResourceStrings.acl(1641166518), 11);
+        textLineHeight = GetLineHeight(ResourceStrings.GetString(1641166518), 11);
     }
 
     #endregion
@@ -989,7 +989,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         // and then frozen for reuse.
         if (mFocusRectPen == null)
         {
-            mFocusRectPen = new Pen((Brush)this.FindResource(ResourceStrings.acl(1641163940)), 1.0);
+            mFocusRectPen = new Pen((Brush)this.FindResource(ResourceStrings.GetString(1641163940)), 1.0);
             mFocusRectPen.DashCap = PenLineCap.Square;
             mFocusRectPen.DashStyle = new DashStyle(new DoubleCollection() { 2, 2 }, 0);
             mFocusRectPen.Freeze();
@@ -1015,14 +1015,14 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     {
         // The base colours are applied first, because the derived header and cursor colours below
         // read them back through the getters.
-        SetBackgroundColor((Color)this.FindResource(ResourceStrings.acl(1641163966)));
-        SetRangeSelectionColor((Color)this.FindResource(ResourceStrings.acl(1641163966)));
-        SetTextColor((Color)this.FindResource(ResourceStrings.acl(1641163922)));
-        SetRowBackgroundColor((Color)this.FindResource(ResourceStrings.acl(1641164011)));
-        SetHeaderTextColor((Color)this.FindResource(ResourceStrings.acl(1641163922)));
-        SetGridLineColor((Color)this.FindResource(ResourceStrings.acl(1641163983)));
-        SetHoverButtonColor((Color)this.FindResource(ResourceStrings.acl(1641163812)));
-        SetIconColor((Color)this.FindResource(ResourceStrings.acl(1641163781)));
+        SetBackgroundColor((Color)this.FindResource(ResourceStrings.GetString(1641163966)));
+        SetRangeSelectionColor((Color)this.FindResource(ResourceStrings.GetString(1641163966)));
+        SetTextColor((Color)this.FindResource(ResourceStrings.GetString(1641163922)));
+        SetRowBackgroundColor((Color)this.FindResource(ResourceStrings.GetString(1641164011)));
+        SetHeaderTextColor((Color)this.FindResource(ResourceStrings.GetString(1641163922)));
+        SetGridLineColor((Color)this.FindResource(ResourceStrings.GetString(1641163983)));
+        SetHoverButtonColor((Color)this.FindResource(ResourceStrings.GetString(1641163812)));
+        SetIconColor((Color)this.FindResource(ResourceStrings.GetString(1641163781)));
         SetActiveHeaderColor(GetRowBackgroundColor());
         SetSelectedHeaderColor(GetRowBackgroundColor());
         SetCursorCellColor(Colors.Transparent);

@@ -78,7 +78,7 @@ public static class WpfHelpers
         var itemControl = WpfUtil.FindItemControl(itemsControl, item, controlName, false);
         if (itemControl != null)
         {
-            ReflectionUtil.InvokeInstanceMethod(itemControl, ResourceStrings.acl(1641158258), null);
+            ReflectionUtil.InvokeInstanceMethod(itemControl, ResourceStrings.GetString(1641158258), null);
         }
     }
 
@@ -88,7 +88,7 @@ public static class WpfHelpers
         var itemControl = WpfUtil.FindItemControl(itemsControl, itemNumber, controlName, false);
         if (itemControl != null)
         {
-            ReflectionUtil.InvokeInstanceMethod(itemControl, ResourceStrings.acl(1641158258), null);
+            ReflectionUtil.InvokeInstanceMethod(itemControl, ResourceStrings.GetString(1641158258), null);
         }
     }
 

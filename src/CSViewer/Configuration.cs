@@ -11,14 +11,14 @@ namespace CSViewer
         /// <summary>
         /// Position defaults are used whenever the file is absent or an element is missing.
         /// </summary>
-        public LocationAndSize MainWindowLocationAndSize { get; private set; } = new LocationAndSize("", 0, 0, 1024, 768);
+        public LocationAndSize MainWindowLocationAndSize { get; private set; } = new LocationAndSize("MainWindow", 0, 0, 1024, 768);
         public WindowState MainWindowState { get; set; }
 
-        public LocationAndSize LoadFileDialogLocationAndSize { get; private set; } = new LocationAndSize("", 600, 500);
+        public LocationAndSize LoadFileDialogLocationAndSize { get; private set; } = new LocationAndSize("LoadFileDialog", 600, 500);
 
-        public LocationAndSize TableMetadataDialogLocationAndSize { get; private set; } = new LocationAndSize("", 800, 500);
+        public LocationAndSize TableMetadataDialogLocationAndSize { get; private set; } = new LocationAndSize("TableMetadataDialog", 800, 500);
 
-        public LocationAndSize LoadProgressWindowLocationAndSize { get; private set; } = new LocationAndSize("", 600, 400);
+        public LocationAndSize LoadProgressWindowLocationAndSize { get; private set; } = new LocationAndSize("LoadProgressWindow", 600, 400);
 
         /// <summary>
         /// Kept as text and written back unchanged; callers have to parse it.

@@ -33,14 +33,14 @@ namespace App.Controls {
                 LastChildFill = true
             };
             Content = panel;
-            actionButton = ControlFactory.Create(ImageLoader.Load(UIResources.RowActionImage), UIText.RowActionToolTip, 20, 20, 16, 16, new Thickness(2), null, HorizontalAlignment.Left, VerticalAlignment.Center, null, OnActionButtonClick);
+            actionButton = ControlFactory.CreateImageButton(ImageLoader.Load(UIResources.RowActionImage), UIText.RowActionToolTip, 20, 20, 16, 16, new Thickness(2), null, HorizontalAlignment.Left, VerticalAlignment.Center, null, OnActionButtonClick);
             actionButton.ImageMargin = 0;
             actionButton.Focusable = false;
             // The button is added first and docked right so the label, added last, fills the
             // remaining width.
             DockPanel.SetDock(actionButton, Dock.Right);
             panel.Children.Add(actionButton);
-            label = ControlFactory.Create(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, (Brush) FindResource(UIResources.RowTextBrush));
+            label = ControlFactory.CreateTextBlock(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, (Brush) FindResource(UIResources.RowTextBrush));
             label.Padding = new Thickness(4, 0, 4, 0);
             panel.Children.Add(label);
             // Applies the normal brush at once, since highlighted starts false.

@@ -64,7 +64,7 @@ namespace App.Controls
             TextBlock charBlock = new TextBlock()
             {
                 HorizontalAlignment = HorizontalAlignment.Center,
-                Text = value < ' ' ? ResourceStrings.acl(1641167496) : value.ToString(),
+                Text = value < ' ' ? ResourceStrings.GetString(1641167496) : value.ToString(),
                 FontSize = 14,
                 Margin = new Thickness(3),
             };
@@ -102,7 +102,7 @@ namespace App.Controls
                 System.Windows.Controls.Button button = new System.Windows.Controls.Button()
                 {
                     Content = panel,
-                    Template = (ControlTemplate)this.FindResource(ResourceStrings.acl(1641161754)),
+                    Template = (ControlTemplate)this.FindResource(ResourceStrings.GetString(1641161754)),
                     Margin = new System.Windows.Thickness(5),
                     VerticalContentAlignment = VerticalAlignment.Stretch,
                     HorizontalContentAlignment = HorizontalAlignment.Stretch,

@@ -164,7 +164,7 @@ namespace App.Controls {
 				return null;
 			}
 			if (visibleItems[index].GetIsDefault()) {
-				return ImageLoader.ue(ResourceStrings.acl(1641161708));
+				return ImageLoader.Load(ResourceStrings.GetString(1641161708));
 			}
 			if (GetIconSelector() != null) {
 				return GetIconSelector().Invoke(visibleItems[index].GetTag());
@@ -177,7 +177,7 @@ namespace App.Controls {
 				return null;
 			}
 			if (visibleItems[index].GetIsDefault()) {
-				return ResourceStrings.acl(1641161714);
+				return ResourceStrings.GetString(1641161714);
 			}
 			if (GetLabelSelector() != null) {
 				return GetLabelSelector().Invoke(visibleItems[index].GetTag());
@@ -227,7 +227,7 @@ namespace App.Controls {
 					onMissingSelection.Invoke();
 				}
 				Reset();
-				MessageDialogs.ShowError(ResourceStrings.acl(1641164207) + fieldName + ResourceStrings.acl(1641164219), this);
+				MessageDialogs.ShowError(ResourceStrings.GetString(1641164207) + fieldName + ResourceStrings.GetString(1641164219), this);
 				return false;
 			}
 			return true;

@@ -29,7 +29,7 @@ namespace App.Controls
          // The grid is created before the viewer because the viewer's factory takes the grid as
          // its content.
          grid = new GridPanel(this);
-         scrollViewer = ScrollHostFactory.aca(grid, true, null, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
+         scrollViewer = ControlFactory.CreateScrollViewer(grid, true, null, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
          scrollViewer.AddDragStartedHandler(HandleDragStarted);
          scrollViewer.AddDragCompletedHandler(HandleDragCompleted);
          // Subscribed before ScrollOwner is assigned, so no scroll change raised by the viewer
@@ -44,7 +44,7 @@ namespace App.Controls
          Content = scrollViewer;
          // FindResource throws if the key cannot be resolved from this element, the application or
          // the theme resources, so construction fails rather than leaving the background unset.
-         object v = FindResource(ResourceLookup.acl(1641164403));
+         object v = FindResource(ResourceStrings.GetString(1641164403));
          this.Background = (Brush)v;
       }
 

@@ -66,20 +66,20 @@ namespace App.Controls
       if (WpfUtil.IsDesignMode()) return;
       //テンプレートの描画
       this.Template =
-        (System.Windows.Controls.ControlTemplate)(this.FindResource(((object)(ResourceStrings.acl((int)1641160903)))));
+        (System.Windows.Controls.ControlTemplate)(this.FindResource(((object)(ResourceStrings.GetString((int)1641160903)))));
       // The template must be applied before FindName can return its named parts; without it the
       // scroll bar and grid lookups below return null.
       this.ApplyTemplate();
       //スクロールバー取得
-      primaryScrollBar = (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(((object)(ResourceStrings.acl((int)1641160927))), this);
+      primaryScrollBar = (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(ResourceStrings.GetString((int)1641160927), this);
       secondaryScrollBar =
-        (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(((object)(ResourceStrings.acl((int)1641160764))), this);
+        (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(ResourceStrings.GetString((int)1641160764), this);
       //イベント設定
       primaryScrollBar.PreviewMouseDown += this.OnPrimaryScrollBarMouseDown;
       secondaryScrollBar.PreviewMouseDown += this.OnSecondaryScrollBarMouseDown;
       //背景設定のために取得
       backgroundGrid =
-        (System.Windows.Controls.Grid)this.Template.FindName(((object)(ResourceStrings.acl((int)1641160723))), this);
+        (System.Windows.Controls.Grid)this.Template.FindName(ResourceStrings.GetString((int)1641160723), this);
       //背景
       if (backgroundBrush != null)
       {

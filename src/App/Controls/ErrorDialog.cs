@@ -82,16 +82,16 @@ namespace App.Controls
             SummaryBlock.Text = this.GetSummary();
             if (GetException() != null)
             {
-                DetailsBox.Text = GetException().Message + ResourceStrings.acl(1641164643);
-                DetailsBox.Text += ResourceStrings.acl(1641160360) + GetException().GetType()?.ToString() + ResourceStrings.acl(1641164643);
-                DetailsBox.Text += ResourceStrings.acl(1641160321) + GetException().StackTrace;
+                DetailsBox.Text = GetException().Message + ResourceStrings.GetString(1641164643);
+                DetailsBox.Text += ResourceStrings.GetString(1641160360) + GetException().GetType()?.ToString() + ResourceStrings.GetString(1641164643);
+                DetailsBox.Text += ResourceStrings.GetString(1641160321) + GetException().StackTrace;
                 // Only the first inner exception is shown; deeper nested causes are left out.
                 if (GetException().InnerException != null)
                 {
-                    DetailsBox.Text += ResourceStrings.acl(1641160348);
-                    DetailsBox.Text += GetException().InnerException.Message + ResourceStrings.acl(1641164643);
-                    DetailsBox.Text += ResourceStrings.acl(1641160360) + GetException().InnerException.GetType()?.ToString() + ResourceStrings.acl(1641164643);
-                    DetailsBox.Text += ResourceStrings.acl(1641160321) + GetException().InnerException.StackTrace;
+                    DetailsBox.Text += ResourceStrings.GetString(1641160348);
+                    DetailsBox.Text += GetException().InnerException.Message + ResourceStrings.GetString(1641164643);
+                    DetailsBox.Text += ResourceStrings.GetString(1641160360) + GetException().InnerException.GetType()?.ToString() + ResourceStrings.GetString(1641164643);
+                    DetailsBox.Text += ResourceStrings.GetString(1641160321) + GetException().InnerException.StackTrace;
                 }
             }
         }
@@ -117,8 +117,8 @@ namespace App.Controls
                 };
 
                 // An empty or null title or summary falls back to a resource string.
-                dialog.Title = string.IsNullOrEmpty(title) ? ResourceStrings.acl(1641160435) : title;
-                dialog.SetSummary(string.IsNullOrEmpty(summary) ? ResourceStrings.acl(1641160395) : summary);
+                dialog.Title = string.IsNullOrEmpty(title) ? ResourceStrings.GetString(1641160435) : title;
+                dialog.SetSummary(string.IsNullOrEmpty(summary) ? ResourceStrings.GetString(1641160395) : summary);
                 dialog.SetException(exception);
 
                 dialog.ShowDialog();

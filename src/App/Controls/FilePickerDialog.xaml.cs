@@ -26,7 +26,7 @@ namespace App.Controls {
 
 		private void InitializeGrid() {
 			FileListView.SetItemType(typeof(FileListItem));
-			FileListView.SetTypeAheadProperty(ResourceStrings.acl(1641168427));
+			FileListView.SetTypeAheadProperty(ResourceStrings.GetString(1641168427));
 			FileListView.SetSelectionFilter(new Func<object, bool>(IsFileSelected));
 			FileListView.SetSelectionCallback(new Action<object>(ToggleFileSelection));
 			SetupColumns();
@@ -34,11 +34,11 @@ namespace App.Controls {
 
 		private void SetupColumns() {
 			FileListView.cip().Clear();
-			FileListView.AddColumn(ResourceStrings.acl(1641168231), ResourceStrings.acl(1641168427), 250, TextAlignment.Left, ResourceStrings.acl(1641167524));
-			FileListView.AddColumn(ResourceStrings.acl(1641167945), ResourceStrings.acl(1641167954), 50, TextAlignment.Left, string.Empty);
+			FileListView.AddColumn(ResourceStrings.GetString(1641168231), ResourceStrings.GetString(1641168427), 250, TextAlignment.Left, ResourceStrings.GetString(1641167524));
+			FileListView.AddColumn(ResourceStrings.GetString(1641167945), ResourceStrings.GetString(1641167954), 50, TextAlignment.Left, string.Empty);
 			if (!ShowMissingOnly.IsChecked.Value) {
-				FileListView.AddColumn(ResourceStrings.acl(1641167778), ResourceStrings.acl(1641167799), 100, TextAlignment.Right, ResourceStrings.acl(1641167778));
-				FileListView.AddColumn(ResourceStrings.acl(1641167749), ResourceStrings.acl(1641167761), 150, TextAlignment.Left, ResourceStrings.acl(1641167843));
+				FileListView.AddColumn(ResourceStrings.GetString(1641167778), ResourceStrings.GetString(1641167799), 100, TextAlignment.Right, ResourceStrings.GetString(1641167778));
+				FileListView.AddColumn(ResourceStrings.GetString(1641167749), ResourceStrings.GetString(1641167761), 150, TextAlignment.Left, ResourceStrings.GetString(1641167843));
 			}
 			FileListView.I1iIil1Il1II = ShowMissingOnly.IsChecked.Value ? null : GetContextMenu();
 		}
@@ -117,7 +117,7 @@ namespace App.Controls {
 		}
 
 		private void UpdateMissingFilesVisibility() {
-			WpfUtil.SetVisibility(CollectionHelper.ff(missingFiles), new UIElement[] { MissingFilesPanel });
+			WpfUtil.SetVisibility(CollectionHelper.HasItems(missingFiles), new UIElement[] { MissingFilesPanel });
 		}
 
 		private void SearchBox_TextChanged(object sender, TextChangedEventArgs e) {
@@ -170,9 +170,9 @@ namespace App.Controls {
 
 		private void UpdateStatusText() {
 			if (settings != null) {
-				string text = ContractsUtil.QuantityString(settings.GetFileNames().Count, ResourceStrings.acl(1641167835)) + ResourceStrings.acl(1641167544);
+				string text = ContractsUtil.QuantityString(settings.GetFileNames().Count, ResourceStrings.GetString(1641167835)) + ResourceStrings.GetString(1641167544);
 				if (!CollectionUtil.IsListNullOrEmpty(missingFiles)) {
-					text = text + ResourceStrings.acl(1641167496) + StringUtil.InParentheses(missingFiles.Count.ToString()) + ResourceStrings.acl(1641167504);
+					text = text + ResourceStrings.GetString(1641167496) + StringUtil.InParentheses(missingFiles.Count.ToString()) + ResourceStrings.GetString(1641167504);
 				}
 				StatusText.Text = text;
 			}
@@ -215,14 +215,14 @@ namespace App.Controls {
 		public bool ValidateFileSelection() {
 			if (!GetFileSelection().GetFileNames().Any()) {
 				FileListView.cjw();
-				MessageDialogs.ShowError(ResourceStrings.acl(1641167585));
+				MessageDialogs.ShowError(ResourceStrings.GetString(1641167585));
 				return false;
 			}
 			return true;
 		}
 
 		private void ContextMenu_Opened(object sender, RoutedEventArgs e) {
-			MenuItem openItem = (MenuItem)LogicalTreeHelper.FindLogicalNode(GetContextMenu(), ResourceStrings.acl(1641167667));
+			MenuItem openItem = (MenuItem)LogicalTreeHelper.FindLogicalNode(GetContextMenu(), ResourceStrings.GetString(1641167667));
 			// The menu item is enabled only when the grid reports an index within the count of
 			// files on disk.
 			openItem.IsEnabled = NumberUtil.IsBetween(FileListView.bgi(), 0, filesByName.Count - 1, true, true);
@@ -241,16 +241,16 @@ namespace App.Controls {
 				// The missing-file case is turned into an exception so it reaches the same error
 				// dialog as a failing launch.
 				if (!File.Exists(file.FilePath)) {
-					throw new Exception(ResourceStrings.acl(1641168206) + file.FilePath + ResourceStrings.acl(1641168046));
+					throw new Exception(ResourceStrings.GetString(1641168206) + file.FilePath + ResourceStrings.GetString(1641168046));
 				}
 				System.Diagnostics.Process.Start(file.FilePath);
 			} catch (Exception ex) {
-				MessageDialogs.ShowError(ResourceStrings.acl(1641168049) + ex.Message);
+				MessageDialogs.ShowError(ResourceStrings.GetString(1641168049) + ex.Message);
 			}
 		}
 
 		private ContextMenu GetContextMenu() {
-			return (ContextMenu)FindResource(ResourceStrings.acl(1641167629));
+			return (ContextMenu)FindResource(ResourceStrings.GetString(1641167629));
 		}
 	}
 }

@@ -22,11 +22,11 @@ namespace App.Controls
             // Column 0 sizes to the icon and column 1 takes the remaining width for the text.
             WpfUtil.AddGridColumns( layout, GridLength.Auto, new GridLength( 1, GridUnitType.Star ) );
 
-            cardText = ControlFactory.Create( string.Empty, new Thickness( 5, 0, 0, 0 ), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null );
+            cardText = ControlFactory.CreateTextBlock( string.Empty, new Thickness( 5, 0, 0, 0 ), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null );
             // The text height is capped at 200 so long text cannot grow the control without limit.
             cardText.MaxHeight = 200;
 
-            cardImage = ControlFactory.Create( (ImageSource)null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null );
+            cardImage = ControlFactory.CreateImage( (ImageSource)null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null );
             WpfUtil.AddToGrid( cardImage, layout, 0, 0, 1, 1 );
             WpfUtil.AddToGrid( cardText, layout, 1, 0, 1, 1 );
 
@@ -93,7 +93,7 @@ namespace App.Controls
             // rows. The button goes in row 1 and spans both columns, under the icon and the text.
             WpfUtil.AddGridRows( layout, GridLength.Auto, GridLength.Auto );
 
-            var button = ControlFactory.Create( text, width, 24, new Thickness( 5 ), HorizontalAlignment, VerticalAlignment.Center, clickHandler );
+            var button = ControlFactory.CreateButton( text, width, 24, new Thickness( 5 ), HorizontalAlignment, VerticalAlignment.Center, clickHandler );
             WpfUtil.AddToGrid( button, layout, 0, 1, 2, 1 );
 
             return button;
@@ -105,7 +105,7 @@ namespace App.Controls
             // another column but always places the button in column 2.
             layout.ColumnDefinitions.Add( new ColumnDefinition { Width = GridLength.Auto } );
 
-            var button = ControlFactory.Create( text, width, 24, new Thickness( 5 ), HorizontalAlignment.Right, VerticalAlignment.Center, clickHandler );
+            var button = ControlFactory.CreateButton( text, width, 24, new Thickness( 5 ), HorizontalAlignment.Right, VerticalAlignment.Center, clickHandler );
             WpfUtil.AddToGrid( button, layout, 2, 0, 1, 1 );
 
             return button;
@@ -117,7 +117,7 @@ namespace App.Controls
 
             // The width and height arguments are not passed on: the button is always 24 by 24 with
             // a 16 by 16 image.
-            var button = ControlFactory.Create( image, tooltipText, 24, 24, 16, 16, new Thickness(5), padding, HorizontalAlignment.Right, VerticalAlignment.Center, null, clickHandler );
+            var button = ControlFactory.CreateImageButton( image, tooltipText, 24, 24, 16, 16, new Thickness(5), padding, HorizontalAlignment.Right, VerticalAlignment.Center, null, clickHandler );
             WpfUtil.AddToGrid( button, layout, 2, 0, 1, 1 );
 
             return button;

@@ -37,7 +37,7 @@ namespace App.Controls
     public OwnedDialogWindow()
     {
       //背景の色
-      this.Background = (System.Windows.Media.Brush)this.FindResource((object)ResourceStrings.acl((int)1641164403));
+      this.Background = (System.Windows.Media.Brush)this.FindResource((object)ResourceStrings.GetString((int)1641164403));
       // 互換性は構わず、ピクセルを整数で描画
       this.SnapsToDevicePixels = true;
       // 互換性は構わず、レイアウトを整数で描画

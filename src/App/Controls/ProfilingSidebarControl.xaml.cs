@@ -542,7 +542,7 @@ namespace App.Controls
 
         public void ShowDropMessage(bool primaryMessage)
         {
-            dropMessagePanel.SetText(primaryMessage ? ResourceLookup.GetString(1641159585) : ResourceLookup.GetString(1641165712));
+            dropMessagePanel.SetText(primaryMessage ? ResourceStrings.GetString(1641159585) : ResourceStrings.GetString(1641165712));
             dropMessagePanel.SetShowBorder(false);
             SetVisibility(true, dropMessagePanel);
             SetVisibility(false, noColumnsTextBlock);
@@ -607,7 +607,7 @@ namespace App.Controls
                 dropTarget.DragLeave += dropTarget_DragLeave;
                 dropTarget.DragOver += dropTarget_DragOver;
                 dropTarget.Drop += dropTarget_Drop;
-                dropTarget.SetText(ResourceLookup.GetString(1641165795));
+                dropTarget.SetText(ResourceStrings.GetString(1641165795));
                 SetVisibility(false, dropTarget);
             }
         }

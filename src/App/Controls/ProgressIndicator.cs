@@ -37,11 +37,11 @@ namespace App.Controls
             var grid = new Grid();
             // The border holds the grid, and the fill rectangle and the label share its single
             // cell, so the label is drawn over the fill.
-            this.border = ControlFactory.aca(grid, "PercentProgressBarBackground", "PercentProgessBarFill", null, null, null, null);
+            this.border = ControlFactory.CreateBorder(grid, "PercentProgressBarBackground", "PercentProgessBarFill", null, null, null, null);
 
             this.Content = this.border;
 
-            this.labelText = ControlFactory.aca(string.Empty, new Thickness(2), HorizontalAlignment.Center, VerticalAlignment.Center, false, true, false, null);
+            this.labelText = ControlFactory.CreateTextBlock(string.Empty, new Thickness(2), HorizontalAlignment.Center, VerticalAlignment.Center, false, true, false, null);
             this.fillRectangle = new Rectangle
             {
                 Fill = (System.Windows.Media.Brush)this.FindResource("PercentProgessBarFill"),

@@ -108,7 +108,7 @@ namespace App.Controls
         public void ResetCancelButton()
         {
             this.cancellationSource = null;
-            this.CancelButton.Content = ResourceStrings.acl(1641167273);
+            this.CancelButton.Content = ResourceStrings.GetString(1641167273);
         }
 
         private void LoadPlacement()

@@ -44,7 +44,7 @@ namespace App.Controls
         {
             // New items use the current item margin and report checks through OnItemChecked, the
             // same as buttons added directly.
-            System.Windows.Controls.RadioButton button = ControlFactory.aca(e, this.itemMargin, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, this.OnItemChecked);
+            System.Windows.Controls.RadioButton button = ControlFactory.CreateRadioButton(e, this.itemMargin, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, this.OnItemChecked);
 
             this.itemsPanel.Children.Add(button);
         }
@@ -260,7 +260,7 @@ namespace App.Controls
             {
                 this.GetRadioButtons()[this.SelectedIndex].Focus();
             }
-            else if (CollectionHelper.ff(this.GetRadioButtons()))
+            else if (CollectionHelper.HasItems(this.GetRadioButtons()))
             {
                 this.GetRadioButtons()[0].Focus();
             }

@@ -586,17 +586,17 @@ namespace App.Controls
     /// </summary>
     private void LoadBrushes()
     {
-      emptyValueBrush = (Brush)this.FindResource((object)ResourceStrings.acl((int)1641163850));
+      emptyValueBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163850));
       // The resource brushes are frozen once here; all grid instances read them on every cell
       // draw.
       emptyValueBrush.Freeze();
-      focusedCurrentCellBrush = (Brush)this.FindResource((object)ResourceStrings.acl((int)1641163686));
+      focusedCurrentCellBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163686));
       focusedCurrentCellBrush.Freeze();
-      focusedCurrentRowBrush = (Brush)this.FindResource((object)ResourceStrings.acl((int)1641163654));
+      focusedCurrentRowBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163654));
       focusedCurrentRowBrush.Freeze();
-      unfocusedCurrentCellBrush = (Brush)this.FindResource((object)ResourceStrings.acl((int)1641163744));
+      unfocusedCurrentCellBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163744));
       unfocusedCurrentCellBrush.Freeze();
-      unfocusedCurrentRowBrush = (Brush)this.FindResource((object)ResourceStrings.acl((int)1641163714));
+      unfocusedCurrentRowBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163714));
       unfocusedCurrentRowBrush.Freeze();
     }
     private bool IsTypeAheadColumn(ObjectGridColumn e)

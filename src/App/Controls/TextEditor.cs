@@ -57,12 +57,12 @@ namespace App.Controls {
 		/// <summary>
 		/// The icon shown when the path is not relative to the initial directory.
 		/// </summary>
-		private ImageSource absoluteIcon = ImageLoader.LoadImage(ResourceStrings.GetString(1641163000));
+		private ImageSource absoluteIcon = ImageLoader.Load(ResourceStrings.GetString(1641163000));
 
 		/// <summary>
 		/// The icon shown when the path is relative to the initial directory.
 		/// </summary>
-		private ImageSource relativeIcon = ImageLoader.LoadImage(ResourceStrings.GetString(1641162965));
+		private ImageSource relativeIcon = ImageLoader.Load(ResourceStrings.GetString(1641162965));
 
 		/// <summary>
 		/// The base directory on which FileName is relative.

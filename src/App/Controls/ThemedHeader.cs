@@ -13,7 +13,7 @@ namespace App.Controls
         {
             // The loading image is placed in a bordered, padded frame that uses the popup theme
             // brushes.
-            this.ii1i1i1IIlll = ImageLoader.ue("_UILoadingDynamic");
+            this.ii1i1i1IIlll = ImageLoader.Load("_UILoadingDynamic");
             this.ame.Background = (Brush)this.FindResource("PopupContentBackground");
             this.ame.BorderBrush = (Brush)this.FindResource("PopupContentBorderBrush");
             this.ame.BorderThickness = new Thickness(1);

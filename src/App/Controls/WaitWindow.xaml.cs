@@ -17,7 +17,7 @@ namespace App.Controls
             base.Owner = owner;
             this.InitializeComponent();
             this.cancellationSource = cancellationSource;
-            this.ProgressPanel.l1lilliIililI = message;
+            this.ProgressPanel.Text = message;
             // The cancel button is shown only when a cancellation source was given.
             Morph.CSContracts.Util.WpfUtil.SetVisibility(this.cancellationSource != null, new UIElement[] { this.CancelButton });
         }

@@ -38,13 +38,13 @@ namespace App.Controls
         {
             // Brushes are looked up once from resources; a missing key makes FindResource throw,
             // so construction fails.
-            hoverBackgroundBrush = (Brush)FindResource(ResourceLookup.acl(1641163169));
-            hoverBorderBrush = (Brush)FindResource(ResourceLookup.acl(1641163142));
-            pressedBackgroundBrush = (Brush)FindResource(ResourceLookup.acl(1641163163));
-            pressedBorderBrush = (Brush)FindResource(ResourceLookup.acl(1641163262));
+            hoverBackgroundBrush = (Brush)FindResource(ResourceStrings.GetString(1641163169));
+            hoverBorderBrush = (Brush)FindResource(ResourceStrings.GetString(1641163142));
+            pressedBackgroundBrush = (Brush)FindResource(ResourceStrings.GetString(1641163163));
+            pressedBorderBrush = (Brush)FindResource(ResourceStrings.GetString(1641163262));
 
-            normalBackgroundBrush = (Brush)FindResource(ResourceLookup.acl(1641164403));
-            selectedBorderBrush = (Brush)FindResource(ResourceLookup.acl(1641164375));
+            normalBackgroundBrush = (Brush)FindResource(ResourceStrings.GetString(1641164403));
+            selectedBorderBrush = (Brush)FindResource(ResourceStrings.GetString(1641164375));
 
             var content = new Grid();
             WpfUtil.AddGridColumns(content, new GridLength(1, GridUnitType.Star),
@@ -58,7 +58,7 @@ namespace App.Controls
 
             // Left part gets rounded corners only on its left side so the two parts look like one
             // button.
-            leftBorder = (Border)button.Template.FindName(ResourceLookup.acl(1641163217), button);
+            leftBorder = (Border)button.Template.FindName(ResourceStrings.GetString(1641163217), button);
             leftBorder.CornerRadius = new CornerRadius(2, 0, 0, 2);
 
             button.Click += new RoutedEventHandler(OnButtonClick);
@@ -74,7 +74,7 @@ namespace App.Controls
             dropDownToggle = new ToggleButton()
             {
                 Focusable = false,
-                Template = (ControlTemplate)FindResource(ResourceLookup.acl(1641163044)),
+                Template = (ControlTemplate)FindResource(ResourceStrings.GetString(1641163044)),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Stretch,
                 HorizontalContentAlignment = HorizontalAlignment.Stretch,
@@ -87,8 +87,8 @@ namespace App.Controls
 
             Path path = new Path()
             {
-                Data = Geometry.Parse(ResourceLookup.acl(1641164887)),
-                Fill = (Brush)FindResource(ResourceLookup.acl(1641163071)),
+                Data = Geometry.Parse(ResourceStrings.GetString(1641164887)),
+                Fill = (Brush)FindResource(ResourceStrings.GetString(1641163071)),
                 VerticalAlignment = VerticalAlignment.Center,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 Margin = new Thickness(3)
@@ -101,7 +101,7 @@ namespace App.Controls
             // Must come after the toggle is added and its template set, so that the border can be
             // found.
             dropDownToggle.ApplyTemplate();
-            rightBorder = (Border)dropDownToggle.Template.FindName(ResourceLookup.acl(1641163217), dropDownToggle);
+            rightBorder = (Border)dropDownToggle.Template.FindName(ResourceStrings.GetString(1641163217), dropDownToggle);
             rightBorder.CornerRadius = new CornerRadius(0, 2, 2, 0);
             // No left border edge, so the line between the halves is drawn once, by the left part.
             rightBorder.BorderThickness = new Thickness(0, 1, 1, 1);

@@ -87,7 +87,7 @@ namespace App.Controls
                 && string.IsNullOrEmpty(separator.CustomSeparator))
             {
                 applyButton.Focus();
-                MessageDialogs.ShowError(ResourceLookup.acl(1641160621), this);
+                MessageDialogs.ShowError(ResourceStrings.GetString(1641160621), this);
                 return false;
             }
 
@@ -106,7 +106,7 @@ namespace App.Controls
             if (GetSelectedSeparatorType() == TextSeparatorType.其它
                 && string.IsNullOrEmpty(separator.CustomSeparator))
             {
-                throw new Exception(ResourceLookup.acl(1641160621));
+                throw new Exception(ResourceStrings.GetString(1641160621));
             }
         }
         #endregion

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
@@ -19,9 +18,9 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// The descriptions of all members, in declaration order.
         /// </summary>
-        public static List<string> GetEnumDescriptions<T>()
+        public static string[] GetEnumDescriptions<T>()
         {
-            return typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static).Select(GetDescription).ToList();
+            return typeof(T).GetFields(BindingFlags.Public | BindingFlags.Static).Select(GetDescription).ToArray();
         }
 
         /// <summary>

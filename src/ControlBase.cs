@@ -1,0 +1,30 @@
+using System.Windows.Controls;
+using System.Windows.Media;
+
+/// <summary>
+/// A panel that shows an image in a border.
+/// </summary>
+internal class ControlBase : ContentControl
+{
+    private readonly Image image = new Image() { Stretch = Stretch.None };
+
+    public ControlBase()
+    {
+        ame = new Border() { Child = image };
+        Content = ame;
+    }
+
+    /// <summary>
+    /// The image shown.
+    /// </summary>
+    protected ImageSource ii1i1i1IIlll
+    {
+        get { return image.Source; }
+        set { image.Source = value; }
+    }
+
+    /// <summary>
+    /// The border around the image.
+    /// </summary>
+    protected Border ame { get; private set; }
+}
