@@ -43,11 +43,11 @@ internal static class ClipboardHelper
 
     public static bool HasValidCell(DataGridControl grid)
     {
-        return grid.CurrentRowIndex() > -1 && grid.CurrentColumnIndex() > -1;
+        return grid.GetCursorRow() > -1 && grid.GetCursorColumn() > -1;
     }
     public static void CopyCellText(DataGridControl grid)
     {
-        var s = grid.GetCurrentCellText();
+        var s = grid.GetHeaderText();
         if (s != null)
         {
             CopyToClipboard(s);
@@ -57,7 +57,7 @@ internal static class ClipboardHelper
 
     public static bool CanCopySelectedColumn(DataGridControl grid)
     {
-        return grid.HasColumnSelection() && grid.RowCount() > 0 && grid.CurrentColumnIndex() > -1 && grid.SelectedColumns().Contains(grid.CurrentColumnIndex());
+        return grid.IsReadOnly() && grid.GetItemCount() > 0 && grid.GetCursorColumn() > -1 && grid.GetSelectedRows().Contains(grid.GetCursorColumn());
     }
     /// <summary>
     /// async void: exceptions inside are caught here, since a caller cannot await this method.
@@ -109,7 +109,7 @@ internal static class ClipboardHelper
 
     public static bool IsColumnSelected(DataGridControl grid)
     {
-        return grid.HasColumnSelection() && grid.CurrentColumnIndex() > -1 && grid.SelectedColumns().Contains(grid.CurrentColumnIndex());
+        return grid.IsReadOnly() && grid.GetCursorColumn() > -1 && grid.GetSelectedRows().Contains(grid.GetCursorColumn());
     }
 
     public static void CopyLines(System.Collections.Generic.List<string> lines)
@@ -157,9 +157,11 @@ internal static class ClipboardHelper
                 var g = Morph.CSContracts.Util.ContractsUtil.GetCell(dataset, c, r);
                 var t = Morph.CSContracts.Util.ContractsUtil.GetCellText(g, metas[n].Format, null);
 
-                // Double quotes are doubled inside cells, although the cells themselves are not
-                // wrapped in quotes.
-                t = t.Replace("\"", "\"\"");
+                // A value holding a tab, a quote or a line break is put in quotes, its quotes doubled.
+                if (t.IndexOfAny(new[] { '\t', '"', '\r', '\n' }) >= 0)
+                {
+                    t = "\"" + t.Replace("\"", "\"\"") + "\"";
+                }
 
                 s.Append(t);
                 if (n < columns.Count - 1)

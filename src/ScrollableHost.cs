@@ -67,7 +67,7 @@ internal class ScrollableHost : UserControl
     }
     public void SetTextFormatter(Func<int, string> value)
     {
-        mMultiViewControl.SetTextProvider(value);
+        mMultiViewControl.SetCheckedProvider(value);
     }
 
     public Func<int, string> GetHeaderFormatter()
@@ -112,7 +112,7 @@ internal class ScrollableHost : UserControl
     }
     public void SetImageProvider(Func<int, ImageSource> value)
     {
-        mMultiViewControl.SetImageProvider(value);
+        mMultiViewControl.SetCheckedProvider(value);
     }
 
     public Func<int, string> GetItemLabelFormatter()

@@ -401,7 +401,7 @@ internal sealed class VirtualGridCanvas
     {
         foreach (ColumnDefinition column in columns)
         {
-            column.abk((ListSortDirection?)null);
+            column.SetSortDirection((ListSortDirection?)null);
         }
     }
 
@@ -612,13 +612,13 @@ internal sealed class VirtualGridCanvas
                 ColumnDefinition info = columns[i];
                 Geometry geo = null;
 
-                if (info.bwq() == ListSortDirection.Ascending)
+                if (info.GetSortDirection() == ListSortDirection.Ascending)
                 {
                     // The geometry is cloned because the shared instance is frozen and the
                     // translate transform is set per column.
                     geo = AscendingIcon.Value.Clone();
                 }
-                else if (info.bwq() == ListSortDirection.Descending)
+                else if (info.GetSortDirection() == ListSortDirection.Descending)
                 {
                     geo = DescendingIcon.Value.Clone();
                 }
@@ -631,7 +631,7 @@ internal sealed class VirtualGridCanvas
                     // inside the column's right edge.
                     double top = (height - rc.Height) / 2;
 
-                    double right = x + columns[i].bwn();
+                    double right = x + columns[i].GetWidth();
                     rc = geo.Bounds;
                     double left = right - (rc.Width + 4);
 
@@ -644,16 +644,16 @@ internal sealed class VirtualGridCanvas
                     textPadding = rc.Width + 8;
                 }
 
-                double rw = info.bwn() - textPadding;
+                double rw = info.GetWidth() - textPadding;
 
-                FormattedText ft = GetText(info.abk(), true, rw, GetVisibleHeaderHeight() - 1, TextAlignment.Left, columnHeaderForeBrush);
+                FormattedText ft = GetText(info.GetHeader(), true, rw, GetVisibleHeaderHeight() - 1, TextAlignment.Left, columnHeaderForeBrush);
                 if (ft != null)
                 {
                     double textTop = (GetVisibleHeaderHeight() - TextHeight) / 2;
                     dc.DrawText(ft, new Point(x + GetTextOffset(), textTop));
                 }
 
-                x += info.bwn();
+                x += info.GetWidth();
                 if (GetShowColumnLines())
                 {
                     double lineX = WpfHelpers.SnapToPixel(x);
@@ -716,7 +716,7 @@ internal sealed class VirtualGridCanvas
                 // Width reserved in the first column for the row icons, the padding before them
                 // and the gap after them. Example: 2 icons of 16, padding 2 and gap 5 give 39.
                 double stepIn = GetImageCount() * GetImageSize() + GetCellPadding() + GetImageGap();
-                double rightEdge = columns[column].bwn() - 1;
+                double rightEdge = columns[column].GetWidth() - 1;
                 double leftEdge = x2 + GetTextOffset();
 
                 ImageSource[] imageSources = null;
@@ -746,9 +746,9 @@ internal sealed class VirtualGridCanvas
 
                 Brush textBrush;
                 // A per-column brush overrides the selected and normal text colours.
-                if (columns[column].bwo() != null)
+                if (columns[column].GetForeground() != null)
                 {
-                    textBrush = columns[column].bwo();
+                    textBrush = columns[column].GetForeground();
                 }
                 else
                 {
@@ -760,14 +760,14 @@ internal sealed class VirtualGridCanvas
                 // A clip height, when set, replaces rowHeight minus 1 as the text height limit.
                 double maxHeight = clipHeight.HasValue ? clipHeight.Value : rowHeight - 1;
 
-                FormattedText ftx = GetText(text, false, rightEdge - GetTextOffset(), maxHeight, columns[column].bwp(), textBrush);
+                FormattedText ftx = GetText(text, false, rightEdge - GetTextOffset(), maxHeight, columns[column].GetAlignment(), textBrush);
 
                 if (ftx != null)
                 {
                     double top = rcRow.Top + (rcRow.Height - TextHeight) / 2;
                     dc.DrawText(ftx, new Point(leftEdge, top));
                 }
-                x2 += columns[column].bwn();
+                x2 += columns[column].GetWidth();
             }
 
             if (GetRowHasDivider() != null && GetRowHasDivider().Invoke(row))
@@ -812,7 +812,7 @@ internal sealed class VirtualGridCanvas
             return string.Empty;
         }
 
-        object obj = GetRowPropertyValue(rowID, columns[columnID].abl());
+        object obj = GetRowPropertyValue(rowID, columns[columnID].BindingPath());
 
         if (obj == null)
             obj = string.Empty;
@@ -978,7 +978,7 @@ internal sealed class VirtualGridCanvas
         {
             resizeColumnIndex = resizeColumn;
             resizeStartX = pt.X;
-            resizeStartWidth = columns[resizeColumnIndex].bwn();
+            resizeStartWidth = columns[resizeColumnIndex].GetWidth();
             CaptureMouse();
         }
         base.OnMouseDown(e);
@@ -1021,9 +1021,9 @@ internal sealed class VirtualGridCanvas
 
         NumberUtil.MakeBetween(ref newSize, 25, 1000);
 
-        if (columns[resizeColumnIndex].bwn() != newSize)
+        if (columns[resizeColumnIndex].GetWidth() != newSize)
         {
-            columns[resizeColumnIndex].abk((int)newSize);
+            columns[resizeColumnIndex].SetWidth((int)newSize);
         }
 
         RecalculateScrolling();
@@ -1062,17 +1062,17 @@ internal sealed class VirtualGridCanvas
                 // SingleOrDefault. The previously sorted column is cleared first.
                 if (sortedColumn != null && !ReferenceEquals(sortedColumn, clickedColumn))
                 {
-                    sortedColumn.abk((ListSortDirection?)null);
+                    sortedColumn.SetSortDirection((ListSortDirection?)null);
                 }
 
                 // The first click sorts ascending, and later clicks flip the direction.
-                if (!clickedColumn.bwq().HasValue)
+                if (!clickedColumn.GetSortDirection().HasValue)
                 {
-                    clickedColumn.abk((ListSortDirection?)ListSortDirection.Ascending);
+                    clickedColumn.SetSortDirection((ListSortDirection?)ListSortDirection.Ascending);
                 }
                 else
                 {
-                    clickedColumn.abk((ListSortDirection?)(clickedColumn.bwq() == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending));
+                    clickedColumn.SetSortDirection((ListSortDirection?)(clickedColumn.GetSortDirection() == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending));
                 }
 
                 SortByColumn(clickedColumn);
@@ -1578,7 +1578,7 @@ internal sealed class VirtualGridCanvas
 
     private void AutoSizeColumn(int index)
     {
-        columns[index].abk(ComputeColumnWidth(index, 0));
+        columns[index].SetWidth(ComputeColumnWidth(index, 0));
         RedrawVisual();
     }
 
@@ -1595,7 +1595,7 @@ internal sealed class VirtualGridCanvas
         {
             // The header text width counts only when the header is shown. Each row is then
             // measured, with the icon area added for column 0.
-            columnWidth = WpfUtil.FormatText(columns[columnIndex].abk(), GetFontFamily(), GetFontSize(), true, foreBrush).Width + padding;
+            columnWidth = WpfUtil.FormatText(columns[columnIndex].GetHeader(), GetFontFamily(), GetFontSize(), true, foreBrush).Width + padding;
         }
 
         double imageWidth = columnIndex == 0 ? GetImageCount() * GetImageSize() + GetCellPadding() + GetImageGap() : 0;
@@ -1644,13 +1644,13 @@ internal sealed class VirtualGridCanvas
             return;
         }
 
-        if (column != null && column.bwq().HasValue)
+        if (column != null && column.GetSortDirection().HasValue)
         {
             object item = GetSelectedItem();
-            string property = column.abl();
+            string property = column.BindingPath();
             // The list is sorted in place through an adapter, so the caller's own list is
             // reordered.
-            ArrayList.Adapter(GetItemsSource()).Sort(new FastObjectComparer(property, propertyGetter, column.bwq() == ListSortDirection.Descending));
+            ArrayList.Adapter(GetItemsSource()).Sort(new FastObjectComparer(property, propertyGetter, column.GetSortDirection() == ListSortDirection.Descending));
 
             // The selection follows the item, not the index, after sorting.
             if (item != null)
@@ -1670,7 +1670,7 @@ internal sealed class VirtualGridCanvas
 
     public ColumnDefinition GetSortedColumn()
     {
-        return columns.SingleOrDefault(x => x.bwq().HasValue);
+        return columns.SingleOrDefault(x => x.GetSortDirection().HasValue);
     }
 
     public bool CanMoveItemUp()
@@ -1996,7 +1996,7 @@ internal sealed class VirtualGridCanvas
         double colWidth = 0;
         for (int i = 0; i <= columns.Count - 1; i++)
         {
-            colWidth += columns[i].bwn();
+            colWidth += columns[i].GetWidth();
         }
 
         return colWidth;
@@ -2015,7 +2015,7 @@ internal sealed class VirtualGridCanvas
                 return totalColWidth;
             }
 
-            totalColWidth += columns[i].bwn();
+            totalColWidth += columns[i].GetWidth();
         }
 
         return totalColWidth;
@@ -2035,7 +2035,7 @@ internal sealed class VirtualGridCanvas
         double totalColWidth = 0;
         for (int i = 0; i <= columns.Count - 1; i++)
         {
-            double sum = totalColWidth + columns[i].bwn();
+            double sum = totalColWidth + columns[i].GetWidth();
             // Both ends are inclusive, so an x exactly on a boundary belongs to the earlier
             // column.
             if (NumberUtil.IsBetween(x, totalColWidth, sum, true, true))
@@ -2061,7 +2061,7 @@ internal sealed class VirtualGridCanvas
             double totalColWidth = 0;
             for (int i = 0; i <= columns.Count - 1; i++)
             {
-                totalColWidth += columns[i].bwn();
+                totalColWidth += columns[i].GetWidth();
                 // Matches within nearness units of a column's right edge. Example: columns of 100
                 // and 80 with nearness 3 match x from 97 to 103 as column 0.
                 if (NumberUtil.IsBetween(x, totalColWidth - nearness, totalColWidth + nearness, true, true))
@@ -2354,7 +2354,7 @@ internal sealed class VirtualGridCanvas
         }
         else if (lastToolTipRow == -1)
         {
-            string text = WpfHelpers.AbbreviateFirstLines(columns[lastToolTipColumn].abk());
+            string text = WpfHelpers.AbbreviateFirstLines(columns[lastToolTipColumn].GetHeader());
 
             if (!string.IsNullOrEmpty(text))
             {
@@ -2365,12 +2365,12 @@ internal sealed class VirtualGridCanvas
 
             // Subtracts 16 when a sort arrow is shown, otherwise 4, roughly matching the header's
             // drawing padding.
-            double indent = !columns[lastToolTipColumn].bwq().HasValue ? 4 : 16;
-            double availableWidth = columns[lastToolTipColumn].bwn() - indent;
+            double indent = !columns[lastToolTipColumn].GetSortDirection().HasValue ? 4 : 16;
+            double availableWidth = columns[lastToolTipColumn].GetWidth() - indent;
 
-            if (WpfUtil.FormatText(columns[lastToolTipColumn].abk(), GetFontFamily(), GetFontSize(), true, columnHeaderForeBrush).Width > availableWidth)
+            if (WpfUtil.FormatText(columns[lastToolTipColumn].GetHeader(), GetFontFamily(), GetFontSize(), true, columnHeaderForeBrush).Width > availableWidth)
             {
-                toolTip.Content = columns[lastToolTipColumn].abk();
+                toolTip.Content = columns[lastToolTipColumn].GetHeader();
                 toolTip.IsOpen = true;
                 return;
             }
@@ -2388,7 +2388,7 @@ internal sealed class VirtualGridCanvas
                     return;
                 }
 
-                double availableWidth = columns[lastToolTipColumn].bwn() - 4;
+                double availableWidth = columns[lastToolTipColumn].GetWidth() - 4;
                 if (hitColumnIndex == 0)
                 {
                     double stepIn = GetImageCount() * GetImageSize() + GetCellPadding() + GetImageGap();

@@ -25,8 +25,8 @@ namespace App.Controls {
 			if (!WpfUtil.IsDesignMode()) {
 				SetSpacing(16d);
 				SetItemWidth(16d);
-				SetImageProvider(new Func<int, string>(GetItemText));
-				SetImageProvider(new Func<int, bool>(IsItemChecked));
+				SetTextFormatter(new Func<int, string>(GetItemText));
+				SetIsEnabledPredicate(new Func<int, bool>(IsItemChecked));
 				SetSelectionChanged(new Action<int, bool>(SetItemChecked));
 				SetImageProvider(new Func<int, ImageSource>(GetItemImage));
 				SetItemLabelFormatter(new Func<int, string>(GetItemLabel));

@@ -16,7 +16,7 @@ namespace App.Controls
    /// </summary>
    internal class DataGridControl : UserControl
    {
-      private GridPanel grid;
+      private GridCanvas grid;
       private DragScrollViewer scrollViewer;
       private MouseButtonEventHandler mouseDown;
       private MouseButtonEventHandler mouseUp;
@@ -28,7 +28,7 @@ namespace App.Controls
          IsTabStop = false;
          // The grid is created before the viewer because the viewer's factory takes the grid as
          // its content.
-         grid = new GridPanel(this);
+         grid = new GridCanvas(this);
          scrollViewer = ControlFactory.CreateScrollViewer(grid, true, null, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
          scrollViewer.AddDragStartedHandler(HandleDragStarted);
          scrollViewer.AddDragCompletedHandler(HandleDragCompleted);
@@ -58,9 +58,9 @@ namespace App.Controls
          grid.ResetView(first, second);
       }
 
-      public bool EnsureCellVisible(int row, int column)
+      public bool EnsureCellVisible(int column, int row)
       {
-         return grid.EnsureCellVisible(row, column);
+         return grid.EnsureCellVisible(column, row);
       }
 
       public void SetScrollOffset(Point offset)
@@ -78,18 +78,17 @@ namespace App.Controls
          grid.ScrollToRow(row);
       }
 
-      public CellSelection GetSelection()
+      public ColumnCollection GetSelection()
       {
          return grid.GetColumns();
       }
 
       /// <summary>
-      /// tn is called on the selection before it is handed to the grid, so this control is passed
-      /// to the value first.
+      /// The columns are handed to this control before they are handed to the grid.
       /// </summary>
-      public void SetSelection(CellSelection value)
+      public void SetSelection(ColumnCollection value)
       {
-         value.tn(this);
+         value.SetDataGrid(this);
          grid.SetColumns(value);
       }
 
@@ -169,9 +168,9 @@ namespace App.Controls
          return grid.HasMultipleSelection();
       }
 
-      public void SetCursor(int row, int column)
+      public void SetCursor(int column, int row)
       {
-         grid.SetCursor(row, column);
+         grid.SetCursor(column, row);
       }
 
       public void ClearSelection()
@@ -186,7 +185,7 @@ namespace App.Controls
 
       public void SetCellFormatter(Func<int, int, Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush>> value)
       {
-         grid.SetCellHighlightProvider(value);
+         grid.SetCellTextProvider(value);
       }
 
       public Func<int, int, bool> GetCellValidator()
@@ -206,7 +205,7 @@ namespace App.Controls
 
       public void SetRowBrushProvider(Func<int, System.Windows.Media.Brush> value)
       {
-         grid.SetCellHighlightProvider(value);
+         grid.SetHeaderBrushProvider(value);
       }
 
       public Action<int, int> GetRowAction()
@@ -216,7 +215,7 @@ namespace App.Controls
 
       public void SetRowAction(Action<int, int> value)
       {
-         grid.SetCellRenderer(value);
+         grid.SetOnColumnResizing(value);
       }
 
       public Action<int, int> GetRowUpdateAction()
@@ -246,7 +245,7 @@ namespace App.Controls
 
       public void SetSortAction(Action value)
       {
-         grid.SetCellRenderer(value);
+         grid.SetOnActiveCellChanged(value);
       }
 
       public Action GetSortReset()
@@ -256,7 +255,7 @@ namespace App.Controls
 
       public void SetSortReset(Action value)
       {
-         grid.SetOnColumnResized(value);
+         grid.SetOnSelectionSetChanged(value);
       }
 
       public Action<int> GetRefreshAction()
@@ -266,7 +265,7 @@ namespace App.Controls
 
       public void SetRefreshAction(Action<int> value)
       {
-         grid.SetCellRenderer(value);
+         grid.SetOnHeaderClicked(value);
       }
 
       public Action<int> GetRefreshHandler()
@@ -276,7 +275,7 @@ namespace App.Controls
 
       public void SetRefreshHandler(Action<int> value)
       {
-         grid.SetOnColumnResized(value);
+         grid.SetOnRowDoubleClicked(value);
       }
 
       public Action GetRowCallback()
@@ -306,7 +305,7 @@ namespace App.Controls
 
       public void SetRowSource(Func<List<int>, System.Collections.IEnumerable> value)
       {
-         grid.SetCellHighlightProvider(value);
+         grid.SetDragDataProvider(value);
       }
 
       public Action<List<DataGridColumn>, int> GetColumnAction()
@@ -316,7 +315,7 @@ namespace App.Controls
 
       public void SetColumnAction(Action<List<DataGridColumn>, int> value)
       {
-         grid.SetCellRenderer(value);
+         grid.SetColumnDropHandler(value);
       }
 
       public Action GetRowChangedAction()
@@ -346,7 +345,7 @@ namespace App.Controls
 
       public void SetRowFilter(Func<int, bool> value)
       {
-         grid.SetCellHighlightProvider(value);
+         grid.SetChildIndicatorProvider(value);
       }
 
       public Action<int> GetPageSize()
@@ -356,7 +355,7 @@ namespace App.Controls
 
       public void SetPageSize(Action<int> value)
       {
-         grid.SetOnCellActivated(value);
+         grid.SetOnCursorColumnChanged(value);
       }
 
       public Action<DrawingContext, int, int, Rect> GetCellRenderer()
@@ -656,7 +655,7 @@ namespace App.Controls
          // been reset.
          foreach (DataGridColumn item in GetSelection())
          {
-            item.AdditionalContentType = ContentType.None;
+            item.AdditionalContentType = ArrowKind.None;
          }
       }
 

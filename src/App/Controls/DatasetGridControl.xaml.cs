@@ -29,7 +29,7 @@ namespace App.Controls
             ApplySecondaryTheme(this.Grid);
             // The grid pulls each cell's text, alignment and brushes through this callback, so the
             // callback must cope with any column and row it is given.
-            this.Grid.bgg(new Func<int, int, Tuple<string, TextAlignment, Brush, Brush>>(this.GetCellContent));
+            this.Grid.SetCellFormatter(new Func<int, int, Tuple<string, TextAlignment, Brush, Brush>>(this.GetCellContent));
         }
 
         public Func<string, int> GetColumnWidthProvider() => 
@@ -42,7 +42,7 @@ namespace App.Controls
 
         public void ClearGrid()
         {
-            this.Grid.cio();
+            this.Grid.ResetPanel();
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace App.Controls
         public void ResetDataset()
         {
             this.SetDataset((Morph.FSContracts.IDataset) null);
-            this.Grid.bgg(true, true);
+            this.Grid.ResetView(true, true);
         }
 
         /// <summary>
@@ -79,37 +79,37 @@ namespace App.Controls
         }
 
         public ColumnCollection GetColumns() => 
-            this.Grid.cip();
+            this.Grid.GetSelection();
 
         public string GetSearchText() => 
-            this.Grid.cjp();
+            this.Grid.GetSelectedText();
 
         public void SetSearchText(string text)
         {
-            this.Grid.bgh(text);
+            this.Grid.SetSelectedText(text);
         }
 
         public void SetFocusedIndex(int index)
         {
-            this.Grid.bgn(index);
+            this.Grid.SetCursorColumn(index);
         }
 
         public void SelectCell(int column, int row)
         {
-            this.Grid.bgh(column, row);
+            this.Grid.EnsureCellVisible(column, row);
         }
 
         public int GetFirstVisibleRow() => 
-            this.Grid.bgi();
+            this.Grid.GetVisibleRowCount();
 
         public int GetLastVisibleRow() => 
-            this.Grid.bgj();
+            this.Grid.GetVisibleColumnCount();
 
         public string GetStatusText() => 
-            this.Grid.ckb();
+            this.Grid.GetHeaderText();
 
         public SortedSet<int> GetSelectedIndices() => 
-            this.Grid.cis();
+            this.Grid.GetSelectedRows();
 
         /// <summary>
         /// The names follow the ascending order of the selected column indices, because the sorted
@@ -119,17 +119,17 @@ namespace App.Controls
         {
             // When this check fails, an empty list is returned even if the index set holds
             // entries.
-            if (!this.Grid.cit())
+            if (!this.Grid.IsReadOnly())
             {
                 return new List<string>();
             }
             List<string> list = new List<string>();
-            using (SortedSet<int>.Enumerator enumerator = this.Grid.cis().GetEnumerator())
+            using (SortedSet<int>.Enumerator enumerator = this.Grid.GetSelectedRows().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     int current = enumerator.Current;
-                    list.Add(this.Grid.cip()[current].Name);
+                    list.Add(this.Grid.GetSelection()[current].Name);
                 }
             }
             return list;
@@ -137,26 +137,26 @@ namespace App.Controls
 
         public void ScrollToCell(int column, int row)
         {
-            this.Grid.cjf(column, row);
+            this.Grid.SetCursor(column, row);
         }
 
         public bool IsHeaderVisible
         {
             get => 
-                this.Grid.cju();
+                this.Grid.GetShowColumnHeaders();
             set
             {
-                this.Grid.bgg(value);
+                this.Grid.SetShowColumnHeaders(value);
             }
         }
 
         public bool IsSortingEnabled
         {
             get => 
-                this.Grid.cka();
+                this.Grid.IsSorted();
             set
             {
-                this.Grid.bgh(value);
+                this.Grid.SetSorted(value);
             }
         }
 
@@ -188,36 +188,36 @@ namespace App.Controls
         }
 
         public ContextMenu GetContextMenu() => 
-            this.Grid.I1iIil1Il1II;
+            this.Grid.ContextMenu;
 
         public ContextMenu GetHeaderContextMenu() => 
-            this.Grid.cjo();
+            this.Grid.GetContextMenu();
 
         public void SetContextMenu(ContextMenu menu)
         {
-            this.Grid.bgh(menu);
+            this.Grid.SetContextMenu(menu);
         }
 
         /// <summary>
         /// An out-of-range column index is ignored without an error.
         /// </summary>
-        public void SetColumnContentType(int columnIndex, ContentType type)
+        public void SetColumnContentType(int columnIndex, ArrowKind type)
         {
-            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.cip().Count - 1, true, true))
+            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.GetSelection().Count - 1, true, true))
             {
-                this.Grid.cip()[columnIndex].AdditionalContentType = type;
+                this.Grid.GetSelection()[columnIndex].AdditionalContentType = type;
             }
         }
 
         /// <summary>
         /// A null colour is stored as given, along with the highlight type.
         /// </summary>
-        public void SetColumnHighlight(int columnIndex, HighlightType type, Color? color)
+        public void SetColumnHighlight(int columnIndex, ColumnHighlightType type, Color? color)
         {
-            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.cip().Count - 1, true, true))
+            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.GetSelection().Count - 1, true, true))
             {
-                this.Grid.cip()[columnIndex].AdditionalHighlightType = type;
-                this.Grid.cip()[columnIndex].AdditionalHighlightColor = color;
+                this.Grid.GetSelection()[columnIndex].AdditionalHighlightType = type;
+                this.Grid.GetSelection()[columnIndex].AdditionalHighlightColor = color;
             }
         }
 
@@ -230,51 +230,51 @@ namespace App.Controls
         }
 
         public Action<int, int> GetCellClickHandler() => 
-            this.Grid.cix();
+            this.Grid.GetRowAction();
 
         public void SetCellClickHandler(Action<int, int> func)
         {
-            this.Grid.bgg(func);
+            this.Grid.SetRowAction(func);
         }
 
         public Action GetRefreshHandler() => 
-            this.Grid.ciy();
+            this.Grid.GetRowCallback();
 
         public void SetRefreshHandler(Action func)
         {
-            this.Grid.bgg(func);
+            this.Grid.SetRowCallback(func);
         }
 
         public Action GetDoubleClickHandler() => 
-            this.Grid.cjy();
+            this.Grid.GetCellCallback();
 
         public void SetDoubleClickHandler(Action func)
         {
-            this.Grid.bgj(func);
+            this.Grid.SetCellCallback(func);
         }
 
         public Action<int> GetRowActivatedHandler() => 
-            this.Grid.cjm();
+            this.Grid.GetRefreshHandler();
 
         public void SetRowActivatedHandler(Action<int> func)
         {
-            this.Grid.bgh(func);
+            this.Grid.SetRefreshHandler(func);
         }
 
         public Action GetSortHandler() => 
-            this.Grid.bgk();
+            this.Grid.GetSortAction();
 
         public void SetSortHandler(Action func)
         {
-            this.Grid.bgk(func);
+            this.Grid.SetSortAction(func);
         }
 
         public Action GetCopyHandler() => 
-            this.Grid.bgl();
+            this.Grid.GetRowChangedAction();
 
         public void SetCopyHandler(Action func)
         {
-            this.Grid.bgl(func);
+            this.Grid.SetRowChangedAction(func);
         }
 
         public Morph.FSContracts.IDataset GetDataset() => 
@@ -301,13 +301,13 @@ namespace App.Controls
                     // For example, with a provider the width comes from the field name alone, so
                     // two fields with the same name get the same width.
                     int width = (this.GetColumnWidthProvider() != null) ? this.GetColumnWidthProvider()(field.Name) : field.MetaColumn.Width;
-                    this.Grid.cip().Add(new Morph.Controls.DataGrid.DataGridColumn(field.Name, width));
+                    this.Grid.GetSelection().Add(new Morph.Controls.DataGrid.DataGridColumn(field.Name, width));
                 }
-                this.Grid.bgj(this.GetDataset().Length);
+                this.Grid.SetItemCount(this.GetDataset().Length);
             }
             else
             {
-                this.Grid.bgj(0);
+                this.Grid.SetItemCount(0);
             }
         }
 
@@ -325,20 +325,20 @@ namespace App.Controls
 
         public static void ApplyPrimaryTheme(DataGridControl grid)
         {
-            grid.bgn((Color) grid.FindResource("h33c3fd17b8241d3267400c9c955a9c5b"));
-            grid.bgo((Color) grid.FindResource("h1f71bf0a2c8a049a73102828aca110fa"));
-            grid.bgp((Color) grid.FindResource("h965206ca03ad1ff7fcd14b277804aa84"));
-            grid.bgq((Color) grid.FindResource("h3478b08b6d655ee809b4abb8a8e8b672"));
-            grid.cio();
+            grid.SetSelectionColor((Color) grid.FindResource("h33c3fd17b8241d3267400c9c955a9c5b"));
+            grid.SetHoverColor((Color) grid.FindResource("h1f71bf0a2c8a049a73102828aca110fa"));
+            grid.SetFocusColor((Color) grid.FindResource("h965206ca03ad1ff7fcd14b277804aa84"));
+            grid.SetLineColor((Color) grid.FindResource("h3478b08b6d655ee809b4abb8a8e8b672"));
+            grid.ResetPanel();
         }
 
         public static void ApplySecondaryTheme(DataGridControl grid)
         {
-            grid.bgn((Color) grid.FindResource("h0e8f27c7fff58b54fdea2451f3762253"));
-            grid.bgo((Color) grid.FindResource("h1fc2f7a1d29c45dc9cd46e6dad4017a8"));
-            grid.bgp((Color) grid.FindResource("h908c53a5f76c3cf79e3114a9a73c8364"));
-            grid.bgq((Color) grid.FindResource("hfdbc5690a5badc21bc749c6fb7301755"));
-            grid.cio();
+            grid.SetSelectionColor((Color) grid.FindResource("h0e8f27c7fff58b54fdea2451f3762253"));
+            grid.SetHoverColor((Color) grid.FindResource("h1fc2f7a1d29c45dc9cd46e6dad4017a8"));
+            grid.SetFocusColor((Color) grid.FindResource("h908c53a5f76c3cf79e3114a9a73c8364"));
+            grid.SetLineColor((Color) grid.FindResource("hfdbc5690a5badc21bc749c6fb7301755"));
+            grid.ResetPanel();
         }
 
         private void OnCopyMenuItemClick(object sender, RoutedEventArgs e)

@@ -103,7 +103,7 @@ namespace App.Controls
         {
             // A third auto-width column holds the button to the right of the text. Each call adds
             // another column but always places the button in column 2.
-            layout.ColumnDefinitions.Add( new ColumnDefinition { Width = GridLength.Auto } );
+            layout.ColumnDefinitions.Add( new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto } );
 
             var button = ControlFactory.CreateButton( text, width, 24, new Thickness( 5 ), HorizontalAlignment.Right, VerticalAlignment.Center, clickHandler );
             WpfUtil.AddToGrid( button, layout, 2, 0, 1, 1 );
@@ -113,7 +113,7 @@ namespace App.Controls
 
         public ImageButton AddImageButton( ImageSource image, string tooltipText, double width, double height, Thickness? padding, RoutedEventHandler clickHandler )
         {
-            layout.ColumnDefinitions.Add( new ColumnDefinition { Width = GridLength.Auto } );
+            layout.ColumnDefinitions.Add( new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto } );
 
             // The width and height arguments are not passed on: the button is always 24 by 24 with
             // a 16 by 16 image.

@@ -41,12 +41,12 @@ namespace App.Controls
       LoadBrushes();
 
       //内部的なイベント登録
-      bgg((System.Func<int, int, System.Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush>>)this.GetCellContent);
+      SetCellFormatter((System.Func<int, int, System.Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush>>)this.GetCellContent);
       // Registers the callbacks that the base grid uses to draw cells, handle header clicks and
       // read or toggle row checks.
-      bgg((System.Action<int>)this.OnColumnHeaderClicked);
-      bgg((System.Func<int, bool>)this.IsRowChecked);
-      bgi((System.Action<int>)this.ToggleRowCheck);
+      SetRefreshAction((System.Action<int>)this.OnColumnHeaderClicked);
+      SetRowFilter((System.Func<int, bool>)this.IsRowChecked);
+      SetPageSize((System.Action<int>)this.ToggleRowCheck);
 
       // Text input is handled at the TextCompositionManager level so typed characters drive the
       // type-ahead search.
@@ -58,22 +58,22 @@ namespace App.Controls
     protected override void OnPreviewKeyDown(System.Windows.Input.KeyEventArgs e)
     {
       // スペースキーが押下された場合
-      if (bgi().IsBetween((0), (bgh() - 1)) && e.Key == System.Windows.Input.Key.Space)
+      if (GetCursorRow().IsBetween((0), (GetItemCount() - 1)) && e.Key == System.Windows.Input.Key.Space)
       {
         // The space key acts only when the current row is in range; outside that range the key
         // passes to the base unhandled.
-        object data = items[bgi()];
+        object data = items[GetCursorRow()];
         // チェック機能が有効な場合
         if (IsCheckMode())
         {
           // カレントのチェックを切り替える
-          if (GetSelectedItems().Contains(items[bgi()]))
+          if (GetSelectedItems().Contains(items[GetCursorRow()]))
           {
-            GetSelectedItems().Remove(items[bgi()]);
+            GetSelectedItems().Remove(items[GetCursorRow()]);
           }
           else
           {
-            GetSelectedItems().Add(items[bgi()]);
+            GetSelectedItems().Add(items[GetCursorRow()]);
           }
         }
         // The callback runs in both modes, so with a selection filter set the space key only
@@ -81,7 +81,7 @@ namespace App.Controls
         GetSelectionCallback()?.Invoke(data);
 
         // 強制的に再描画
-        cio();
+        ResetPanel();
         // ハンドル完了
         e.Handled = true;
       }
@@ -95,7 +95,7 @@ namespace App.Controls
     protected override void OnIsKeyboardFocusWithinChanged(System.Windows.DependencyPropertyChangedEventArgs e)
     {
       // 強制的に再描画
-      this.cio();
+      this.ResetPanel();
 
       base.OnIsKeyboardFocusWithinChanged(e);
     }
@@ -117,7 +117,7 @@ namespace App.Controls
     public ObjectGridColumn AddColumn(string e, string header, int width, System.Windows.TextAlignment alignment, string sortPropertyName)
     {
       ObjectGridColumn column = new ObjectGridColumn(e, header, width, alignment, sortPropertyName);
-      cip().Add(column);
+      GetSelection().Add(column);
       return column;
     }
     /// <summary>
@@ -136,7 +136,7 @@ namespace App.Controls
       // checked items.
       bool changed = (this.items != e);
       items = e;
-      bgj(items != null ? items.Count : 0);
+      SetItemCount(items != null ? items.Count : 0);
 
       if (changed)
       {
@@ -144,7 +144,7 @@ namespace App.Controls
       }
 
       // Resets the current cell to none after every assignment.
-      cjf((-1), (-1));
+      SetCursor((-1), (-1));
     }
     /// <summary>
     /// カレントを取得します。
@@ -153,13 +153,13 @@ namespace App.Controls
     {
       // Returns null for a null or empty list and for a current row outside 0 to row count minus
       // 1.
-      if (CollectionUtil.IsListNullOrEmpty((GetItems())) || bgi().IsBetween((0), (bgh() - 1)) == false)
+      if (CollectionUtil.IsListNullOrEmpty((GetItems())) || GetCursorRow().IsBetween((0), (GetItemCount() - 1)) == false)
       {
         return (null);
       }
       else
       {
-        return (GetItems()[bgi()]);
+        return (GetItems()[GetCursorRow()]);
       }
     }
     /// <summary>
@@ -171,12 +171,12 @@ namespace App.Controls
       {
         // Throws when no list is set; for an item not in the list IndexOf returns -1, which clears
         // the current row.
-        cjf(bgj(), GetItems().IndexOf(e));
+        SetCursor(GetCursorColumn(), GetItems().IndexOf(e));
       }
       else
       {
         //set cur to invalid item.
-        cjf(bgj(), -1);
+        SetCursor(GetCursorColumn(), -1);
       }
     }
     /// <summary>
@@ -217,9 +217,9 @@ namespace App.Controls
     {
       // Out-of-range cells are drawn empty and left-aligned, so a stale row count cannot index
       // past the list.
-      if (row.IsBetween((0), (bgh() - 1)) && e.IsBetween((0), (cip().Count - 1)))
+      if (row.IsBetween((0), (GetItemCount() - 1)) && e.IsBetween((0), (GetSelection().Count - 1)))
       {
-        ObjectGridColumn column = (cip()[e] as ObjectGridColumn);
+        ObjectGridColumn column = (GetSelection()[e] as ObjectGridColumn);
         string text = string.Empty;
         object value = GetCellValue(row, column.PropertyName);
         if (value != null)
@@ -229,11 +229,11 @@ namespace App.Controls
         System.Windows.Media.Brush background = null;
         // Priority runs current cell, then current row, then empty value; the current row never
         // gets the empty-value brush.
-        if (e == bgj() && row == bgi())
+        if (e == GetCursorColumn() && row == GetCursorRow())
         {
           background = this.IsKeyboardFocusWithin ? focusedCurrentCellBrush : unfocusedCurrentCellBrush;
         }
-        else if (row == bgi())
+        else if (row == GetCursorRow())
         {
           background = this.IsKeyboardFocusWithin ? focusedCurrentRowBrush : unfocusedCurrentRowBrush;
         }
@@ -256,9 +256,9 @@ namespace App.Controls
     {
       if (IsSortingEnabled())
       {
-        if (e.IsBetween((0), (cip().Count - 1)))
+        if (e.IsBetween((0), (GetSelection().Count - 1)))
         {
-          ObjectGridColumn column = (cip()[e] as ObjectGridColumn);
+          ObjectGridColumn column = (GetSelection()[e] as ObjectGridColumn);
 
           ObjectGridColumn current = GetSortingColumn();
           // Only one column may carry a sort direction; GetSortingColumn uses SingleOrDefault and
@@ -281,14 +281,14 @@ namespace App.Controls
           }
 
           // カラムヘッダーを書き換える
-          ckc();
+          ClearContentTypes();
           if (column.SortDirection == System.ComponentModel.ListSortDirection.Ascending)
           {
-            column.AdditionalContentType = ArrowKind.UpArrow;
+            column.AdditionalContentType = ArrowKind.Up;
           }
           else if (column.SortDirection == System.ComponentModel.ListSortDirection.Descending)
           {
-            column.AdditionalContentType = ArrowKind.DownArrow;
+            column.AdditionalContentType = ArrowKind.Down;
           }
           // Sorting reorders the list in place, so the caller's list passed to SetItems is
           // changed.
@@ -298,7 +298,7 @@ namespace App.Controls
     }
     private bool IsRowChecked(int e)
     {
-      if (e.IsBetween((0), (bgh() - 1)))
+      if (e.IsBetween((0), (GetItemCount() - 1)))
       {
         // チェック機能が有効な場合
         if (IsCheckMode())
@@ -321,7 +321,7 @@ namespace App.Controls
     /// </summary>
     private void ToggleRowCheck(int e)
     {
-      if (e.IsBetween((0), (bgh() - 1)))
+      if (e.IsBetween((0), (GetItemCount() - 1)))
       {
         object data = items[e];
         // チェック機能が有効な場合
@@ -339,7 +339,7 @@ namespace App.Controls
         }
         GetSelectionCallback()?.Invoke(data);
         // 強制的に再描画
-        cio();
+        ResetPanel();
       }
     }
     #endregion
@@ -398,13 +398,13 @@ namespace App.Controls
           if (key != null)
           {
             // カレント位置を調整します。
-            bgk(GetItems().IndexOf(key));
-            cjf(bgj(), bgi());
+            SetCursorRow(GetItems().IndexOf(key));
+            SetCursor(GetCursorColumn(), GetCursorRow());
           }
           else
           {
             // 再描画
-            cio();
+            ResetPanel();
           }
         }
       }
@@ -419,7 +419,7 @@ namespace App.Controls
     {
       // Returns null when no column is sorted; every column must be an ObjectGridColumn or the
       // cast throws.
-      return (System.Linq.Enumerable.Cast<ObjectGridColumn>(cip()).SingleOrDefault(e => e.SortDirection != null));
+      return (System.Linq.Enumerable.Cast<ObjectGridColumn>(GetSelection()).SingleOrDefault(e => e.SortDirection != null));
     }
     #endregion
 
@@ -452,20 +452,20 @@ namespace App.Controls
         return;
       }
       //検索開始位置の補正（カレントの次から検索）
-      int startPos = this.bgi() == -1 ? 0 : this.bgi() + 1;
+      int startPos = this.GetCursorRow() == -1 ? 0 : this.GetCursorRow() + 1;
       //検索対象の列番号を取得
       int colNo = 0;
       // When no column matches the type-ahead property, the cursor moves to column 0.
-      ObjectGridColumn col = System.Linq.Enumerable.Cast<ObjectGridColumn>(this.cip()).SingleOrDefault(this.IsTypeAheadColumn);
+      ObjectGridColumn col = System.Linq.Enumerable.Cast<ObjectGridColumn>(this.GetSelection()).SingleOrDefault(this.IsTypeAheadColumn);
       if (col != null)
       {
-        colNo = this.cip().IndexOf(col);
+        colNo = this.GetSelection().IndexOf(col);
       }
       //検索開始位置から最終行まで検索
-      if (!this.FindAndSelect(e, startPos, bgh() - 1, colNo) && this.bgi() > -1)
+      if (!this.FindAndSelect(e, startPos, GetItemCount() - 1, colNo) && this.GetCursorRow() > -1)
       {
         //見つからなかったので、先頭から検索開始位置のひとつ前まで検索
-        this.FindAndSelect(e, 0, this.bgi() - 1, colNo);
+        this.FindAndSelect(e, 0, this.GetCursorRow() - 1, colNo);
       }
     }
     private bool FindAndSelect(
@@ -478,7 +478,7 @@ namespace App.Controls
         object value = GetCellValue(row, GetTypeAheadProperty());
         if (value != null && value.ToString().StringStartsWithCaseInsensitive(e))
         {
-          cjf(column, row);
+          SetCursor(column, row);
           return true;
         }
       }
@@ -545,16 +545,16 @@ namespace App.Controls
         }
 
         // カレント位置が範囲外だったらとりあえず0に設定
-        if (this.bgi() == -1 && this.GetSelectedItems().Any())
+        if (this.GetCursorRow() == -1 && this.GetSelectedItems().Any())
         {
           // Moves the cursor to the first row when none is current, so the checked rows have a
           // visible position.
-          this.cjf(this.bgj(), 0);
+          this.SetCursor(this.GetCursorColumn(), 0);
         }
         else
         {
           // 強制的に再描画
-          this.cio();
+          this.ResetPanel();
         }
       }
     }
@@ -566,7 +566,7 @@ namespace App.Controls
       if (this.IsCheckMode())
       {
         this.GetSelectedItems().Clear();
-        this.cio();
+        this.ResetPanel();
       }
     }
     /// <summary>

@@ -6,12 +6,12 @@ namespace Morph.CSContracts.Util
 {
     internal static class CollectionUtil
     {
-        public static bool IsListNullOrEmpty(IList list)
+        public static bool IsListNullOrEmpty(this IList list)
         {
             return list == null || list.Count == 0;
         }
 
-        public static bool IsEnumerableNullOrEmpty(IEnumerable items)
+        public static bool IsEnumerableNullOrEmpty(this IEnumerable items)
         {
             return items == null || !items.GetEnumerator().MoveNext();
         }

@@ -31,7 +31,7 @@ namespace Morph.CSContracts.Util
             return text != null && text.IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        public static bool StringStartsWithCaseInsensitive(string text, string start)
+        public static bool StringStartsWithCaseInsensitive(this string text, string start)
         {
             return text != null && text.StartsWith(start, StringComparison.OrdinalIgnoreCase);
         }

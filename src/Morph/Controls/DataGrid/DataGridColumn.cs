@@ -80,7 +80,7 @@ namespace Morph.Controls.DataGrid
         {
             get
             {
-                return _additionalContentColor ?? DataGrid.GetDefaultTextColor();
+                return _additionalContentColor ?? DataGrid.GetFocusColor();
             }
 
             set
@@ -112,7 +112,7 @@ namespace Morph.Controls.DataGrid
         {
             get
             {
-                return _additionalHighlightColor ?? DataGrid.GetDefaultTextColor();
+                return _additionalHighlightColor ?? DataGrid.GetFocusColor();
             }
 
             set
