@@ -5,7 +5,7 @@ namespace CSViewer
     /// </summary>
     internal static class UIText
     {
-        public const string OpenFileForAudit = "Open file";
+        public const string OpenFileForAudit = "OpenFileForAudit";
         public const string SearchFiles = "Search files";
         public const string PreviewByExtension = "Preview by extension";
         public const string PreviewByFolderType = "Preview by folder type";

@@ -105,12 +105,12 @@ namespace App.Controls
 
         private void RestoreLocationAndSize()
         {
-            WindowLayout.tl(this, UserSettings.GetConfiguration().LoadFileDialogLocationAndSize, false);
+            WindowLayout.Sync(this, AppStartup.GetConfiguration().LoadFileDialogLocationAndSize, false);
         }
 
         private void SaveLocationAndSize()
         {
-            WindowLayout.tl(this, UserSettings.GetConfiguration().LoadFileDialogLocationAndSize);
+            WindowLayout.Sync(this, AppStartup.GetConfiguration().LoadFileDialogLocationAndSize);
         }
 
         public static bool ShowFileDialog(FileItem file, Window owner, bool autoLoad, string title)

@@ -89,7 +89,7 @@ namespace App.Controls {
 				UpdateMissingFilesVisibility();
 				WpfUtil.SetVisibility(false, new UIElement[] { ErrorBanner });
 			} catch (Exception ex) {
-				ErrorBanner.l1lilliIililI = ex.Message;
+				ErrorBanner.Text = ex.Message;
 				WpfUtil.SetVisibility(true, new UIElement[] { ErrorBanner });
 			}
 		}

@@ -88,7 +88,7 @@ namespace App.Controls {
                 fileList.SetItems(null);
                 fileList.ClearSelection(false, true);
                 countText.Text = string.Empty;
-                errorBanner.ErrorBoxText = ex.Message;
+                errorBanner.Text = ex.Message;
                 wp.SetVisibility(true, errorBanner);
             }
         }

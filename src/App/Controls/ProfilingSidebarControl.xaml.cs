@@ -385,7 +385,7 @@ namespace App.Controls
 
             if (IsEmpty())
             {
-                errorMessageView.Message = GetReportFailureMessage();
+                errorMessageView.Text = GetReportFailureMessage();
             }
             else
             {

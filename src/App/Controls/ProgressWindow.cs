@@ -114,12 +114,12 @@ namespace App.Controls
         private void LoadPlacement()
         {
             // Runs in the constructor, before the window is first shown.
-            WindowPlacement.tl(this, AppStartup.GetConfiguration().LoadProgressWindowLocationAndSize, false);
+            WindowLayout.Sync(this, AppStartup.GetConfiguration().LoadProgressWindowLocationAndSize, false);
         }
 
         private void SavePlacement()
         {
-            WindowPlacement.tl(this, AppStartup.GetConfiguration().LoadProgressWindowLocationAndSize);
+            WindowLayout.Sync(this, AppStartup.GetConfiguration().LoadProgressWindowLocationAndSize);
         }
     }
 }

@@ -242,7 +242,7 @@ namespace App.Controls {
 			// FileName keeps its previous value.
 			try {
 				if(Path.IsPathRooted(FileName)) {
-					FileName = PathResolver.MakeRelative(FileName, GetInitialDirectory());
+					FileName = PathResolver.GetRelativePath(FileName, GetInitialDirectory());
 				} else {
 					// Path.GetDirectoryName drops the last segment of the base, so the path
 					// resolves against its parent. For example, base "C:\proj\doc.xml" and
