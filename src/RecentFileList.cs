@@ -65,8 +65,8 @@ internal sealed class RecentFileList
          * Skip saving the file settings instead. */
         try
         {
-            // Entries are matched on the source file name ignoring case, so reopening the same
-            // file updates its entry instead of adding a duplicate.
+            // Entries are matched by their source, so reopening the same file updates its entry
+            // instead of adding a duplicate.
             SavedProfile entry = FindEntry(profile);
 
             if (entry == null)
@@ -82,7 +82,7 @@ internal sealed class RecentFileList
             // Saving first updates the entry's last access time that the following sort relies on,
             // so the touched entry moves to the top before trimming.
             entry.SaveToDirectory(GetFolderPath());
-            SetEntries(GetEntries().OrderByDescending(x => x.GetLastAccessTime()).ToList());
+            SetEntries(GetEntries().OrderByDescending(x => x.LastSaved()).ToList());
             // Trimming after sorting drops the oldest entries, never the one just saved.
             TrimEntries();
             RefreshMenu();
@@ -104,7 +104,7 @@ internal sealed class RecentFileList
     /// <summary>
     /// Gets the specified MRU file item.
     /// </summary>
-    private SavedProfile FindEntry(ImportProfile profile) => GetEntries().FirstOrDefault(x => x.SourceFileName().EqualsIgnoreCase(profile.FileName));
+    private SavedProfile FindEntry(ImportProfile profile) => GetEntries().FirstOrDefault(x => x.MatchesProfile(profile));
 
     /// <summary>
     /// Gets the most recently used (MRU) files from the directory containing the MRU files.
@@ -135,7 +135,7 @@ internal sealed class RecentFileList
         {
         }
 
-        return mruFiles.OrderByDescending(x => x.GetLastAccessTime()).ToList();
+        return mruFiles.OrderByDescending(x => x.LastSaved()).ToList();
     }
 
     /// <summary>

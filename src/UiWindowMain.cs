@@ -22,7 +22,7 @@ internal static class ProjectExporter
 
   public static bool CanExport(ImportProfile profile)
   {
-    return profile != null && !profile.Settings.GetInputFile().IsEmpty();
+    return profile != null && !profile.Settings().Source().IsEmpty();
   }
 
   public static void ExportProject(ImportProfile profile)
@@ -48,14 +48,14 @@ internal static class ProjectExporter
 
       // Test-Projekt erzeugen
       Project project = new Project();
-      Table table = new Table(profile.SourceFileName);
+      Table table = new Table(profile.SourceFileName());
       project.DefaultModule.Groups[0].ModelObjects.Add(table);
 
       // ImportCsv Aktion
-      ImportDelimitedTextAction action = profile.Settings.CreateImportAction();
+      ImportDelimitedTextAction action = profile.Settings().ToImportAction();
 
       // Zeilen durchgehen um berechnete Dest-Spalten zu erzeugen
-      foreach (ViewSettings column in profile.Columns)
+      foreach (ViewSettings column in profile.Columns())
       {
         // Each column of the view becomes a destination column whose width is its longest value
         // seen.
@@ -72,7 +72,7 @@ internal static class ProjectExporter
 
       // Filter Aktionen zufügen
       IEnumerable<SelectionFilterAction> selectionFilterActions =
-        profile.Filters.ToActions();
+        profile.Filters().ToActions();
 
       foreach (SelectionFilterAction selectionFilterAction in selectionFilterActions)
       {
@@ -87,6 +87,7 @@ internal static class ProjectExporter
         // Each export overwrites the same file in the logs folder.
         string filePath = Path.Combine(
           AppStartup.GetLogsFolder(), "TestProject.mtc");
+        Directory.CreateDirectory(AppStartup.GetLogsFolder());
 
         project.SaveFile(filePath);
 
@@ -125,18 +126,18 @@ internal static class ColumnWidthSync
 
     for (int i = 0; i <= columnWidths.GetValues().Count - 1; i++)
     {
-      if (i > listBox.Columns.Count - 1)
+      if (i > listBox.Columns().Count - 1)
       {
         break;
       }
 
       if (columnWidths.GetValues()[i] <= 0)
       {
-        listBox.Columns[i].SetWidth(100);
+        listBox.Columns()[i].SetWidth(100);
         continue;
       }
 
-      listBox.Columns[i].SetWidth(columnWidths.GetValues()[i]);
+      listBox.Columns()[i].SetWidth(columnWidths.GetValues()[i]);
     }
   }
 
@@ -146,17 +147,17 @@ internal static class ColumnWidthSync
   /// </summary>
   public static void CaptureColumnWidths(ItemListBox listBox, DelimitedIntList columnWidths)
   {
-    if (listBox.Columns.Count == 0)
+    if (listBox.Columns().Count == 0)
     {
       return;
     }
 
     columnWidths.GetValues().Clear();
 
-    for (int i = 0; i <= listBox.Columns.Count - 1; i++)
+    for (int i = 0; i <= listBox.Columns().Count - 1; i++)
     {
       // Widths are cut to whole numbers, e.g. 120.7 is stored as 120.
-      columnWidths.GetValues().Add((int) listBox.Columns[i].GetWidth());
+      columnWidths.GetValues().Add((int) listBox.Columns()[i].GetWidth());
     }
   }
 

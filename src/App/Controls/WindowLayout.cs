@@ -16,6 +16,11 @@ namespace App.Controls
         {
             if (save)
             {
+                if (!window.IsLoaded)
+                {
+                    // A window that was never shown has no place or size to keep.
+                    return;
+                }
                 Rect bounds = window.WindowState == WindowState.Normal ? new Rect(window.Left, window.Top, window.ActualWidth, window.ActualHeight) : window.RestoreBounds;
                 location.Left = bounds.Left;
                 location.Top = bounds.Top;

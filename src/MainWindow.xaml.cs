@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using App.Controls;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Util;
+using Morph.FSContracts;
+
+/// <summary>
+/// What to do when the selections of several columns changed at once.
+/// </summary>
+internal enum MultipleSortChoice
+{
+    Cancel,
+    ApplyCurrent,
+    ApplyAll
+}
+
+/// <summary>
+/// The main window: a page for each loaded source, showing its data in a grid.
+/// </summary>
+internal sealed partial class MainWindow : Window, IUpdateChecker
+{
+    private const string SettingsFilter = "Viewer settings (*.xml)|*.xml|All files (*.*)|*.*";
+
+    public MainWindow()
+    {
+        InitializeComponent();
+        Icon = AppStartup.GetAppIcon();
+        WindowLayout.Sync(this, AppStartup.GetConfiguration().MainWindowLocationAndSize, false);
+        WindowState = AppStartup.GetConfiguration().MainWindowState == WindowState.Maximized ? WindowState.Maximized : WindowState.Normal;
+        AppStartup.GetSessionStore().BindMenuItems(RecentFilesMenu.Items);
+        AppStartup.GetSessionStore().AddMenuItemClickedHandler((sender, e) => LoadPage(e.Value.Item2.Profile()));
+    }
+
+    /// <summary>
+    /// Opens a page for the file, or for the files of the folder; a source that is open already
+    /// has its page selected.
+    /// </summary>
+    public void LoadCsPageIfNotDuplicated(string path, bool isFolder)
+    {
+        ImportProfile profile = new ImportProfile();
+        InputFileSettings source = profile.Settings().Source();
+        if (isFolder)
+        {
+            source.SetMode(SelectionMode2.MultipleSelect);
+            source.SetFolderPath(path);
+            source.GetFileNames().AddRange(Directory.GetFiles(path).Select(Path.GetFileName));
+        }
+        else
+        {
+            source.FileName = path;
+        }
+        LoadPage(profile);
+    }
+
+    /// <summary>
+    /// Asks whether to apply the changed selections of all columns (yes), of the current one
+    /// only (no), or of none.
+    /// </summary>
+    public static MultipleSortChoice GetMultipleSortConfirmation(Window owner)
+    {
+        bool? all = MessageBoxUtil.YesNoCancelMessageBox("The selections of several columns have changed. Apply all of them?\n(No applies the current column only.)", null, owner);
+        return all == null ? MultipleSortChoice.Cancel : all.Value ? MultipleSortChoice.ApplyAll : MultipleSortChoice.ApplyCurrent;
+    }
+
+    public void CheckForUpdates()
+    {
+    }
+
+    public void ApplyUpdate()
+    {
+    }
+
+    protected override void OnClosing(CancelEventArgs e)
+    {
+        AppStartup.GetConfiguration().MainWindowState = WindowState;
+        WindowLayout.Sync(this, AppStartup.GetConfiguration().MainWindowLocationAndSize);
+        base.OnClosing(e);
+    }
+
+    private ImportProfile GetCurrentProfile()
+    {
+        return (Pages.SelectedItem as TabItem)?.Tag as ImportProfile;
+    }
+
+    private async void LoadPage(ImportProfile profile)
+    {
+        TabItem page = Pages.Items.OfType<TabItem>().FirstOrDefault(item => ((ImportProfile)item.Tag).IsSameProfile(profile));
+        if (page != null)
+        {
+            page.IsSelected = true;
+            return;
+        }
+
+        Dataset dataset = await ReadDataset(profile);
+        if (dataset == null)
+        {
+            return;
+        }
+        profile.LoadedDataset(dataset);
+        profile.Dataset(dataset);
+        AppStartup.GetSessionStore().AddOrUpdate(profile);
+
+        DatasetGridControl grid = new DatasetGridControl();
+        grid.LoadDataset(dataset);
+        page = new TabItem() { Header = profile.SourceFileName(), ToolTip = profile.Settings().Source().GetDisplayName(), Content = grid, Tag = profile };
+        Pages.Items.Add(page);
+        page.IsSelected = true;
+    }
+
+    /// <summary>
+    /// Reads the source off the UI thread, with a window that lists the files as they load when
+    /// reading takes long; gives null when it is cancelled or nothing can be read.
+    /// </summary>
+    private async Task<Dataset> ReadDataset(ImportProfile profile)
+    {
+        ImportDelimitedTextAction action;
+        List<FileLoadItem> items;
+        try
+        {
+            action = profile.Settings().ToImportAction();
+            items = action.InputFileDefinition.GetFilePaths().Select(path => new FileLoadItem(path)).ToList();
+        }
+        catch (Exception ex)
+        {
+            AppStartup.ReportError(ex, null);
+            return null;
+        }
+
+        CancellationTokenSource cancellation = profile.CreateCancellation();
+        ProgressWindow progress = new ProgressWindow(items, cancellation, this);
+        progress.StartTimer(500);
+        try
+        {
+            Dataset dataset = await Task.Run(() => action.ReadDataset(items, cancellation.Token));
+            if (items.Any(item => item.IsFailed))
+            {
+                // The window stays, so that the files that failed can be seen.
+                progress.ResetCancelButton();
+                progress.RetryShowTimer();
+            }
+            else
+            {
+                progress.ForceClose();
+            }
+            return items.All(item => item.IsFailed) ? null : dataset;
+        }
+        catch (OperationCanceledException)
+        {
+            progress.ForceClose();
+            return null;
+        }
+    }
+
+    private void OnFileMenuOpened(object sender, RoutedEventArgs e)
+    {
+        WpfUtil.EnableControls(GetCurrentProfile() != null, SaveSettingsMenuItem);
+        WpfUtil.EnableControls(ProjectExporter.CanExport(GetCurrentProfile()), ExportProjectMenuItem);
+    }
+
+    private void OnOpenFileClick(object sender, RoutedEventArgs e)
+    {
+        string path = FileDialogs.ShowOpenDialog("Delimited text (*.csv;*.tsv;*.txt)|*.csv;*.tsv;*.txt|All files (*.*)|*.*", "Open file", ".csv", string.Empty, true, this);
+        if (!string.IsNullOrEmpty(path))
+        {
+            LoadCsPageIfNotDuplicated(path, false);
+        }
+    }
+
+    private void OnOpenFolderClick(object sender, RoutedEventArgs e)
+    {
+        Microsoft.Win32.OpenFolderDialog dialog = new Microsoft.Win32.OpenFolderDialog() { Title = "Open folder" };
+        if (dialog.ShowDialog(this) == true)
+        {
+            LoadCsPageIfNotDuplicated(dialog.FolderName, true);
+        }
+    }
+
+    private void OnSaveSettingsClick(object sender, RoutedEventArgs e)
+    {
+        string path = FileDialogs.ShowSaveDialog(SettingsFilter, "Save settings", ".xml", string.Empty, true, this);
+        if (!string.IsNullOrEmpty(path))
+        {
+            GetCurrentProfile().SaveFile(path);
+        }
+    }
+
+    private void OnOpenSettingsClick(object sender, RoutedEventArgs e)
+    {
+        string path = FileDialogs.ShowOpenDialog(SettingsFilter, "Open settings", ".xml", string.Empty, true, this);
+        if (!string.IsNullOrEmpty(path))
+        {
+            ImportProfile profile = new ImportProfile();
+            profile.LoadFile(path);
+            LoadPage(profile);
+        }
+    }
+
+    private void OnExportProjectClick(object sender, RoutedEventArgs e)
+    {
+        ProjectExporter.ExportProject(GetCurrentProfile());
+    }
+
+    private void OnExitClick(object sender, RoutedEventArgs e)
+    {
+        Close();
+    }
+
+    private void OnHelpClick(object sender, RoutedEventArgs e)
+    {
+        AppStartup.OpenHelp();
+    }
+
+    private void OnReleaseNotesClick(object sender, RoutedEventArgs e)
+    {
+        AppStartup.OpenReleaseNotes();
+    }
+
+    private void OnWebsiteClick(object sender, RoutedEventArgs e)
+    {
+        AppStartup.OpenWebsite();
+    }
+
+    private void OnSupportClick(object sender, RoutedEventArgs e)
+    {
+        AppStartup.OpenSupportPage();
+    }
+
+    private void OnTutorialsClick(object sender, RoutedEventArgs e)
+    {
+        AppStartup.OpenTutorials();
+    }
+}
