@@ -16,6 +16,9 @@ internal sealed class FastPropertyGetter
         this.type = type;
     }
 
+    /// <summary>
+    /// The value of the property, or null where the type has no property of this name.
+    /// </summary>
     public object Get(object target, string propertyName)
     {
         PropertyInfo property;
@@ -24,7 +27,7 @@ internal sealed class FastPropertyGetter
             property = type.GetProperty(propertyName);
             properties.Add(propertyName, property);
         }
-        return property.GetValue(target);
+        return property == null ? null : property.GetValue(target);
     }
 }
 

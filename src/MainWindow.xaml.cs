@@ -30,9 +30,12 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
 {
     private const string SettingsFilter = "Viewer settings (*.xml)|*.xml|All files (*.*)|*.*";
 
+    private readonly UpdateChecker updateChecker;
+
     public MainWindow()
     {
         InitializeComponent();
+        updateChecker = new UpdateChecker(this);
         Icon = AppStartup.GetAppIcon();
         WindowLayout.Sync(this, AppStartup.GetConfiguration().MainWindowLocationAndSize, false);
         WindowState = AppStartup.GetConfiguration().MainWindowState == WindowState.Maximized ? WindowState.Maximized : WindowState.Normal;
@@ -41,24 +44,25 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
     }
 
     /// <summary>
-    /// Opens a page for the file, or for the files of the folder; a source that is open already
-    /// has its page selected.
+    /// Opens a page for the file; for a folder, the files to read are chosen in it and the
+    /// settings they are read with set first. A source that is open already has its page selected.
     /// </summary>
     public void LoadCsPageIfNotDuplicated(string path, bool isFolder)
     {
         ImportProfile profile = new ImportProfile();
         InputFileSettings source = profile.Settings().Source();
-        if (isFolder)
-        {
-            source.SetMode(SelectionMode2.MultipleSelect);
-            source.SetFolderPath(path);
-            source.GetFileNames().AddRange(Directory.GetFiles(path).Select(Path.GetFileName));
-        }
-        else
+        if (!isFolder)
         {
             source.FileName = path;
+            LoadPage(profile);
+            return;
         }
-        LoadPage(profile);
+        source.SetMode(SelectionMode2.MultipleSelect);
+        source.SetFolderPath(path);
+        if (SelectionDialog.ShowSelectionDialog(source, "csv;tsv;txt", this) && FileDialog.ShowFileDialog(new FileItem(profile), this, true, path))
+        {
+            LoadPage(profile);
+        }
     }
 
     /// <summary>
@@ -71,12 +75,24 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         return all == null ? MultipleSortChoice.Cancel : all.Value ? MultipleSortChoice.ApplyAll : MultipleSortChoice.ApplyCurrent;
     }
 
+    /// <summary>
+    /// Runs the update check, at most once a day.
+    /// </summary>
     public void CheckForUpdates()
+    {
+        updateChecker.CheckForUpdates();
+    }
+
+    /// <summary>
+    /// Nothing to do: an update is fetched from the release notes that the update dialog opens.
+    /// </summary>
+    public void ApplyUpdate()
     {
     }
 
-    public void ApplyUpdate()
+    private void OnLoaded(object sender, RoutedEventArgs e)
     {
+        CheckForUpdates();
     }
 
     protected override void OnClosing(CancelEventArgs e)
@@ -162,16 +178,22 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
 
     private void OnFileMenuOpened(object sender, RoutedEventArgs e)
     {
-        WpfUtil.EnableControls(GetCurrentProfile() != null, SaveSettingsMenuItem);
+        WpfUtil.EnableControls(GetCurrentProfile() != null, ExportCsvMenuItem, SaveSettingsMenuItem);
         WpfUtil.EnableControls(ProjectExporter.CanExport(GetCurrentProfile()), ExportProjectMenuItem);
     }
 
     private void OnOpenFileClick(object sender, RoutedEventArgs e)
     {
         string path = FileDialogs.ShowOpenDialog("Delimited text (*.csv;*.tsv;*.txt)|*.csv;*.tsv;*.txt|All files (*.*)|*.*", "Open file", ".csv", string.Empty, true, this);
-        if (!string.IsNullOrEmpty(path))
+        if (string.IsNullOrEmpty(path))
         {
-            LoadCsPageIfNotDuplicated(path, false);
+            return;
+        }
+        ImportProfile profile = new ImportProfile();
+        profile.Settings().Source().FileName = path;
+        if (FileDialog.ShowFileDialog(new FileItem(profile), this, true, Path.GetFileName(path)))
+        {
+            LoadPage(profile);
         }
     }
 
@@ -181,6 +203,29 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         if (dialog.ShowDialog(this) == true)
         {
             LoadCsPageIfNotDuplicated(dialog.FolderName, true);
+        }
+    }
+
+    /// <summary>
+    /// Writes the rows of the page to a delimited text file, with the settings of the page's last
+    /// export (at first those it was read with).
+    /// </summary>
+    private void OnExportCsvClick(object sender, RoutedEventArgs e)
+    {
+        ImportProfile profile = GetCurrentProfile();
+        ExportSettings settings = profile.Export() ?? ExportSettings.FromSettingsSource(profile.Settings());
+        if (!TextFileDialog.ShowDialog(settings, this))
+        {
+            return;
+        }
+        profile.Export(settings);
+        try
+        {
+            settings.WriteFile(profile.Dataset());
+        }
+        catch (Exception ex)
+        {
+            AppStartup.ReportError(ex, null);
         }
     }
 
@@ -237,5 +282,10 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
     private void OnTutorialsClick(object sender, RoutedEventArgs e)
     {
         AppStartup.OpenTutorials();
+    }
+
+    private void OnCheckForUpdatesClick(object sender, RoutedEventArgs e)
+    {
+        updateChecker.ShowUpdates();
     }
 }

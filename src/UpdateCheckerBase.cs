@@ -197,7 +197,7 @@ abstract partial class UpdateCheckerBase
 			var webVersionsBuilder = new ProfileCollection(webUpdateXml);
 			webVersions = webVersionsBuilder.FindForArchitecture();
 
-			if (this.VersionDetails.GetMode() == UpdateMode.AutoAll)
+			if (this.VersionDetails.GetMode() == UpdateMode.AutoBugFixes)
 			{
 				needToUpdate = webVersions.IsNewerThanApp();
 			}
@@ -302,10 +302,10 @@ abstract partial class UpdateCheckerBase
 		//++++
 		// Make a new window and show it.
 		//
-		this.versionCheckWindow = new UpdateDialog(this.MainApplicationWindow, this.MainApplicationWindow);
+		this.versionCheckWindow = new UpdateDialog(this.VersionDetails, AppStartup.OpenReleaseNotes);
 		this.versionCheckWindow.Owner = this.MainApplicationWindow;
 		this.versionCheckWindow.Closed += this.OnApplicationVersionWindowClosed;
-		this.versionCheckWindow.ShowWindow(nextUpdate);
+		this.versionCheckWindow.ShowResult(nextUpdate);
 	}//ShowMainUpdateWindow
 
 	#endregion Public Methods

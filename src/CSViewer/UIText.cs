@@ -11,7 +11,10 @@ namespace CSViewer
         public const string PreviewByFolderType = "Preview by folder type";
         public const string File = "file(s)";
         public const string InFilesWithFileType = " with the file type";
-        public const string All = "All";
+        /// <summary>
+        /// The extension entry that stands for any extension.
+        /// </summary>
+        public const string All = "*";
         public const string FileDoesNotExist = "The file does not exist.";
         public const string AuditErrorMessage = "The file could not be opened.";
         public const string SkipVersion = "Skip this version";

@@ -28,8 +28,8 @@ namespace App.Controls
         {
             InitializeComponent();
             Loaded += OnLoaded;
-            this.FileEditor.SetActionName(ImportSettings.ActionName());
-            this.FileEditor.SetRootNodeName(ImportSettings.RootNodeName());
+            this.FileEditor.SetDialogTitle(ImportSettings.ActionName());
+            this.FileEditor.SetDefaultExtension(ImportSettings.RootNodeName());
         }
 
         /* Gets the settings edited by this dialog. */
@@ -69,7 +69,7 @@ namespace App.Controls
             this.InitializeText(this.GetDocument().FileName);
             // The panel is set up with the Custom separator type before the stored separator is
             // applied to it.
-            this.SeparatorPanel.Initialize(new[] { TextSeparatorType.Custom });
+            this.SeparatorPanel.SetSeparatorTypes(new[] { TextSeparatorType.Custom });
             this.InitializeText(this.GetDocument().GetTextSeparator());
             this.InitializeText(this.GetDocument().GetDecimalSeparator());
             this.InitializeText(this.GetDocument().GetWrapTextMode());
@@ -107,11 +107,11 @@ namespace App.Controls
         /* Gets whether the entered values are valid. */
         public Boolean Validate()
         {
-            if (!this.FileEditor.IsValidPath(true, null))
+            if (!this.FileEditor.ValidateForDialog(true, null))
             {
                 return false;
             }
-            if (!this.SeparatorPanel.IsValid())
+            if (!this.SeparatorPanel.ValidateCustomSeparator())
             {
                 return false;
             }
@@ -160,7 +160,7 @@ namespace App.Controls
         /* Opens the chosen file. */
         private void OnOpenFileClick(Object sender, RoutedEventArgs e)
         {
-            FileLauncher.Launch(GetPath(), this.FileEditor.GetActionName());
+            ProcessLauncher.Start(GetPath(), null);
         }
 
         /* Occurs when a value changes. */
@@ -202,13 +202,13 @@ namespace App.Controls
         /* Gets the currently selected text separator. */
         private TextSeparator GetTextSeparator()
         {
-            return this.SeparatorPanel.GetTextSeparator();
+            return this.SeparatorPanel.GetSeparator();
         }
 
         /* Initializes the passed in text separator. */
         private void InitializeText(TextSeparator textSeparator)
         {
-            this.SeparatorPanel.Initialize(textSeparator);
+            this.SeparatorPanel.SetSeparator(textSeparator);
         }
 
         /* Gets the currently selected decimal separator. */
@@ -238,13 +238,13 @@ namespace App.Controls
         /* Gets the currently selected text encoding. */
         private TextEncoding GetTextEncoding()
         {
-            return this.EncodingPicker.GetTextEncoding();
+            return this.EncodingPicker.GetEncoding();
         }
 
         /* Initializes the passed in text encoding. */
         private void InitializeText(TextEncoding textEncoding)
         {
-            this.EncodingPicker.Initialize(textEncoding);
+            this.EncodingPicker.SetEncoding(textEncoding);
         }
 
         /* Gets whether or not to write the byte order mark. */

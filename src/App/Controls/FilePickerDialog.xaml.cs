@@ -33,14 +33,14 @@ namespace App.Controls {
 		}
 
 		private void SetupColumns() {
-			FileListView.cip().Clear();
+			FileListView.GetSelection().Clear();
 			FileListView.AddColumn(ResourceStrings.GetString(1641168231), ResourceStrings.GetString(1641168427), 250, TextAlignment.Left, ResourceStrings.GetString(1641167524));
 			FileListView.AddColumn(ResourceStrings.GetString(1641167945), ResourceStrings.GetString(1641167954), 50, TextAlignment.Left, string.Empty);
 			if (!ShowMissingOnly.IsChecked.Value) {
 				FileListView.AddColumn(ResourceStrings.GetString(1641167778), ResourceStrings.GetString(1641167799), 100, TextAlignment.Right, ResourceStrings.GetString(1641167778));
 				FileListView.AddColumn(ResourceStrings.GetString(1641167749), ResourceStrings.GetString(1641167761), 150, TextAlignment.Left, ResourceStrings.GetString(1641167843));
 			}
-			FileListView.I1iIil1Il1II = ShowMissingOnly.IsChecked.Value ? null : GetContextMenu();
+			FileListView.ContextMenu = ShowMissingOnly.IsChecked.Value ? null : GetContextMenu();
 		}
 
 		/// <summary>
@@ -101,7 +101,7 @@ namespace App.Controls {
 		public void ApplyFilter() {
 			string filterText = SearchBox.Text;
 			bool showMissingOnly = ShowMissingOnly.IsChecked.Value;
-			FileListView.bgg(true, true);
+			FileListView.ResetView(true, true);
 			SetupColumns();
 			filteredFiles.Clear();
 			// Missing-only mode lists selected names without a file; otherwise every file in the
@@ -139,7 +139,7 @@ namespace App.Controls {
 						settings.GetFileNames().Add(file.FileNameWithExtension);
 					}
 				}
-				FileListView.cio();
+				FileListView.ResetPanel();
 				UpdateStatusText();
 			} catch (Exception ex) {
 				AppStartup.ReportError(ex, null);
@@ -153,7 +153,7 @@ namespace App.Controls {
 						settings.GetFileNames().Remove(file.FileNameWithExtension);
 					}
 				}
-				FileListView.cio();
+				FileListView.ResetPanel();
 				UpdateStatusText();
 			} catch (Exception ex) {
 				AppStartup.ReportError(ex, null);
@@ -214,7 +214,7 @@ namespace App.Controls {
 		/// </summary>
 		public bool ValidateFileSelection() {
 			if (!GetFileSelection().GetFileNames().Any()) {
-				FileListView.cjw();
+				FileListView.FocusPanel();
 				MessageDialogs.ShowError(ResourceStrings.GetString(1641167585));
 				return false;
 			}
@@ -225,7 +225,7 @@ namespace App.Controls {
 			MenuItem openItem = (MenuItem)LogicalTreeHelper.FindLogicalNode(GetContextMenu(), ResourceStrings.GetString(1641167667));
 			// The menu item is enabled only when the grid reports an index within the count of
 			// files on disk.
-			openItem.IsEnabled = NumberUtil.IsBetween(FileListView.bgi(), 0, filesByName.Count - 1, true, true);
+			openItem.IsEnabled = NumberUtil.IsBetween(FileListView.GetCursorRow(), 0, filesByName.Count - 1, true, true);
 		}
 
 		private void OpenFileMenuItem_Click(object sender, RoutedEventArgs e) {
@@ -243,7 +243,7 @@ namespace App.Controls {
 				if (!File.Exists(file.FilePath)) {
 					throw new Exception(ResourceStrings.GetString(1641168206) + file.FilePath + ResourceStrings.GetString(1641168046));
 				}
-				System.Diagnostics.Process.Start(file.FilePath);
+				ProcessLauncher.Start(file.FilePath, null);
 			} catch (Exception ex) {
 				MessageDialogs.ShowError(ResourceStrings.GetString(1641168049) + ex.Message);
 			}

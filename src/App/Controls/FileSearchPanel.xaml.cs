@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using CSViewer;
+using FileDefinition = CSViewer.FileDefinition;
 using Morph.CSContracts.Util;
 using wp = Morph.CSContracts.Util.WpfUtil;
 
@@ -33,12 +34,12 @@ namespace App.Controls {
         void InitializeFileList() {
             fileList.SetItemType(typeof(FileDefinition.FileListItem));
             fileList.SetTypeAheadProperty(nameof(FileDefinition.FileListItem.FileName));
-            fileList.GetColumns().Clear();
+            fileList.GetSelection().Clear();
             fileList.AddColumn(nameof(FileDefinition.FileListItem.FileName), nameof(FileDefinition.FileListItem.FileName), 250, TextAlignment.Left, nameof(FileDefinition.FileListItem.FilePath));
             fileList.AddColumn(nameof(FileDefinition.FileListItem.Size), nameof(FileDefinition.FileListItem.Size), 50, TextAlignment.Left, string.Empty);
             fileList.AddColumn(nameof(FileDefinition.FileListItem.Modified), nameof(FileDefinition.FileListItem.Modified), 100, TextAlignment.Right, nameof(FileDefinition.FileListItem.Modified));
             fileList.AddColumn(nameof(FileDefinition.FileListItem.FilePath), nameof(FileDefinition.FileListItem.FilePath), 150, TextAlignment.Left, nameof(FileDefinition.FileListItem.FilePath));
-            fileList.FileContextMenu = GetFileContextMenu();
+            fileList.ContextMenu = GetFileContextMenu();
         }
         public InputFileSettings GetSearchSettings() {
             return searchSettings;
@@ -86,7 +87,7 @@ namespace App.Controls {
                 wp.SetVisibility(false, errorBanner);
             } catch (Exception ex) {
                 fileList.SetItems(null);
-                fileList.ClearSelection(false, true);
+                fileList.ResetView(false, true);
                 countText.Text = string.Empty;
                 errorBanner.Text = ex.Message;
                 wp.SetVisibility(true, errorBanner);
@@ -143,7 +144,7 @@ namespace App.Controls {
             RunSearch();
         }
         void FilesOfTypeContextMenu_Opened(object sender, RoutedEventArgs e) {
-            ((MenuItem) LogicalTreeHelper.FindLogicalNode(GetFileContextMenu(), UIText.OpenFileForAudit)).IsEnabled = NumberUtil.IsBetween<int>(fileList.GetItemIndex(), 0, files.Count - 1, true, true);
+            ((MenuItem) LogicalTreeHelper.FindLogicalNode(GetFileContextMenu(), UIText.OpenFileForAudit)).IsEnabled = NumberUtil.IsBetween<int>(fileList.GetCursorRow(), 0, files.Count - 1, true, true);
         }
         void OpenFileForAudit_Click(object sender, RoutedEventArgs e) {
             OpenFileForAudit();
@@ -157,13 +158,13 @@ namespace App.Controls {
                 if (!File.Exists(file.FilePath)) {
                     throw new Exception(UIText.FileDoesNotExist + file.FilePath + ".");
                 }
-                System.Diagnostics.Process.Start(file.FilePath);
+                ProcessLauncher.Start(file.FilePath, null);
             } catch (Exception ex) {
                 MessageDialogs.ShowError(UIText.AuditErrorMessage + ex.Message);
             }
         }
         ContextMenu GetFileContextMenu() {
-            return (ContextMenu) FindResource(CSViewer.FileDefinition.FileListContextMenu);
+            return (ContextMenu) FindResource("FileListContextMenu");
         }
     }
 } //Namespace

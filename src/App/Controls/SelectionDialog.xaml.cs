@@ -34,7 +34,7 @@ namespace App.Controls
             this.InitializeComponent();
             // Select the first mode before any settings arrive; InitializeForm later replaces it
             // with the mode stored in the settings.
-            ModeToggle.bhe(0);
+            ModeToggle.ApplySelectedIndex(0);
 
             // Settings are applied on Loaded rather than here, because SetSettings is only called
             // after the constructor has run.
@@ -119,8 +119,8 @@ namespace App.Controls
                 this.SetFilterText(string.IsNullOrEmpty(this.GetSettings().GetFolderPath()) ? Environment.GetFolderPath(Environment.SpecialFolder.Personal) : this.GetSettings().GetFolderPath());
 
                 this.MultipleSelectPanel.SetFileSelection(this.GetSettings());
-                this.MultipleSearchPanel.axt(this.GetSettings());
-                this.MultipleSearchPanel.axu(this.GetSearchText());
+                this.MultipleSearchPanel.SetSearchSettings(this.GetSettings());
+                this.MultipleSearchPanel.SetExtensionFilter(this.GetSearchText());
                 // The mode is restored after both panels have their settings, so the mode-change
                 // handler that may fire here sees panels that are already filled.
                 this.SetSelectionMode(this.GetSettings().GetMode());
@@ -157,8 +157,8 @@ namespace App.Controls
             }
             else
             {
-                this.MultipleSearchPanel.axt(this.GetSearchBoxText());
-                this.MultipleSearchPanel.axx();
+                this.MultipleSearchPanel.SetSearchRoot(this.GetSearchBoxText());
+                this.MultipleSearchPanel.RunSearch();
             }
         }
 
@@ -207,7 +207,7 @@ namespace App.Controls
             }
 
             this.GetSettings().SetMode(SelectionMode2.MultipleSearch);
-            return this.MultipleSearchPanel.cdi();
+            return this.MultipleSearchPanel.ApplySettings();
         }
 
 
@@ -238,7 +238,7 @@ namespace App.Controls
         {
             // Any index other than 0, including -1 when nothing is selected, counts as search
             // mode.
-            if (this.ModeToggle.clk() != 0)
+            if (this.ModeToggle.FindSelectedIndex() != 0)
             {
                 return SelectionMode2.MultipleSearch;
             }
@@ -251,7 +251,7 @@ namespace App.Controls
         /// </summary>
         public void SetSelectionMode(SelectionMode2 e)
         {
-            this.ModeToggle.bhe(e == SelectionMode2.MultipleSelect ? 0 : 1);
+            this.ModeToggle.ApplySelectedIndex(e == SelectionMode2.MultipleSelect ? 0 : 1);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -62,9 +61,9 @@ namespace App.Controls
 
             separatorCombo.Initialize(separator.SeparatorType, GetSeparatorTypes());
 
-            // Finds where to draw the divider line: at the 其它 entry if offered, otherwise at 次数;
+            // Finds where to draw the divider line: at the Custom entry if offered, otherwise at 次数;
             // with neither in the list no divider is added.
-            int cbbi = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.其它));
+            int cbbi = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.Custom));
             if (cbbi == -1) cbbi = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.次数));
             if (cbbi != -1) separatorCombo.InsertSeparator(cbbi);
 
@@ -72,7 +71,7 @@ namespace App.Controls
 
             // The button that edits the custom separator is shown only while the custom type is
             // chosen.
-            WpfUtil.SetVisibility(separator.SeparatorType == TextSeparatorType.其它, applyButton);
+            WpfUtil.SetVisibility(separator.SeparatorType == TextSeparatorType.Custom, applyButton);
         }
 
 
@@ -83,7 +82,7 @@ namespace App.Controls
         /// </summary>
         public bool ValidateCustomSeparator()
         {
-            if (GetSelectedSeparatorType() == TextSeparatorType.其它
+            if (GetSelectedSeparatorType() == TextSeparatorType.Custom
                 && string.IsNullOrEmpty(separator.CustomSeparator))
             {
                 applyButton.Focus();
@@ -103,7 +102,7 @@ namespace App.Controls
         {
             // Same check as ValidateCustomSeparator, but throws instead of showing a dialog, for
             // callers with no UI to report through.
-            if (GetSelectedSeparatorType() == TextSeparatorType.其它
+            if (GetSelectedSeparatorType() == TextSeparatorType.Custom
                 && string.IsNullOrEmpty(separator.CustomSeparator))
             {
                 throw new Exception(ResourceStrings.GetString(1641160621));
@@ -134,7 +133,7 @@ namespace App.Controls
             // The combo selection is written back to the separator before Changed fires, so
             // handlers read the new type.
             separator.SeparatorType = GetSelectedSeparatorType();
-            WpfUtil.SetVisibility(separator.SeparatorType == TextSeparatorType.其它, applyButton);
+            WpfUtil.SetVisibility(separator.SeparatorType == TextSeparatorType.Custom, applyButton);
             OnChanged(EventArgs.Empty);
         }
 
