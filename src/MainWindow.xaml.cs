@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using App.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -125,11 +127,66 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         profile.Dataset(dataset);
         AppStartup.GetSessionStore().AddOrUpdate(profile);
 
-        DatasetGridControl grid = new DatasetGridControl();
-        grid.LoadDataset(dataset);
-        page = new TabItem() { Header = profile.SourceFileName(), ToolTip = profile.Settings().Source().GetDisplayName(), Content = grid, Tag = profile };
+        page = new TabItem() { Header = profile.SourceFileName(), ToolTip = profile.Settings().Source().GetDisplayName(), Content = CreatePageContent(profile, dataset), Tag = profile };
         Pages.Items.Add(page);
         page.IsSelected = true;
+    }
+
+    /// <summary>
+    /// The column cards above the grid of the rows they let through. A click on a column header
+    /// adds its card, a double click on a cell selects (with Control unselects) its value; the
+    /// cards are kept in the page's settings, and those it had are shown again.
+    /// </summary>
+    private Grid CreatePageContent(ImportProfile profile, Dataset dataset)
+    {
+        DatasetGridControl grid = new DatasetGridControl();
+        grid.LoadDataset(dataset);
+        ProfilingSidebarControl sidebar = new ProfilingSidebarControl();
+        sidebar.SetSource(dataset, profile.ProfileView());
+        EventHandler saveFilters = (sender, e) =>
+        {
+            profile.Filters(sidebar.FilterCollection());
+            AppStartup.GetSessionStore().AddOrUpdate(profile);
+        };
+        sidebar.FilteredDatasetUpdated += (sender, e) =>
+        {
+            profile.Dataset(e.Value);
+            grid.LoadDataset(e.Value);
+            saveFilters(sender, e);
+        };
+        sidebar.AddProfileColumnsChanged(saveFilters);
+        sidebar.AddProfileColumnSortChanged(saveFilters);
+        sidebar.AddProfileColumnWidthChanged(saveFilters);
+        grid.Grid.SetRefreshAction(column => sidebar.AddOrSelectColumnAndShowCounts(dataset.Fields[column].Name));
+        grid.SetDoubleClickHandler(() =>
+        {
+            int row = grid.Grid.GetCursorRow();
+            int column = grid.Grid.GetCursorColumn();
+            if (row > -1 && column > -1)
+            {
+                sidebar.ToggleCellViewCellSelectionAndShowCounts(dataset.Fields[column].Name, row, column, Keyboard.Modifiers == ModifierKeys.Control);
+            }
+        });
+        if (profile.Filters().Count > 0)
+        {
+            sidebar.ApplyFilterCollection(profile.Filters());
+        }
+
+        double height;
+        Grid content = new Grid();
+        content.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(double.TryParse(AppStartup.GetConfiguration().FilterPanelHeight, NumberStyles.Float, CultureInfo.InvariantCulture, out height) ? height : 280) });
+        content.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
+        content.RowDefinitions.Add(new RowDefinition());
+        GridSplitter splitter = new GridSplitter() { Height = 4, HorizontalAlignment = HorizontalAlignment.Stretch };
+        WpfUtil.AddToGrid(sidebar, content, 0, 0);
+        WpfUtil.AddToGrid(splitter, content, 0, 1);
+        WpfUtil.AddToGrid(grid, content, 0, 2);
+        return content;
+    }
+
+    private T GetCurrentPart<T>()
+    {
+        return (Pages.SelectedItem as TabItem)?.Content is Grid content ? content.Children.OfType<T>().FirstOrDefault() : default(T);
     }
 
     /// <summary>
@@ -180,6 +237,38 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
     {
         WpfUtil.EnableControls(GetCurrentProfile() != null, ExportCsvMenuItem, SaveSettingsMenuItem);
         WpfUtil.EnableControls(ProjectExporter.CanExport(GetCurrentProfile()), ExportProjectMenuItem);
+    }
+
+    private void OnViewMenuOpened(object sender, RoutedEventArgs e)
+    {
+        WpfUtil.EnableControls(GetCurrentProfile() != null, CopyColumnsMenuItem, StatisticsMenuItem);
+    }
+
+    private void OnCopyColumnsClick(object sender, RoutedEventArgs e)
+    {
+        ClipboardHelper.CopyColumnsAsync(GetCurrentProfile().Dataset(), GetCurrentPart<DatasetGridControl>().GetSelectedIndices().ToList());
+    }
+
+    /// <summary>
+    /// Shows the figures of the page's columns; the columns checked there get cards, and a
+    /// statistic double-clicked selects its values in the column's card.
+    /// </summary>
+    private void OnStatisticsClick(object sender, RoutedEventArgs e)
+    {
+        ProfilingSidebarControl sidebar = GetCurrentPart<ProfilingSidebarControl>();
+        List<string> columns = sidebar.ColumnNames();
+        TableMetadataFilter filter;
+        if (MetadataSelectionWindow.ShowSelectionDialog(GetCurrentProfile().LoadedDataset(), ref columns, out filter, AppStartup.GetConfiguration().TableMetadataDialogLocationAndSize, this))
+        {
+            foreach (string name in columns ?? new List<string>())
+            {
+                sidebar.AddOrSelectColumnAndShowCounts(name);
+            }
+            if (filter != null)
+            {
+                sidebar.AddOrSelectColumnAndShowCounts(filter);
+            }
+        }
     }
 
     private void OnOpenFileClick(object sender, RoutedEventArgs e)

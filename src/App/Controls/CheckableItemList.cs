@@ -262,6 +262,21 @@ namespace App.Controls {
 		}
 
 		/// <summary>
+		/// Whether every item shown is checked.
+		/// </summary>
+		public bool IsAllChecked() {
+			return visibleItems != null && visibleItems.All(item => item.GetIsSelected());
+		}
+
+		public void SetAllChecked(bool value) {
+			if (value) {
+				CheckAll();
+			} else {
+				UncheckAll();
+			}
+		}
+
+		/// <summary>
 		/// Index refers to allItems, unlike the callbacks above that use filtered positions;
 		/// out-of-range indexes are ignored.
 		/// </summary>

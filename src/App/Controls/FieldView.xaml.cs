@@ -15,7 +15,6 @@ namespace App.Controls
   using Morph.FSContracts.Profiling.Views;
   using System.Windows.Media;
   using Morph.FSContracts.Profiling.Domain;
-  using Morph.CSContracts.General;
   using System.Globalization;
   using Microsoft.FSharp.Core;
   using SelectionMode = Morph.FSContracts.Profiling.Views.SelectionMode;
@@ -46,6 +45,13 @@ namespace App.Controls
     public ProfileFieldControl()
     {
       this.InitializeComponent();
+      this.profileGrid.GetSelection().Add(new Morph.Controls.DataGrid.DataGridColumn("Value", 120));
+      this.profileGrid.GetSelection().Add(new Morph.Controls.DataGrid.DataGridColumn("Count", 80));
+      this.profileGrid.SetCellFormatter(this.GetFieldViewItem);
+      this.profileGrid.SetCellRenderer(this.DrawItemBackground);
+      this.profileGrid.SetRefreshAction(this.SortListBox);
+      this.profileGrid.SetRowCallback(this.SelectField);
+      this.profileGrid.SetRowUpdateAction(this.ValuesListBoxScrollBarValueChanged);
     }
 
     public string ColumnName { get; private set; }
@@ -94,6 +100,7 @@ namespace App.Controls
       }
 
       this.ColumnName = column;
+      this.toolbar.SetContent(column);
       this.column = field.Value.MetaColumn;
 
       this.datasetView = datasetView;
@@ -106,13 +113,13 @@ namespace App.Controls
 
       // An existing view whose filter names this column is reused so its selection and applied
       // state persist; SingleOrDefault throws if more than one such view exists.
-      this.fieldView = this.datasetView.GetProfileFieldViews().SingleOrDefault(o => o.Filter != null && o.Filter.ColumnName == column);
+      this.fieldView = this.datasetView.GetProfileFieldViews().SingleOrDefault(o => o.ColumnName == column);
       if (this.fieldView == null)
       {
         this.fieldView = this.datasetView.CreateProfileFieldView(fieldIndex.Value, CancellationToken.None);
       }
 
-      this.profileGrid.ckc();
+      this.profileGrid.ClearContentTypes();
       this.ApplyFilter();
       this.UpdateButtons();
     }
@@ -170,7 +177,7 @@ namespace App.Controls
 
     private void UpdateButtons()
     {
-      if (this.ViewState == ViewState.Normal && this.fieldView != null)
+      if (this.ViewState == ViewState.Ready && this.fieldView != null)
       {
         // The changes border wins when both applied and pending changes exist; the default border
         // shows only when there are neither.
@@ -197,13 +204,13 @@ namespace App.Controls
       set
       {
         this.isSelected = value;
-        this.toolbar.aws(value);
+        this.toolbar.SetActive(value);
       }
     }
 
     public void ApplyFilter()
     {
-      if (this.ViewState != ViewState.Normal)
+      if (this.ViewState != ViewState.Ready)
       {
         return;
       }
@@ -211,12 +218,12 @@ namespace App.Controls
       if (this.fieldView != null)
       {
         this.fieldView.Filter(this.filterBox.Text, CancellationToken.None);
-        this.profileGrid.bgj(this.fieldView.Length);
-        this.profileGrid.cio();
+        this.profileGrid.SetItemCount(this.fieldView.Length);
+        this.profileGrid.ResetPanel();
       }
       else
       {
-        this.profileGrid.bgg(false, true);
+        this.profileGrid.ResetView(false, true);
       }
 
       this.DisplayNameCountUnique();
@@ -224,7 +231,7 @@ namespace App.Controls
 
     private void DisplayNameCountUnique()
     {
-      if (this.ViewState == ViewState.Normal && this.fieldView != null)
+      if (this.ViewState == ViewState.Ready && this.fieldView != null)
       {
         // With an applied selection the footer shows "applied of total", for example 3 of 40, and
         // its tooltip repeats the same text.
@@ -271,7 +278,7 @@ namespace App.Controls
         filter.SortOrder = SortOrderWithNone.Desc;
       }
 
-      if (addValues && this.ViewState == ViewState.Normal && this.fieldView != null)
+      if (addValues && this.ViewState == ViewState.Ready && this.fieldView != null)
       {
         // Only selected values are added, in the field view's current order; nothing is added
         // outside the Normal state or without a field view.
@@ -289,7 +296,7 @@ namespace App.Controls
 
     public void SelectMatchingRows(CellSet cellSet)
     {
-      if (this.ViewState == ViewState.Normal && this.fieldView != null && cellSet != null && cellSet.Count > 0)
+      if (this.ViewState == ViewState.Ready && this.fieldView != null && cellSet != null && cellSet.Count > 0)
       {
         var rowIndices = new List<int>();
         for (var rowIndex = 0; rowIndex <= this.fieldView.Length - 1; rowIndex++)
@@ -309,12 +316,12 @@ namespace App.Controls
     {
       // Returns false without touching the dataset view unless the state is Normal and a dataset
       // view is set.
-      return (this.ViewState == ViewState.Normal && this.datasetView != null && this.datasetView.Apply(this.fieldView, CancellationToken.None));
+      return (this.ViewState == ViewState.Ready && this.datasetView != null && this.datasetView.Apply(this.fieldView, CancellationToken.None));
     }
 
     public void RefreshGrid()
     {
-      this.profileGrid.cio();
+      this.profileGrid.ResetPanel();
       this.UpdateButtons();
       this.DisplayNameCountUnique();
     }
@@ -324,14 +331,14 @@ namespace App.Controls
       // Assumes a field view has been assigned by ShowField.
       this.fieldView.Revert();
 
-      this.profileGrid.cio();
+      this.profileGrid.ResetPanel();
 
       this.UpdateButtons();
     }
 
     public void ClearSelection()
     {
-      if (this.ViewState != ViewState.Normal)
+      if (this.ViewState != ViewState.Ready)
       {
         return;
       }
@@ -341,19 +348,19 @@ namespace App.Controls
         this.fieldView.Select(SelectionMode.UnselectAll, CancellationToken.None);
       }
 
-      this.profileGrid.bgg(false, true);
+      this.profileGrid.ResetView(false, true);
     }
 
     public int ValueColumnWidth
     {
       get
       {
-        return this.profileGrid.cip()[0].Width;
+        return this.profileGrid.GetSelection()[0].Width;
       }
 
       set
       {
-        this.profileGrid.cip()[0].Width = value;
+        this.profileGrid.GetSelection()[0].Width = value;
       }
     }
 
@@ -361,12 +368,12 @@ namespace App.Controls
     {
       get
       {
-        return this.profileGrid.cip()[1].Width;
+        return this.profileGrid.GetSelection()[1].Width;
       }
 
       set
       {
-        this.profileGrid.cip()[1].Width = value;
+        this.profileGrid.GetSelection()[1].Width = value;
       }
     }
 
@@ -428,16 +435,16 @@ namespace App.Controls
     private void SelectField()
     {
       // Clicks outside the current rows, such as empty space below the last value, are ignored.
-      if (!NumberUtil.IsBetween(this.profileGrid.bgi(), 0, this.fieldView.Length - 1))
+      if (!NumberUtil.IsBetween(this.profileGrid.GetCursorRow(), 0, this.fieldView.Length - 1))
       {
         return;
       }
 
       // Shift-click selects the whole range between the anchor row and the clicked row without
       // moving the anchor, so repeated shift-clicks extend from the same start row.
-      if (Keyboard.Modifiers == ModifierKeys.Shift && this.profileGrid.bgi() != this.lastClickedRowForSelection)
+      if (Keyboard.Modifiers == ModifierKeys.Shift && this.profileGrid.GetCursorRow() != this.lastClickedRowForSelection)
       {
-        var lastClicked = this.profileGrid.bgi();
+        var lastClicked = this.profileGrid.GetCursorRow();
         var first = this.lastClickedRowForSelection;
 
         // After the swap the smaller index comes first, e.g. anchor 7 and click 3 give the rows 3
@@ -453,13 +460,13 @@ namespace App.Controls
       else
       {
         // A plain click toggles that one row and makes it the new anchor for later shift-clicks.
-        var selectionMode = SelectionMode.NewRow(this.profileGrid.bgi(), !this.fieldView.IsSelected(this.profileGrid.bgi()));
+        var selectionMode = SelectionMode.NewRow(this.profileGrid.GetCursorRow(), !this.fieldView.IsSelected(this.profileGrid.GetCursorRow()));
         this.fieldView.Select(selectionMode, CancellationToken.None);
 
-        this.lastClickedRowForSelection = this.profileGrid.bgi();
+        this.lastClickedRowForSelection = this.profileGrid.GetCursorRow();
       }
 
-      this.profileGrid.cio();
+      this.profileGrid.ResetPanel();
       this.UpdateButtons();
     }
 
@@ -511,7 +518,7 @@ namespace App.Controls
     public void SetSelectionMode(SelectionMode selectionMode)
     {
       this.fieldView.Select(selectionMode, CancellationToken.None);
-      this.profileGrid.cio();
+      this.profileGrid.ResetPanel();
 
       this.UpdateButtons();
     }
@@ -536,7 +543,7 @@ namespace App.Controls
       // UpdateSortIndicators also re-sorts the field view, so it must run before the grid is
       // redrawn.
       this.UpdateSortIndicators();
-      this.profileGrid.cio();
+      this.profileGrid.ResetPanel();
 
       this.RaiseSortChanged(EventArgs.Empty);
     }
@@ -558,19 +565,19 @@ namespace App.Controls
     public void UpdateSortIndicators()
     {
       // Indicators are reset first so only the current sort column keeps an arrow.
-      this.profileGrid.ckc();
+      this.profileGrid.ClearContentTypes();
 
       // In the Type state no sort is applied and no arrow is shown.
-      if (this.sortField != null && this.sortOrder != null && this.fieldView != null && this.ViewState != ViewState.Type)
+      if (this.sortField != null && this.sortOrder != null && this.fieldView != null && this.ViewState != ViewState.CalculatedField)
       {
         var columnIndex = this.sortField == SortField.Value ? 0 : 1;
         if (this.sortOrder == SortOrder.Asc)
         {
-          this.profileGrid.cip()[columnIndex].AdditionalContentType = ContentType.ArrowUp;
+          this.profileGrid.GetSelection()[columnIndex].AdditionalContentType = ArrowKind.Up;
         }
         else if (this.sortOrder == SortOrder.Desc)
         {
-          this.profileGrid.cip()[columnIndex].AdditionalContentType = ContentType.ArrowDown;
+          this.profileGrid.GetSelection()[columnIndex].AdditionalContentType = ArrowKind.Down;
         }
 
         this.fieldView.Sort(new SortSetting(this.sortField, this.sortOrder), CancellationToken.None);
@@ -623,11 +630,11 @@ namespace App.Controls
         this.viewState = value;
         switch (this.viewState)
         {
-          case ViewState.Normal:
+          case ViewState.Ready:
             WpfUtil.SetVisibility(true, new UIElement[] { filterBox, listPanel, profileGrid });
             WpfUtil.SetVisibility(false, new UIElement[] { emptyPanel, errorPanel });
             break;
-          case ViewState.Type:
+          case ViewState.CalculatedField:
             WpfUtil.SetVisibility(false, new UIElement[] { filterBox, listPanel, profileGrid, changesBorder, defaultBorder });
             WpfUtil.SetVisibility(true, new UIElement[] { emptyPanel });
             break;

@@ -5,8 +5,8 @@ namespace App.Controls
         public FixedHeightPanel()
         {
             // The two keys name the texts this panel passes on for its choice.
-            this.bcz("EnumDataGridSelectYes");
-            this.bda("EnumDataGridContinue");
+            this.SetRemoteText("EnumDataGridSelectYes");
+            this.SetSearchText("EnumDataGridContinue");
             // The height is fixed at 300 units.
             this.Height = 300;
         }

@@ -119,7 +119,7 @@ namespace App.Controls
 			}
 			if (this.listModel.HasItems())
 			{
-				this.listModel.FocusList();
+				this.listModel.Reset();
 				return;
 			}
 			this.firstPicker.FocusLink();

@@ -75,11 +75,12 @@ namespace App.Controls
 
         public ProfileFieldControl AddColumnView(string name, FilterSortColumn sortBy, SortOrderWithNone order, int width, int valueColumnWidth, int countColumnWidth)
         {
-            var view = new ProfileFieldControl(name, sourceDataset, rowViewBackingView);
+            var view = new ProfileFieldControl();
+            view.ShowField(name, sourceDataset, rowViewBackingView);
             view.ApplySortFromFilter(sortBy, order);
             view.Width = width;
-            view.ValueColumnWidth(valueColumnWidth);
-            view.CountColumnWidth(countColumnWidth);
+            view.ValueColumnWidth = valueColumnWidth;
+            view.CountColumnWidth = countColumnWidth;
 
             view.AddContentChanged(ProfileFieldControl_RemoveButtonPressed);
             view.AddPreviewMouseDown(ProfileFieldControl_PreviewMouseDown);
@@ -91,7 +92,7 @@ namespace App.Controls
             view.DragLeave += SidebarControl_DragLeave;
             view.DragOver += SidebarControl_DragOver;
             view.Drop += SidebarControl_Drop;
-            view.ToolbarMenu(GetFieldContextMenu());
+            view.ToolbarMenu = GetFieldContextMenu();
 
             stackPanel.Children.Add(view);
 
@@ -100,7 +101,7 @@ namespace App.Controls
             if (sourceDataset != null)
             {
                 var sourceField = sourceDataset.FindField(name);
-                view.ViewState(OptionExt.IsNone(sourceField) ? ViewState.CalculatedField : ViewState.Ready);
+                view.ViewState = OptionExt.IsNone(sourceField) ? ViewState.CalculatedField : ViewState.Ready;
             }
 
             // A new card always becomes the selected one, so adding a column moves focus and
@@ -127,14 +128,14 @@ namespace App.Controls
             UpdateCountsIfAffectsFilterCanceling();
             RemoveFileView(v);
 
-            if (rowViewBackingView != null && v.CurrentView() != null)
+            if (rowViewBackingView != null && v.CurrentView != null)
             {
                 try
                 {
                     // This is read before the view is removed from the backing view, because
                     // afterwards the card's view may no longer describe its effect on the filtered
                     // dataset.
-                    var updateAll = v.CurrentView().AffectsFilteredDataset();
+                    var updateAll = v.CurrentView.AffectsFilteredDataset();
                     if (updateAll)
                     {
                         // Every other card is marked Pending before the removal is applied, so
@@ -142,7 +143,7 @@ namespace App.Controls
                         MarkFieldViewsPending();
                     }
 
-                    rowViewBackingView.RemoveProfileFieldView(v.CurrentView(), GetUpdateCountsCancellationToken());
+                    rowViewBackingView.RemoveProfileFieldView(v.CurrentView, GetUpdateCountsCancellationToken());
                     OnProfileColumnsChanged(EventArgs.Empty);
                     if (updateAll)
                     {
@@ -298,12 +299,12 @@ namespace App.Controls
             var v = FindColumnView(name);
             // A card that is still Pending or is calculated has no applied selection yet, so it is
             // reported as not selected rather than read while stale.
-            if (v == null || v.ViewState() != ViewState.Ready)
+            if (v == null || v.ViewState != ViewState.Ready)
             {
                 return false;
             }
 
-            var appliedSelectedCells = v.CurrentView().GetAppliedSelectedCells();
+            var appliedSelectedCells = v.CurrentView.GetAppliedSelectedCells();
             return !CollectionUtil.IsListNullOrEmpty(appliedSelectedCells) && appliedSelectedCells.Contains(cell);
         }
 
@@ -314,10 +315,10 @@ namespace App.Controls
             // SingleOrDefault and would throw if two cards reported being selected.
             foreach (var v in FieldViews().Except(new[] { view }))
             {
-                v.IsInteractive(false);
+                v.IsInteractive = false;
             }
 
-            view.IsInteractive(true);
+            view.IsInteractive = true;
             view.BringIntoView();
 
             // This guard avoids raising an event when the same card is selected again.
@@ -393,15 +394,15 @@ namespace App.Controls
                 {
                     // Cards whose column is missing from the new source lose their selection,
                     // because it cannot be applied to a calculated field.
-                    if (OptionExt.IsNone(sourceDataset.FindField(v.ColumnName())))
+                    if (OptionExt.IsNone(sourceDataset.FindField(v.ColumnName)))
                     {
-                        v.ViewState(ViewState.CalculatedField);
+                        v.ViewState = ViewState.CalculatedField;
                         v.ClearSelection();
                     }
                     else
                     {
-                        v.ViewState(ViewState.Ready);
-                        v.ShowField(v.ColumnName(), sourceDataset, rowViewBackingView);
+                        v.ViewState = ViewState.Ready;
+                        v.ShowField(v.ColumnName, sourceDataset, rowViewBackingView);
                     }
                 }
             }
@@ -664,17 +665,17 @@ namespace App.Controls
 
         public bool ContainsColumn(string name)
         {
-            return FieldViews().Any(v => v.ColumnName() == name);
+            return FieldViews().Any(v => v.ColumnName == name);
         }
 
         public List<string> ColumnNames()
         {
-            return FieldViews().Select(v => v.ColumnName()).ToList();
+            return FieldViews().Select(v => v.ColumnName).ToList();
         }
 
         public string SelectedColumnName()
         {
-            return FindSelectedProfileFieldControl()?.ColumnName();
+            return FindSelectedProfileFieldControl()?.ColumnName;
         }
 
         public bool HasActiveFilters()
@@ -748,16 +749,16 @@ namespace App.Controls
         }
         protected ProfileFieldControl FindSelectedProfileFieldControl()
         {
-            return FieldViews().SingleOrDefault(v => v.IsSelected());
+            return FieldViews().SingleOrDefault(v => v.IsInteractive);
         }
         private ProfileFieldControl FindColumnView(string name)
         {
-            return FieldViews().SingleOrDefault(v => v.ColumnName() == name);
+            return FieldViews().SingleOrDefault(v => v.ColumnName == name);
         }
 
         private ProfileFieldControl FindMatchingColumnView(ProfileFieldView view)
         {
-            return FieldViews().SingleOrDefault(v => ReferenceEquals(v.CurrentView(), view));
+            return FieldViews().SingleOrDefault(v => ReferenceEquals(v.CurrentView, view));
         }
 
         #endregion Protected
@@ -819,9 +820,9 @@ namespace App.Controls
             {
                 // Calculated cards are never marked Pending or Ready, because no count update will
                 // ever reach them.
-                if (v.ViewState() != ViewState.CalculatedField)
+                if (v.ViewState != ViewState.CalculatedField)
                 {
-                    v.ViewState(ViewState.Pending);
+                    v.ViewState = ViewState.Pending;
                 }
             }
         }
@@ -830,9 +831,9 @@ namespace App.Controls
         {
             foreach (var v in FieldViews())
             {
-                if (v.ViewState() != ViewState.CalculatedField)
+                if (v.ViewState != ViewState.CalculatedField)
                 {
-                    v.ViewState(ViewState.Ready);
+                    v.ViewState = ViewState.Ready;
                     v.RefreshGrid();
                 }
             }
@@ -847,7 +848,7 @@ namespace App.Controls
             var filters = new FilterCollection();
             foreach (var v in FieldViews())
             {
-                filters.Add(v.BuildFilter(false));
+                filters.Add(v.BuildFilter(true));
             }
 
             return filters;
@@ -866,11 +867,11 @@ namespace App.Controls
                 var sidebarView = AddColumnView(filter.ColumnName, filter.SortColumn, filter.SortOrder, filter.Width, filter.ValueColumnWidth, filter.CountColumnWidth);
                 // Cards without a current view, such as calculated fields, are added to the panel
                 // but left out of what is applied.
-                if (sidebarView.CurrentView() != null)
+                if (sidebarView.CurrentView != null)
                 {
                     sidebarView.SelectMatchingRows(filter.Values);
 
-                    ffs.Add(sidebarView.CurrentView());
+                    ffs.Add(sidebarView.CurrentView);
                 }
             }
 
@@ -982,7 +983,7 @@ namespace App.Controls
 
                     try
                     {
-                        if (rowViewBackingView.Apply(toUpdate.Select(i => i.CurrentView()).ToArray(), GetUpdateCountsCancellationToken()))
+                        if (rowViewBackingView.Apply(toUpdate.Select(i => i.CurrentView).ToArray(), GetUpdateCountsCancellationToken()))
                         {
                             OnDatasetUpdated(rowViewBackingView.FilteredDataset);
                         }

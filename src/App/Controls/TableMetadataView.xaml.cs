@@ -80,6 +80,30 @@ namespace App.Controls
             _windowLocation = value;
         }
 
+        public MetadataSelectionWindow(Dataset dataset, LocationAndSize location)
+        {
+            this._dataset = dataset;
+            this.SetWindowLocation(location);
+            this.BrushTextPercentage = new SolidColorBrush(Color.FromRgb(0xC8, 0xC8, 0xC8));
+            this.BrushNumPercentage = new SolidColorBrush(Color.FromRgb(0xB4, 0xB4, 0xB4));
+            this.BrushUniquePercentage = new SolidColorBrush(Color.FromRgb(0xA0, 0xA0, 0xA0));
+            this.BrushNullPercentage = new SolidColorBrush(Color.FromRgb(0xDC, 0xDC, 0xDC));
+            this.BrushErrorPercentage = new SolidColorBrush(Color.FromRgb(0x90, 0x90, 0x90));
+            this.InitializeComponent();
+            this.RestoreLocationAndSize();
+        }
+
+        /// <summary>
+        /// Shows the figures worked out so far, and how many of the columns have them.
+        /// </summary>
+        private void OnProfileCalculatedGuiCallback(ProfileCalculatedEventArgs e)
+        {
+            int calculated = this._fieldItems.Count(item => item.IsCalculated);
+            this.filterHost.Percent = 100d * calculated / Math.Max(1, this._fieldItems.Count);
+            this.filterHost.SetLabelText(calculated + " / " + this._fieldItems.Count);
+            this.metadataGrid.ResetPanel();
+        }
+
         /// <summary>
         /// Called when the dialog is initialized.
         /// </summary>
@@ -251,9 +275,9 @@ namespace App.Controls
         /// </summary>
         private void InitializeTable()
         {
-            this.metadataGrid.AllowSelection = this.GetSelectionMode();
+            this.metadataGrid.IsRowSelectionEnabled = this.GetSelectionMode();
             // Selection mode uses slightly taller rows than the read-only view.
-            this.metadataGrid.RowHeight = this.GetSelectionMode() ? 21 : 19;
+            this.metadataGrid.ZoomFactor = this.GetSelectionMode() ? 21 : 19;
             this.metadataGrid.SetItemType(typeof(TableMetadataItem));
             this.metadataGrid.SetTypeAheadProperty(nameof(TableMetadataItem.ColumnName));
 
@@ -273,10 +297,10 @@ namespace App.Controls
 
             this.metadataGrid.SetSortingEnabled(false);
             this.metadataGrid.SetSelectionCallback(new System.Action<object>(this.OnGridSelectionChanged));
-            this.metadataGrid.SetCellPainter(new System.Action<DrawingContext, int, int, System.Windows.Rect>(this.OnTablePaint));
+            this.metadataGrid.SetCellRenderer(new System.Action<DrawingContext, int, int, System.Windows.Rect>(this.OnTablePaint));
             // Double-click filtering is only wired up in selection mode, so the read-only profile
             // view can never return a filter.
-            if (GetSelectionMode()) { this.metadataGrid.SetDoubleClickAction(new System.Action(OnTableViewDoubleClick)); }
+            if (GetSelectionMode()) { this.metadataGrid.SetCellCallback(new System.Action(OnTableViewDoubleClick)); }
             
         }
 
@@ -285,7 +309,7 @@ namespace App.Controls
         /// </summary>
         private void OnTablePaint(DrawingContext drawingContext, int columnIndex, int rowIndex, System.Windows.Rect cellRect)
         {
-            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetColumns()[columnIndex];
+            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetSelection()[columnIndex];
             TableMetadataItem item = (TableMetadataItem)this.metadataGrid.GetItems()[rowIndex];
             double? barLength = null;
             Brush dataBrush = null;
@@ -344,13 +368,13 @@ namespace App.Controls
         {
             // Ignores double-clicks outside a valid cell, for example on a header or empty space,
             // where the selected index is out of range.
-            if (NumberUtil.IsBetween(this.metadataGrid.GetSelectedColumn(), 0, this.metadataGrid.GetColumns().Count - 1, true, true) == false ||
-                NumberUtil.IsBetween(this.metadataGrid.GetSelectedRow(), 0, this.metadataGrid.GetRowCount() - 1, true, true) == false)
+            if (NumberUtil.IsBetween(this.metadataGrid.GetCursorColumn(), 0, this.metadataGrid.GetSelection().Count - 1, true, true) == false ||
+                NumberUtil.IsBetween(this.metadataGrid.GetCursorRow(), 0, this.metadataGrid.GetItemCount() - 1, true, true) == false)
             {
                 return; 
             }
-            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetColumns()[this.metadataGrid.GetSelectedColumn()];
-            TableMetadataItem item = (TableMetadataItem)this.metadataGrid.GetItems()[this.metadataGrid.GetSelectedRow()];
+            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetSelection()[this.metadataGrid.GetCursorColumn()];
+            TableMetadataItem item = (TableMetadataItem)this.metadataGrid.GetItems()[this.metadataGrid.GetCursorRow()];
             // Only Ctrl on its own inverts the filter. Ctrl combined with any other modifier
             // counts as direct.
             bool inverted = Keyboard.Modifiers == ModifierKeys.Control;
@@ -434,7 +458,7 @@ namespace App.Controls
                 }
                 // Selected items were added straight to the grid's collection, so the grid is
                 // refreshed explicitly.
-                this.metadataGrid.Refresh();
+                this.metadataGrid.ResetPanel();
             }
             UpdateFilterPanel();
         }
