@@ -65,4 +65,22 @@ public class ImportProfileTests
         other.GetFileNames().Remove("a.csv");
         Assert.False(profile.IsSameSource(other));
     }
+
+    [Fact]
+    public void ARecentFileKeepsItsSettingsInTheFolderOfRecentFiles()
+    {
+        string folder = Directory.CreateTempSubdirectory("csviewer").FullName;
+        ImportProfile profile = new ImportProfile();
+        profile.Settings().Source().FileName = "/data/a.csv";
+        profile.Settings().Separator().SeparatorType = TextSeparatorType.Tab;
+        SavedProfile saved = new SavedProfile(profile);
+        saved.SaveToDirectory(folder);
+
+        SavedProfile read = new SavedProfile(saved.FileName());
+        read.LoadFromDirectory(folder);
+        Directory.Delete(folder, true);
+        Assert.Equal("a.csv", read.SourceFileName());
+        Assert.Equal(TextSeparatorType.Tab, read.Profile().Settings().Separator().SeparatorType);
+        Assert.True(read.MatchesProfile(profile));
+    }
 }
