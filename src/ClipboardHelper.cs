@@ -158,10 +158,7 @@ internal static class ClipboardHelper
                 var t = Morph.CSContracts.Util.ContractsUtil.GetCellText(g, metas[n].Format, null);
 
                 // A value holding a tab, a quote or a line break is put in quotes, its quotes doubled.
-                if (t.IndexOfAny(new[] { '\t', '"', '\r', '\n' }) >= 0)
-                {
-                    t = "\"" + t.Replace("\"", "\"\"") + "\"";
-                }
+                t = StringUtil.QuoteIfNeeded(t, "\t");
 
                 s.Append(t);
                 if (n < columns.Count - 1)

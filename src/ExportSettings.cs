@@ -212,15 +212,7 @@ internal sealed class ExportSettings : IXmlPersistable
 
     private string FormatValue(string value, string separator)
     {
-        if (GetTrimValues())
-        {
-            value = value.Trim();
-        }
-        if ((separator.Length > 0 && value.Contains(separator)) || value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0)
-        {
-            return "\"" + value.Replace("\"", "\"\"") + "\"";
-        }
-        return value;
+        return StringUtil.QuoteIfNeeded(GetTrimValues() ? value.Trim() : value, separator);
     }
 
     #endregion

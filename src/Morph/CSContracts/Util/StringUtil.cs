@@ -75,6 +75,19 @@ namespace Morph.CSContracts.Util
             return end < 0 ? text : text.Substring(0, end) + Ellipsis;
         }
 
+        /// <summary>
+        /// The value in quotes, its quotes doubled, when it holds the separator, a quote or a line
+        /// break; otherwise the value as it is.
+        /// </summary>
+        public static string QuoteIfNeeded(string value, string separator)
+        {
+            if ((separator.Length > 0 && value.Contains(separator)) || value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0)
+            {
+                return "\"" + value.Replace("\"", "\"\"") + "\"";
+            }
+            return value;
+        }
+
         public static string InParentheses(string text)
         {
             return "(" + text + ")";
