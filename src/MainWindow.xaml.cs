@@ -180,6 +180,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         GridSplitter splitter = new GridSplitter() { Height = 4, HorizontalAlignment = HorizontalAlignment.Stretch };
         WpfUtil.AddToGrid(sidebar, content, 0, 0);
         WpfUtil.AddToGrid(splitter, content, 0, 1);
+        splitter.DragCompleted += (sender, e) => AppStartup.GetConfiguration().FilterPanelHeight = content.RowDefinitions[0].ActualHeight.ToString(CultureInfo.InvariantCulture);
         WpfUtil.AddToGrid(grid, content, 0, 2);
         return content;
     }
@@ -333,7 +334,15 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         if (!string.IsNullOrEmpty(path))
         {
             ImportProfile profile = new ImportProfile();
-            profile.LoadFile(path);
+            try
+            {
+                profile.LoadFile(path);
+            }
+            catch (Exception ex)
+            {
+                AppStartup.ReportError(ex, null);
+                return;
+            }
             LoadPage(profile);
         }
     }

@@ -3,7 +3,7 @@ using System.Windows;
 
 /// <summary>
 /// The program: it sets up the application's resources and handlers, opens the main window (with
-/// the file or folder given, if any) and saves the configuration when it ends.
+/// the file or folder given, if any) once the application runs, and saves the configuration when it ends.
 /// </summary>
 internal sealed class Program : Application
 {
@@ -13,7 +13,7 @@ internal sealed class Program : Application
         Program app = new Program();
         app.Resources.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("pack://application:,,,/CSViewer;component/Themes/Resources.xaml") });
         AppStartup.RegisterGlobalHandlers();
-        AppStartup.Launch(args.Length > 0 ? args[0] : null);
+        app.Startup += (sender, e) => AppStartup.Launch(args.Length > 0 ? args[0] : null);
         int exitCode = app.Run();
         AppStartup.Shutdown();
         return AppStartup.GetHasFatalError() ? 1 : exitCode;

@@ -21,8 +21,8 @@ namespace CSViewer
         public const string GetUpdate = "Get the update";
         public const string UpdateModes = "Install bug fixes automatically;Install new versions automatically;Check manually";
         public const string Close = "Close";
-        public const string NoAlert = "No update is available.";
-        public const string InvalidAlert = "The update information is not valid.";
+        public const string NoAlert = "The update information could not be read.";
+        public const string InvalidAlert = "No update is available.";
         public const string RowActionToolTip = "Remove";
     }
 

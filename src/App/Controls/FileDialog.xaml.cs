@@ -41,7 +41,7 @@ namespace App.Controls
             this.ApplySelectedFile();
             // Auto-loading requires a selected file; a null file here would throw because its
             // source is read without a null check.
-            if (this.IsAutoLoad() && this.GetSelectedFile().Source.HasPath())
+            if (this.IsAutoLoad() && !string.IsNullOrEmpty(this.GetSelectedFile().Source.GetFirstFullPathOrEmpty()))
             {
                 this.Presenter.bbw();
             }

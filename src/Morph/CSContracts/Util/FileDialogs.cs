@@ -21,7 +21,8 @@ namespace Morph.CSContracts.Util
 
         private static string Show(FileDialog dialog, string filter, string title, string defaultExtension, string fileName, Window owner)
         {
-            dialog.Filter = filter;
+            // A filter whose parts do not come in pairs would make the dialog throw.
+            dialog.Filter = string.IsNullOrEmpty(filter) || filter.Split('|').Length % 2 == 0 ? filter : "All files (*.*)|*.*";
             dialog.Title = title;
             dialog.DefaultExt = defaultExtension;
             dialog.FileName = Path.GetFileName(fileName);
@@ -34,11 +35,11 @@ namespace Morph.CSContracts.Util
     {
         /// <summary>
         /// The path relative to the folder of the base file: base "C:\proj\doc.xml" and
-        /// "C:\proj\data\in.csv" give "data\in.csv".
+        /// "C:\proj\data\in.csv" give "data\in.csv". With no base the path stays as it is.
         /// </summary>
         public static string GetRelativePath(string path, string baseFile)
         {
-            return Path.GetRelativePath(Path.GetDirectoryName(baseFile), path);
+            return string.IsNullOrEmpty(baseFile) ? path : Path.GetRelativePath(Path.GetDirectoryName(baseFile), path);
         }
     }
 }

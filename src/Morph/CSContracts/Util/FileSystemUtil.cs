@@ -22,11 +22,18 @@ namespace Morph.CSContracts.Util
     internal static class ProcessLauncher
     {
         /// <summary>
-        /// Opens the file, program or address as the shell does.
+        /// Opens the file, program or address as the shell does; a start that fails is reported.
         /// </summary>
         public static void Start(string fileName, string arguments)
         {
-            Process.Start(new ProcessStartInfo(fileName, arguments ?? string.Empty) { UseShellExecute = true });
+            try
+            {
+                Process.Start(new ProcessStartInfo(fileName, arguments ?? string.Empty) { UseShellExecute = true });
+            }
+            catch (System.Exception ex)
+            {
+                AppStartup.ReportError(ex, null);
+            }
         }
     }
 }
