@@ -101,7 +101,7 @@ internal static class ControlFactory
 
     public static DragScrollViewer CreateScrollViewer(UIElement content, bool dragEnabled, Brush background = null, ScrollBarVisibility horizontal = ScrollBarVisibility.Auto, ScrollBarVisibility vertical = ScrollBarVisibility.Auto)
     {
-        DragScrollViewer scrollViewer = new DragScrollViewer() { Content = content, HorizontalScrollBarVisibility = horizontal, VerticalScrollBarVisibility = vertical };
+        DragScrollViewer scrollViewer = new DragScrollViewer() { Content = content, CanContentScroll = true, HorizontalScrollBarVisibility = horizontal, VerticalScrollBarVisibility = vertical };
         scrollViewer.SetDragEnabled(dragEnabled);
         if (background != null)
         {

@@ -135,11 +135,12 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
     /// <summary>
     /// The column cards above the grid of the rows they let through. A click on a column header
     /// adds its card, a double click on a cell selects (with Control unselects) its value; the
-    /// cards are kept in the page's settings, and those it had are shown again.
+    /// cards and the column widths are kept in the page's settings, and those it had are shown again.
     /// </summary>
     private Grid CreatePageContent(ImportProfile profile, Dataset dataset)
     {
         DatasetGridControl grid = new DatasetGridControl();
+        grid.SetColumnWidthProvider(name => profile.Columns().Find(name).GetMaxLength());
         grid.LoadDataset(dataset);
         ProfilingSidebarControl sidebar = new ProfilingSidebarControl();
         sidebar.SetSource(dataset, profile.ProfileView());
@@ -157,6 +158,11 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         sidebar.AddProfileColumnsChanged(saveFilters);
         sidebar.AddProfileColumnSortChanged(saveFilters);
         sidebar.AddProfileColumnWidthChanged(saveFilters);
+        grid.Grid.SetRowUpdateAction((column, width) =>
+        {
+            profile.Columns().Find(dataset.Fields[column].Name).SetMaxLength(width);
+            AppStartup.GetSessionStore().AddOrUpdate(profile);
+        });
         grid.Grid.SetRefreshAction(column => sidebar.AddOrSelectColumnAndShowCounts(dataset.Fields[column].Name));
         grid.SetDoubleClickHandler(() =>
         {
@@ -242,7 +248,8 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
 
     private void OnViewMenuOpened(object sender, RoutedEventArgs e)
     {
-        WpfUtil.EnableControls(GetCurrentProfile() != null, CopyColumnsMenuItem, StatisticsMenuItem);
+        WpfUtil.EnableControls(GetCurrentProfile() != null, StatisticsMenuItem);
+        WpfUtil.EnableControls(GetCurrentProfile() != null && ClipboardHelper.CanCopySelectedColumn(GetCurrentPart<DatasetGridControl>().Grid), CopyColumnsMenuItem);
     }
 
     private void OnCopyColumnsClick(object sender, RoutedEventArgs e)

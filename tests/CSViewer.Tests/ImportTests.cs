@@ -69,7 +69,7 @@ public class ImportTests : IDisposable
         Assert.False(dataset[1, 1].IsInteger);
         Assert.Equal(CellType.Empty, dataset[2, 1].Type);
         Assert.Equal(CellType.Text, dataset[3, 1].Type);
-        Assert.Equal(16, dataset.Fields[3].MetaColumn.Width);
+        Assert.Equal(80, dataset.Fields[3].MetaColumn.Width);
         Assert.Equal(1, dataset.FindFieldIndex("Amount").Value);
         Assert.Null(dataset.FindField("Missing"));
         Assert.Equal(FileLoadStatus.Loaded, items[0].Status);

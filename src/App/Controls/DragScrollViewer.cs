@@ -77,6 +77,8 @@ namespace App.Controls
       //イベント設定
       primaryScrollBar.PreviewMouseDown += this.OnPrimaryScrollBarMouseDown;
       secondaryScrollBar.PreviewMouseDown += this.OnSecondaryScrollBarMouseDown;
+      primaryScrollBar.Scroll += (sender, args) => ScrollToVerticalOffset(args.NewValue);
+      secondaryScrollBar.Scroll += (sender, args) => ScrollToHorizontalOffset(args.NewValue);
       //背景設定のために取得
       backgroundGrid =
         (System.Windows.Controls.Grid)this.Template.FindName(ResourceStrings.GetString((int)1641160723), this);

@@ -133,7 +133,7 @@ namespace Morph.CSContracts.Actions
             {
                 if (LoadAllColumns || (names[i] == FilePathColumnName && InputFileDefinition.IncludeFilePaths) || ColumnNames.Contains(names[i]))
                 {
-                    MetaColumn metaColumn = new MetaColumn() { Width = columns[i].Count == 0 ? 0 : columns[i].Max(cell => cell.Text.Length) };
+                    MetaColumn metaColumn = new MetaColumn() { Width = new ViewSettings().GetMaxLength() };
                     fields.Add(new Field(names[i], metaColumn, new Column(columns[i].ToArray())));
                 }
             }
