@@ -136,6 +136,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
     /// The column cards above the grid of the rows they let through. A click on a column header
     /// adds its card, a double click on a cell selects (with Control unselects) its value; the
     /// cards and the column widths are kept in the page's settings, and those it had are shown again.
+    /// Columns dragged from the grid onto the cards get cards; a card dragged onto the grid goes.
     /// </summary>
     private Grid CreatePageContent(ImportProfile profile, Dataset dataset)
     {
@@ -144,6 +145,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         grid.LoadDataset(dataset);
         ProfilingSidebarControl sidebar = new ProfilingSidebarControl();
         sidebar.SetSource(dataset, profile.ProfileView());
+        sidebar.SetNoColumnsText("Click a column header to show its values here.");
         EventHandler saveFilters = (sender, e) =>
         {
             profile.Filters(sidebar.FilterCollection());
@@ -155,6 +157,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
             grid.LoadDataset(e.Value);
             saveFilters(sender, e);
         };
+        sidebar.DatasetUpdated += saveFilters;
         sidebar.AddProfileColumnsChanged(saveFilters);
         sidebar.AddProfileColumnSortChanged(saveFilters);
         sidebar.AddProfileColumnWidthChanged(saveFilters);
@@ -184,10 +187,14 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         content.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
         content.RowDefinitions.Add(new RowDefinition());
         GridSplitter splitter = new GridSplitter() { Height = 4, HorizontalAlignment = HorizontalAlignment.Stretch };
+        DropTargetPanel dropTarget = new DropTargetPanel() { AllowDrop = true };
         WpfUtil.AddToGrid(sidebar, content, 0, 0);
         WpfUtil.AddToGrid(splitter, content, 0, 1);
         splitter.DragCompleted += (sender, e) => AppStartup.GetConfiguration().FilterPanelHeight = content.RowDefinitions[0].ActualHeight.ToString(CultureInfo.InvariantCulture);
         WpfUtil.AddToGrid(grid, content, 0, 2);
+        WpfUtil.AddToGrid(dropTarget, content, 0, 2);
+        sidebar.SetDropTarget(dropTarget);
+        grid.Grid.SetAllowDrag(true);
         return content;
     }
 
@@ -268,10 +275,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         TableMetadataFilter filter;
         if (MetadataSelectionWindow.ShowSelectionDialog(GetCurrentProfile().LoadedDataset(), ref columns, out filter, AppStartup.GetConfiguration().TableMetadataDialogLocationAndSize, this))
         {
-            foreach (string name in columns ?? new List<string>())
-            {
-                sidebar.AddOrSelectColumnAndShowCounts(name);
-            }
+            sidebar.SetColumnNames(columns ?? new List<string>());
             if (filter != null)
             {
                 sidebar.AddOrSelectColumnAndShowCounts(filter);

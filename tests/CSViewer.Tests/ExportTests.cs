@@ -91,7 +91,7 @@ public class ExportTests : IDisposable
         Assert.Equal(profile.Settings().Source().FileName, import.Element("InputFileDefinition").Attribute("FileName").Value);
         Assert.Equal("80", import.Element("MetaColumns").Element("MetaColumn").Attribute("Width").Value);
         Assert.Equal("Comma", import.Element("Separator").Attribute("Type").Value);
-        Assert.Equal("Rome", saved.Element("SelectionFilterAction").Element("Value").Value);
+        Assert.Equal("Rome", saved.Element("SelectionFilterAction").Element("Value").Attribute("Text").Value);
         Assert.Single(saved.Elements("SelectionFilterAction"));
     }
 }

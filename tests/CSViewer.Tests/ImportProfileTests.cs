@@ -18,6 +18,8 @@ public class ImportProfileTests
         profile.Settings().SkipLines(2);
         Filter filter = new Filter() { ColumnName = "City", Width = 150, SortColumn = FilterSortColumn.Count, SortOrder = SortOrderWithNone.Desc };
         filter.Values.Add(Cell.Parse("Rome", DecimalSeparator.Dot));
+        filter.Values.Add(Cell.Parse(" ", DecimalSeparator.Dot));
+        filter.Values.Add(Cell.Parse("a\r\nb", DecimalSeparator.Dot));
         profile.Filters().Add(filter);
         ViewSettings column = new ViewSettings("City");
         column.SetMaxLength(12);
@@ -38,7 +40,7 @@ public class ImportProfileTests
         Filter readFilter = read.Filters().Single();
         Assert.Equal(new object[] { "City", 150, FilterSortColumn.Count, SortOrderWithNone.Desc },
             new object[] { readFilter.ColumnName, readFilter.Width, readFilter.SortColumn, readFilter.SortOrder });
-        Assert.Contains(Cell.Parse("Rome", DecimalSeparator.Dot), readFilter.Values);
+        Assert.True(filter.Values.SetEquals(readFilter.Values));
         Assert.Equal(12, read.Columns().Find("City").GetMaxLength());
         Assert.Equal("out.csv", read.Export().FileName);
         Assert.Equal("City", read.Filters().ToActions().Single().ColumnName);

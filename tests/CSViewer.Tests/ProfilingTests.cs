@@ -64,6 +64,7 @@ public class ProfilingTests : IDisposable
         Assert.Equal(new[] { "Oslo" }, Column(datasetView.FilteredDataset, 0));
         Assert.Equal(new[] { "a=0", "b=1" }, Lines(kind));
         Assert.False(datasetView.Apply(city, CancellationToken.None));
+        Assert.Equal(6, updates);
 
         city.Select(SelectionMode.UnselectAll, CancellationToken.None);
         Assert.True(city.HasChanges());
@@ -89,7 +90,7 @@ public class ProfilingTests : IDisposable
     [Fact]
     public void ColumnStatisticsAreWorkedOutAndSelectTheirValues()
     {
-        Dataset dataset = Load("V,W\n1,w\n2.5,w\n2.5,w\nabc,w\n,w\nxy,w\n");
+        Dataset dataset = Load("V,W\n1,x\n2.5,w\n2.5,x\nabc,w\n,w\nxy,w\n");
         FullTableProfileCalculator calculator = new FullTableProfileCalculator(dataset, TimeSpan.Zero);
         ManualResetEventSlim done = new ManualResetEventSlim();
         calculator.ProfileCalculated += (sender, e) => done.Set();
@@ -113,6 +114,10 @@ public class ProfilingTests : IDisposable
 
         ProfileDatasetView datasetView = new ProfileDatasetView(dataset);
         ProfileFieldView view = datasetView.CreateProfileFieldView(0, CancellationToken.None);
+        // Another view lets only the rows with x through; the statistics still count the whole column.
+        ProfileFieldView other = datasetView.CreateProfileFieldView(1, CancellationToken.None);
+        other.Select(SelectionMode.NewRow(0, true), CancellationToken.None);
+        Assert.True(datasetView.Apply(other, CancellationToken.None));
         Func<TableMetadataSelection, TableMetadataSelectionMode, string[]> select = (selection, mode) =>
         {
             view.Select(SelectionMode.NewTableMetadataSelection(selection, mode), CancellationToken.None);
@@ -122,6 +127,7 @@ public class ProfilingTests : IDisposable
         Assert.Equal(new[] { "1", "abc", "", "xy" }, select(TableMetadataSelection.MaxNumber, TableMetadataSelectionMode.Inverted));
         Assert.Equal(new[] { "xy" }, select(TableMetadataSelection.MinTxtLength, TableMetadataSelectionMode.Direct));
         Assert.Equal(new[] { "2.5" }, select(TableMetadataSelection.AllUnique, TableMetadataSelectionMode.Direct));
+        Assert.Equal(new[] { "1", "abc", "", "xy" }, select(TableMetadataSelection.Distinct, TableMetadataSelectionMode.Direct));
         Assert.Equal(new[] { "" }, select(TableMetadataSelection.Empty, TableMetadataSelectionMode.Direct));
     }
 }

@@ -52,6 +52,7 @@ namespace App.Controls
       this.profileGrid.SetRefreshAction(this.SortListBox);
       this.profileGrid.SetRowCallback(this.SelectField);
       this.profileGrid.SetRowUpdateAction(this.ValuesListBoxScrollBarValueChanged);
+      this.appliedIcon.Source = ImageLoader.Load(@"Bilder\Applied.png");
     }
 
     public string ColumnName { get; private set; }

@@ -38,6 +38,7 @@ namespace App.Controls
             if (card != null && card.ViewState != ViewState.CalculatedField)
             {
                 card.ViewState = ViewState.Ready;
+                card.UpdateSortIndicators();
                 card.RefreshGrid();
             }
         }

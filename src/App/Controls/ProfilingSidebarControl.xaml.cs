@@ -359,6 +359,7 @@ namespace App.Controls
             if (anyModifications)
             {
                 UpdateState();
+                OnProfileColumnsChanged(EventArgs.Empty);
             }
         }
 
@@ -881,8 +882,8 @@ namespace App.Controls
             {
                 try
                 {
-                    // When Apply reports no change, no count update follows, so the cards are set
-                    // back to Ready here. Otherwise they stay Pending until counts arrive.
+                    // The counts that Apply works out set the cards Ready again as they arrive; when
+                    // the rows did not change, the cards are also set Ready here.
                     if (!rowViewBackingView.Apply(ffs.ToArray(), GetUpdateCountsCancellationToken()))
                     {
                         foreach (var sidebarView in FieldViews())

@@ -6,7 +6,8 @@ using Morph.CSContracts.Util;
 namespace Morph.FSContracts
 {
     /// <summary>
-    /// A set of values, such as those selected in a column; saved as Value elements with their kind.
+    /// A set of values, such as those selected in a column; saved as Value elements with their kind and text
+    /// (an attribute, so that spaces and line breaks read back as written).
     /// </summary>
     internal sealed class CellSet : HashSet<Cell>
     {
@@ -26,13 +27,13 @@ namespace Morph.FSContracts
         {
             foreach (XElement value in element.Elements("Value"))
             {
-                Add(new Cell(value.GetXAttributeEnumValue("Type", CellType.Text), value.Value, 0m, default(System.DateTime)));
+                Add(new Cell(value.GetXAttributeEnumValue("Type", CellType.Text), value.GetXAttributeValue("Text", true, false), 0m, default(System.DateTime)));
             }
         }
 
         public IEnumerable<XElement> Save()
         {
-            return this.Select(cell => new XElement("Value", new XAttribute("Type", cell.Type), cell.Text));
+            return this.Select(cell => new XElement("Value", new XAttribute("Type", cell.Type), new XAttribute("Text", cell.Text)));
         }
     }
 }

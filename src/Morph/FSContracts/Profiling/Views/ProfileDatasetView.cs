@@ -23,7 +23,7 @@ namespace Morph.FSContracts.Profiling.Views
         }
 
         /// <summary>
-        /// Raised for each view whose counts were worked out again because the filtered rows changed.
+        /// Raised for each view whose counts were worked out again.
         /// </summary>
         public event EventHandler<ProfileFieldViewEventArgs> ProfileFieldViewCountsUpdated;
 
@@ -103,8 +103,8 @@ namespace Morph.FSContracts.Profiling.Views
         }
 
         /// <summary>
-        /// Counts the values of every view again and finds the rows that pass; when these changed,
-        /// tells each view's listeners. Returns whether they changed.
+        /// Counts the values of every view again, finds the rows that pass and tells each view's
+        /// listeners. Returns whether the rows changed.
         /// </summary>
         private bool Recount(CancellationToken cancellationToken)
         {
@@ -133,17 +133,17 @@ namespace Morph.FSContracts.Profiling.Views
                 view.UpdateLines(cancellationToken);
             }
 
-            if (rows.SequenceEqual(filteredRows))
+            bool changed = !rows.SequenceEqual(filteredRows);
+            if (changed)
             {
-                return false;
+                filteredRows = rows;
+                FilteredDataset = new SubsetDataset(dataset, rows);
             }
-            filteredRows = rows;
-            FilteredDataset = new SubsetDataset(dataset, rows);
             foreach (ProfileFieldView view in views)
             {
                 ProfileFieldViewCountsUpdated?.Invoke(this, new ProfileFieldViewEventArgs(view));
             }
-            return true;
+            return changed;
         }
     }
 

@@ -19,6 +19,11 @@ namespace Morph.FSContracts.Profiling.Views
         public Cell Value { get; private set; }
 
         public int Count { get; internal set; }
+
+        /// <summary>
+        /// How often the value occurs in the whole column.
+        /// </summary>
+        public int TotalCount { get; internal set; }
     }
 
     /// <summary>
@@ -48,6 +53,7 @@ namespace Morph.FSContracts.Profiling.Views
                     linesByValue.Add(cell, new ProfileLine(cell));
                     AllLines.Add(linesByValue[cell]);
                 }
+                linesByValue[cell].TotalCount++;
             }
             lines = AllLines;
         }

@@ -23,14 +23,14 @@ namespace Morph.FSContracts.Profiling.Views
         }
 
         /// <summary>
-        /// The values that occur once.
+        /// The values that occur once in the whole column.
         /// </summary>
-        public static TableMetadataSelection Distinct { get; } = new TableMetadataSelection(lines => line => line.Count == 1);
+        public static TableMetadataSelection Distinct { get; } = new TableMetadataSelection(lines => line => line.TotalCount == 1);
 
         /// <summary>
-        /// The values that occur most often.
+        /// The values that occur most often in the whole column.
         /// </summary>
-        public static TableMetadataSelection AllUnique { get; } = new TableMetadataSelection(lines => Extreme(lines, line => true, line => line.Count, true));
+        public static TableMetadataSelection AllUnique { get; } = new TableMetadataSelection(lines => Extreme(lines, line => true, line => line.TotalCount, true));
 
         public static TableMetadataSelection Empty { get; } = new TableMetadataSelection(cell => cell.Type == CellType.Empty);
 
