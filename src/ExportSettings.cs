@@ -199,7 +199,8 @@ internal sealed class ExportSettings : IXmlPersistable
     }
 
     /// <summary>
-    /// A number is written with the decimal separator of these settings.
+    /// A value keeps its text as read; a number, whose text holds no separator but the decimal one
+    /// it was read with, gets the decimal separator of these settings.
     /// </summary>
     private string FormatCell(Cell cell)
     {
@@ -207,7 +208,7 @@ internal sealed class ExportSettings : IXmlPersistable
         {
             return cell.Text;
         }
-        return cell.Number.ToString(CultureInfo.InvariantCulture).Replace(".", GetDecimalSeparator() == DecimalSeparator.Comma ? "," : ".");
+        return GetDecimalSeparator() == DecimalSeparator.Comma ? cell.Text.Replace(".", ",") : cell.Text.Replace(",", ".");
     }
 
     private string FormatValue(string value, string separator)

@@ -221,6 +221,11 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
             AppStartup.ReportError(ex, null);
             return null;
         }
+        if (items.Count == 0)
+        {
+            MessageDialogs.ShowError(CSViewer.UIText.NoFileMatches, this);
+            return null;
+        }
 
         CancellationTokenSource cancellation = profile.CreateCancellation();
         ProgressWindow progress = new ProgressWindow(items, cancellation, this);
@@ -309,17 +314,18 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
 
     /// <summary>
     /// Writes the rows of the page to a delimited text file, with the settings of the page's last
-    /// export (at first those it was read with).
+    /// export (at first those it was read with); the dialog edits a copy, which the page keeps on OK.
     /// </summary>
     private void OnExportCsvClick(object sender, RoutedEventArgs e)
     {
         ImportProfile profile = GetCurrentProfile();
-        ExportSettings settings = profile.Export() ?? ExportSettings.FromSettingsSource(profile.Settings());
+        ExportSettings settings = (profile.Export() ?? ExportSettings.FromSettingsSource(profile.Settings())).Clone5();
         if (!TextFileDialog.ShowDialog(settings, this))
         {
             return;
         }
         profile.Export(settings);
+        AppStartup.GetSessionStore().AddOrUpdate(profile);
         try
         {
             settings.WriteFile(profile.Dataset());

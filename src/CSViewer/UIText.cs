@@ -16,6 +16,7 @@ namespace CSViewer
         /// </summary>
         public const string All = "*";
         public const string FileDoesNotExist = "The file does not exist.";
+        public const string NoFileMatches = "No file matches the search.";
         public const string AuditErrorMessage = "The file could not be opened.";
         public const string SkipVersion = "Skip this version";
         public const string GetUpdate = "Get the update";

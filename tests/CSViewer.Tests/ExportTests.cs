@@ -28,7 +28,7 @@ public class ExportTests : IDisposable
     [Fact]
     public void TheViewIsWrittenAsADelimitedTextFile()
     {
-        ImportSettings import = Import("Name;Amount\n\"a;b\";1,5\n\" x \";\"say \"\"hi\"\"\"\nü;2\n");
+        ImportSettings import = Import("Name;Amount\n\"a;b\";1,5\n\" x \";\"say \"\"hi\"\"\"\nü;00123\n1e3;2\n");
         import.Separator().SeparatorType = TextSeparatorType.Semicolon;
         import.NumberSeparator(DecimalSeparator.Comma);
         Dataset dataset = ImportTests.Read(import);
@@ -41,7 +41,7 @@ public class ExportTests : IDisposable
         export.WriteFile(dataset);
         byte[] bytes = File.ReadAllBytes(export.FileName);
         Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes.Take(3));
-        Assert.Equal("Name;Amount\r\n\"a;b\";1.5\r\nx;\"say \"\"hi\"\"\"\r\nü;2\r\n", Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3));
+        Assert.Equal("Name;Amount\r\n\"a;b\";1.5\r\nx;\"say \"\"hi\"\"\"\r\nü;00123\r\n1e3;2\r\n", Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3));
 
         export.GetTextSeparator().SeparatorType = TextSeparatorType.Comma;
         export.SetDecimalSeparator(DecimalSeparator.Comma);
@@ -49,7 +49,7 @@ public class ExportTests : IDisposable
         export.SetTrimValues(false);
         export.SetWrapTextMode(WrapTextMode.FixedWidth);
         export.WriteFile(new Morph.FSContracts.Profiling.Views.ProfileDatasetView(dataset).FilteredDataset);
-        Assert.Equal("Name,Amount      \r\na;b ,\"1,5\"       \r\n x  ,\"say \"\"hi\"\"\"\r\nü   ,2           \r\n",
+        Assert.Equal("Name,Amount      \r\na;b ,\"1,5\"       \r\n x  ,\"say \"\"hi\"\"\"\r\nü   ,00123       \r\n1e3 ,2           \r\n",
             Encoding.GetEncoding(1252).GetString(File.ReadAllBytes(export.FileName)));
     }
 

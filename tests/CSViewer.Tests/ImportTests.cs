@@ -169,6 +169,15 @@ public class ImportTests : IDisposable
         settings.LoadAllColumns(false);
         settings.ColumnNames().Add("Z");
         Assert.Equal(new[] { "FilePath", "Z" }, Names(Read(settings)));
+
+        // The file's own FilePath column keeps its values beside the paths.
+        string c = Write("c.csv", "FilePath,V\nown,1\n");
+        settings.LoadAllColumns(true);
+        settings.Source().GetFileNames().Clear();
+        settings.Source().GetFileNames().Add("c.csv");
+        dataset = Read(settings);
+        Assert.Equal(new[] { "FilePath_", "FilePath", "V" }, Names(dataset));
+        Assert.Equal(new[] { c, "own", "1" }, Row(dataset, 0));
     }
 
     [Fact]

@@ -67,9 +67,9 @@ namespace App.Controls
             // The overloads of InitializeText are picked by argument type; this one sets the file
             // path text.
             this.InitializeText(this.GetDocument().FileName);
-            // The panel is set up with the Custom separator type before the stored separator is
-            // applied to it.
-            this.SeparatorPanel.SetSeparatorTypes(new[] { TextSeparatorType.Custom });
+            // The panel offers every separator type, as the load dialog does, before the stored
+            // separator is applied to it.
+            this.SeparatorPanel.SetSeparatorTypes(Array.Empty<TextSeparatorType>());
             this.InitializeText(this.GetDocument().GetTextSeparator());
             this.InitializeText(this.GetDocument().GetDecimalSeparator());
             this.InitializeText(this.GetDocument().GetWrapTextMode());

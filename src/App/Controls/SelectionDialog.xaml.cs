@@ -124,6 +124,7 @@ namespace App.Controls
                 // The mode is restored after both panels have their settings, so the mode-change
                 // handler that may fire here sees panels that are already filled.
                 this.SetSelectionMode(this.GetSettings().GetMode());
+                this.UpdatePanelVisibility();
                 this.SetOptionChecked(this.GetSettings().GetIncludeFilePaths());
 
                 // Load the active panel once with the restored path, because the path box's

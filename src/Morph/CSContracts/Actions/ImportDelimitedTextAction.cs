@@ -84,6 +84,8 @@ namespace Morph.CSContracts.Actions
             List<string> names = new List<string>();
             List<List<Cell>> columns = new List<List<Cell>>();
             int rowCount = 0;
+            // The column of the files' paths takes a name that the files' own columns do not have.
+            string filePathName = FilePathColumnName;
 
             foreach (FileLoadItem file in files)
             {
@@ -104,7 +106,11 @@ namespace Morph.CSContracts.Actions
 
                 if (InputFileDefinition.IncludeFilePaths)
                 {
-                    header.Insert(0, FilePathColumnName);
+                    while (header.Contains(filePathName))
+                    {
+                        filePathName += "_";
+                    }
+                    header.Insert(0, filePathName);
                     Cell path = Cell.Parse(file.FilePath, DecimalSeparator);
                     rows = rows.Select(row => new[] { path }.Concat(row).ToArray()).ToList();
                 }
@@ -131,7 +137,7 @@ namespace Morph.CSContracts.Actions
             List<Field> fields = new List<Field>();
             for (int i = 0; i < names.Count; i++)
             {
-                if (LoadAllColumns || (names[i] == FilePathColumnName && InputFileDefinition.IncludeFilePaths) || ColumnNames.Contains(names[i]))
+                if (LoadAllColumns || (names[i] == filePathName && InputFileDefinition.IncludeFilePaths) || ColumnNames.Contains(names[i]))
                 {
                     MetaColumn metaColumn = new MetaColumn() { Width = new ViewSettings().GetMaxLength() };
                     fields.Add(new Field(names[i], metaColumn, new Column(columns[i].ToArray())));

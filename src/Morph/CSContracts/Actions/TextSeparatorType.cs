@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Morph.CSContracts.Actions
 {
     /// <summary>
@@ -11,6 +13,7 @@ namespace Morph.CSContracts.Actions
         Tab,
         Space,
         Pipe,
+        [Description("None (each line is one value)")]
         次数,
         Custom
     }
