@@ -187,7 +187,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         content.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
         content.RowDefinitions.Add(new RowDefinition());
         GridSplitter splitter = new GridSplitter() { Height = 4, HorizontalAlignment = HorizontalAlignment.Stretch };
-        DropTargetPanel dropTarget = new DropTargetPanel() { AllowDrop = true };
+        DropTargetPanel dropTarget = new DropTargetPanel() { AllowDrop = true, Background = SystemColors.ControlBrush };
         WpfUtil.AddToGrid(sidebar, content, 0, 0);
         WpfUtil.AddToGrid(splitter, content, 0, 1);
         splitter.DragCompleted += (sender, e) => AppStartup.GetConfiguration().FilterPanelHeight = content.RowDefinitions[0].ActualHeight.ToString(CultureInfo.InvariantCulture);

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.FSContracts;
@@ -69,20 +70,28 @@ public class ImportProfileTests
     }
 
     [Fact]
-    public void ARecentFileKeepsItsSettingsInTheFolderOfRecentFiles()
+    public void TheRecentFilesKeepTheFiveLatestSourcesWithTheirSettingsAndFilters()
     {
         string folder = Directory.CreateTempSubdirectory("csviewer").FullName;
-        ImportProfile profile = new ImportProfile();
-        profile.Settings().Source().FileName = "/data/a.csv";
-        profile.Settings().Separator().SeparatorType = TextSeparatorType.Tab;
-        SavedProfile saved = new SavedProfile(profile);
-        saved.SaveToDirectory(folder);
+        RecentFileList recent = new RecentFileList();
+        recent.ChangeFolder(folder);
+        for (int i = 0; i < 7; i++)
+        {
+            ImportProfile profile = new ImportProfile();
+            profile.Settings().Source().FileName = "/data/" + i + ".csv";
+            profile.Settings().Separator().SeparatorType = TextSeparatorType.Tab;
+            profile.Filters().Add(new Filter() { ColumnName = "City" + i });
+            recent.AddOrUpdate(profile);
+            // Entries are ordered by the time their file was written.
+            Thread.Sleep(20);
+        }
 
-        SavedProfile read = new SavedProfile(saved.FileName());
-        read.LoadFromDirectory(folder);
+        RecentFileList read = new RecentFileList();
+        read.ChangeFolder(folder);
         Directory.Delete(folder, true);
-        Assert.Equal("a.csv", read.SourceFileName());
-        Assert.Equal(TextSeparatorType.Tab, read.Profile().Settings().Separator().SeparatorType);
-        Assert.True(read.MatchesProfile(profile));
+        Assert.Equal(new[] { "6.csv", "5.csv", "4.csv", "3.csv", "2.csv" }, read.GetEntries().Select(entry => entry.SourceFileName()));
+        ImportProfile opened = read.GetEntries()[0].Profile();
+        Assert.Equal(TextSeparatorType.Tab, opened.Settings().Separator().SeparatorType);
+        Assert.Equal("City6", opened.Filters().Single().ColumnName);
     }
 }

@@ -26,6 +26,7 @@ public class UpdateCheckTests
                 string feed = HelperUtil.GetWebString(server.StandardOutput.ReadLine() + WpfUtil.GetApplicationVersionStringShort());
                 UpdateInfo info = new ProfileCollection(feed).FindForArchitecture();
                 Assert.Equal("1.4.2", info.FormatVersion());
+                Assert.True(info.IsNewerThanApp());
                 Assert.True(info.IsNewerMinor());
             }
             finally
