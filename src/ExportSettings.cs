@@ -3,7 +3,6 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
