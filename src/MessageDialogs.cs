@@ -35,9 +35,8 @@ internal static class MessageDialogs
     /// </summary>
     public static void ShowInformation(string message)
     {
-        // This overload and the DependencyObject one raise no events and leave the active flag
-        // untouched, unlike the Window overload.
-        MessageBoxUtil.InformationMessageBox(message, null, null);
+        // The cast picks the Window overload so this call raises the opening and closing events.
+        ShowInformation(message, (Window)null);
     }
 
     /// <summary>
@@ -54,7 +53,7 @@ internal static class MessageDialogs
             parentWindow = Window.GetWindow(owner);
         }
 
-        MessageBoxUtil.InformationMessageBox(message, null, parentWindow);
+        ShowInformation(message, parentWindow);
     }
 
     /// <summary>

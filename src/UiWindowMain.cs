@@ -349,16 +349,19 @@ internal static class AppStartup
 
   /// <summary>
   /// Errors off the UI thread cannot be recovered, so the app records a fatal error and ends with
-  /// exit code 1.
+  /// exit code 1. The dialog and the shutdown run on the dispatcher thread.
   /// </summary>
   private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
   {
     var exception = (Exception)args.ExceptionObject;
 
-    Mouse.OverrideCursor = null;
-    ErrorDialog.ShowError(exception, null, null);
-    SetHasFatalError(true);
-    System.Windows.Application.Current.Shutdown(1);
+    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+    {
+      Mouse.OverrideCursor = null;
+      ErrorDialog.ShowError(exception, null, null);
+      SetHasFatalError(true);
+      System.Windows.Application.Current.Shutdown(1);
+    });
   }
 
   private static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs args)

@@ -28,8 +28,8 @@ namespace App.Controls
         {
             InitializeComponent();
             Loaded += OnLoaded;
-            this.FileEditor.SetDialogTitle(ImportSettings.ActionName());
-            this.FileEditor.SetDefaultExtension(ImportSettings.RootNodeName());
+            this.FileEditor.SetDialogTitle("Export");
+            this.FileEditor.SetDefaultExtension(".csv");
         }
 
         /* Gets the settings edited by this dialog. */

@@ -405,19 +405,19 @@ namespace App.Controls
           var isSelected = this.fieldView.IsSelected(rowIndex);
           var hasNoValue = line.Count == 0;
           var isSelectedWithoutValue = this.fieldView.IsSelected(rowIndex) && hasNoValue;
-          // Because a selected row is handled first, the branch for selected rows without a value
-          // can never be reached; selected rows always get the exclusion colour.
-          if (isSelected)
+          // Selected rows without a value are handled first; other selected rows get the
+          // exclusion colour.
+          if (isSelectedWithoutValue)
+          {
+            backColor = this.SingleValueBackLabel;
+          }
+          else if (isSelected)
           {
             backColor = this.ExceptionBackLabel;
           }
           else if (hasNoValue)
           {
             backColor = this.NotUsedBackLabel;
-          }
-          else if (isSelectedWithoutValue)
-          {
-            backColor = this.SingleValueBackLabel;
           }
 
           return new Tuple<string, TextAlignment, Brush, Brush>(ContractsUtil.GetCellText(line.Value, this.column.Format), ContractsUtil.GetCellAlignment(line.Value), backColor, null);

@@ -52,13 +52,12 @@ namespace App.Controls {
 		}
 
 		/// <summary>
-		/// Contains ignores case but Remove depends on the list's own comparison, so a name stored
-		/// with different casing may not be removed.
+		/// Contains and the removal both ignore case, so a name stored with different casing is removed.
 		/// </summary>
 		private void ToggleFileSelection(object item) {
 			FileListItem file = (FileListItem)item;
 			if (settings.GetFileNames().Contains(file.FileNameWithExtension, StringComparer.InvariantCultureIgnoreCase)) {
-				settings.GetFileNames().Remove(file.FileNameWithExtension);
+				settings.GetFileNames().RemoveAll(name => string.Equals(name, file.FileNameWithExtension, StringComparison.InvariantCultureIgnoreCase));
 			} else {
 				settings.GetFileNames().Add(file.FileNameWithExtension);
 			}
@@ -150,7 +149,7 @@ namespace App.Controls {
 			try {
 				foreach (FileListItem file in filteredFiles) {
 					if (settings.GetFileNames().Contains(file.FileNameWithExtension, StringComparer.InvariantCultureIgnoreCase)) {
-						settings.GetFileNames().Remove(file.FileNameWithExtension);
+						settings.GetFileNames().RemoveAll(name => string.Equals(name, file.FileNameWithExtension, StringComparison.InvariantCultureIgnoreCase));
 					}
 				}
 				FileListView.ResetPanel();

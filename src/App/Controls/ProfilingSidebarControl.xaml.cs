@@ -686,9 +686,7 @@ namespace App.Controls
 
         public bool HasMultipleColumnsWithActiveFilters()
         {
-            // This counts cards, not filters. Two cards with a single active filter still return
-            // true.
-            return HasActiveFilters() && FieldViews().Count() > 1;
+            return FieldViews().Count(IsFilterActive) > 1;
         }
 
         public string GetReportFailureMessage()

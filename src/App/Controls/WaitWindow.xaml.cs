@@ -42,11 +42,12 @@ namespace App.Controls
 
         /// <summary>
         /// After one interval the window either closes, if the work already finished, or is shown
-        /// modally. ShowDialog blocks until the window closes, so the timer stops only afterwards;
+        /// modally. The timer stops first, since ShowDialog blocks until the window closes;
         /// a single tick happens in either case.
         /// </summary>
         private void OnPollTimerTick(object sender, EventArgs e)
         {
+            this.pollTimer.Stop();
             if (this.isCompleted)
             {
                 base.Close();
@@ -55,7 +56,6 @@ namespace App.Controls
             {
                 this.ShowDialog();
             }
-            this.pollTimer.Stop();
         }
 
         /// <summary>
