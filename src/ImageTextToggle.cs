@@ -52,6 +52,7 @@ internal sealed class ImageTextToggle : DraggableToggleButton
         {
             icon.Source = checkedImageSource;
         }
+        textBlock.Foreground = checkedTextForeground;
         base.OnChecked(e);
     }
 
@@ -61,6 +62,7 @@ internal sealed class ImageTextToggle : DraggableToggleButton
         {
             icon.Source = uncheckedImageSource;
         }
+        textBlock.Foreground = uncheckedTextForeground;
         base.OnUnchecked(e);
     }
 
@@ -217,8 +219,7 @@ internal sealed class ImageTextToggle : DraggableToggleButton
     public void SetCheckedForeground(Brush value)
     {
         checkedTextForeground = value;
-        // Applies at once only when the current state matches; the stored brush is not applied by
-        // OnChecked or OnUnchecked.
+        // Applies at once only when the current state matches; OnChecked applies it later.
         if (IsChecked.Value && textBlock != null)
         {
             textBlock.Foreground = checkedTextForeground;

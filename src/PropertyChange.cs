@@ -92,7 +92,7 @@ public sealed class PropertyChange
   }
 
   /// <summary>
-  /// Tables show their name instead of the type name. A null value throws here.
+  /// Tables show their name instead of the type name. A null value shows as empty text.
   /// </summary>
   private string FormatValue(object value)
   {
@@ -101,7 +101,7 @@ public sealed class PropertyChange
       return table.Name;
     }
 
-    return value.ToString();
+    return value?.ToString() ?? string.Empty;
   }
 
   public override string ToString()

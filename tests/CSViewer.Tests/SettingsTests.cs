@@ -33,4 +33,11 @@ public class SettingsTests
         Assert.False(read.GetWriteBom());
         Assert.Equal(TextEncodingType.ASCII, read.GetTextEncoding().EncodingType);
     }
+
+    [Fact]
+    public void APropertyChangeWithNoValueStillDescribesItself()
+    {
+        PropertyChange change = new PropertyChange(new ExportSettings(), "FileName", null, "out.csv");
+        Assert.Equal("FileName:  -> out.csv", change.ToString());
+    }
 }

@@ -229,10 +229,15 @@ namespace App.Controls
 
         /// <summary>
         /// Each call appends another setter to the shared container style; passing null adds a
-        /// setter that clears the menu.
+        /// setter that clears the menu. A style already in use is sealed, so a copy based on it
+        /// takes the setter.
         /// </summary>
         public void SetItemContextMenu(ContextMenu contextMenu)
         {
+            if (ItemContainerStyle.IsSealed)
+            {
+                ItemContainerStyle = new Style(typeof(ListBoxItem), ItemContainerStyle);
+            }
             if (contextMenu != null)
             {
                 ItemContainerStyle.Setters.Add(new Setter(ListBoxItem.ContextMenuProperty, contextMenu));

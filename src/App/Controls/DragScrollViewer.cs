@@ -230,7 +230,7 @@ namespace App.Controls
     {
       // Returns null when Content is not a FrameworkElement; CanStartDrag checks for null before a
       // drag starts.
-      return ((System.Windows.FrameworkElement)this.Content);
+      return this.Content as System.Windows.FrameworkElement;
     }
 
     /// <summary>
@@ -299,7 +299,8 @@ namespace App.Controls
     public void CreateAutoScrollTimer()
     {
       // The interval is read only here, so a later SetAutoScrollInterval has no effect until the
-      // timer is created again.
+      // timer is created again; the old timer is stopped first.
+      this.DisableAutoScroll();
       this.autoScrollTimer = new System.Windows.Threading.DispatcherTimer() { Interval = new System.TimeSpan(days: 0, hours: 0, minutes: 0, seconds: 0, milliseconds: this.GetAutoScrollInterval()) };
       this.autoScrollTimer.Tick += this.OnAutoScrollTick;
     }

@@ -199,8 +199,6 @@ namespace App.Controls
 
       if (_orientation == Orientation.Horizontal)
       {
-        Wpf.AddGridColumns(_grid, GridLength.Auto, new GridLength(1.0, GridUnitType.Star));
-
         _label.HorizontalAlignment = HorizontalAlignment.Left;
         _label.VerticalAlignment = VerticalAlignment.Center;
         _textBlock.TextAlignment = TextAlignment.Left;

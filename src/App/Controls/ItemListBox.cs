@@ -363,7 +363,7 @@ namespace App.Controls
     /// </summary>
     public void Reload(bool value)
     {
-      _grid.ClearSelection(true);
+      _grid.ClearSelection(value);
     }
 
     /// <summary>

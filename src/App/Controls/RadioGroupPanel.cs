@@ -145,6 +145,9 @@ namespace App.Controls
                 {
                     this.AddItem(item);
                 }
+
+                // The new buttons show the index that is still selected.
+                this.ApplySelectedIndex(this.SelectedIndex);
             }
         }
 
@@ -153,7 +156,7 @@ namespace App.Controls
         /// </summary>
         public string[] GetItems()
         {
-            return this.GetRadioButtons().Select(e => (string)e.Content).ToArray();
+            return this.GetRadioButtons().Select(e => ((TextBlock)e.Content).Text).ToArray();
         }
 
         /// <summary>
@@ -178,6 +181,9 @@ namespace App.Controls
             {
                 this.AddItem(item);
             }
+
+            // The new buttons show the index that is still selected.
+            this.ApplySelectedIndex(this.SelectedIndex);
         }
 
         /// <summary>
@@ -256,7 +262,7 @@ namespace App.Controls
         /// </summary>
         public void FocusSelected()
         {
-            if (this.SelectedIndex > -1)
+            if (NumberUtil.IsBetween(this.SelectedIndex, 0, this.GetRadioButtons().Count - 1))
             {
                 this.GetRadioButtons()[this.SelectedIndex].Focus();
             }
@@ -376,12 +382,13 @@ namespace App.Controls
             }
 
             // When called from the property callback, SelectedIndex already equals e, so changed
-            // is false and no event is raised; only direct calls raise it.
+            // is false and no event is raised; only direct calls raise it, once.
             bool changed = this.SelectedIndex != e;
 
             if (e < 0)
             {
                 this.GetRadioButtons().ForEach(r => r.IsChecked = false);
+                this.SelectedIndex = e;
             }
             else if (this.GetRadioButtons().Count >= e + 1)
             {
@@ -391,6 +398,8 @@ namespace App.Controls
                 {
                     GetRadioButtons().Except(new[] { button }).ToList().ForEach(r => r.IsChecked = false);
                     button.IsChecked = true;
+                    // A check that reached OnItemChecked has set the index and raised the event.
+                    changed = this.SelectedIndex != e;
                 }
             }
 

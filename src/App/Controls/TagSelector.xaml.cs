@@ -194,7 +194,7 @@ namespace App.Controls
         {
             if( ascending )
             {
-                WpfUtil.SortItemsControl( listBox, "Item1.Value", System.ComponentModel.ListSortDirection.Ascending );
+                WpfUtil.SortItemsControl( listBox, "Item1", System.ComponentModel.ListSortDirection.Ascending );
             }
             else
             {

@@ -283,7 +283,7 @@ namespace App.Controls {
 			// This applies the template for the same reason as SetButtonImage, so the setter works
 			// before the control loads.
 			ApplyTemplate();
-			Border b = (Border)GetTemplateChild(ResourceStrings.GetString(1641162869));
+			Border b = (Border)GetTemplateChild(ResourceStrings.GetString(1641162815));
 			if(b != null) {
 				WpfUtil.SetVisibility(ShowBrowseButton, b);
 			}
