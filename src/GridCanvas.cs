@@ -2270,12 +2270,13 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         {
             bool menuOpened = false;
 
-            // Ending a resize suppresses the header click below, because mHeaderPressed is checked
-            // only when no resize ran.
+            // Ending a resize suppresses the header click below, because it forgets the pressed
+            // header.
             if (mColumnResizing > -1)
             {
                 // The final width is reported once, on release.
                 GetOnColumnResized()?.Invoke(mColumnResizing, mColumns[mColumnResizing].Width);
+                mHeaderPressed = -1;
                 mColumnResizing = -1;
                 mColumnResize = 0;
                 mColumnResizeWidth = 0;
@@ -2657,9 +2658,9 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
     public void ScrollToColumn(int column)
     {
-        // The column's left edge, row numbers included, goes to the viewport's left, so the column
-        // lands just right of the counter column.
-        double point = GetColumnOffset(column);
+        // The column's left edge goes to the right of the row numbers, which stay at the viewport's
+        // left.
+        double point = GetColumnOffset(column) - mCounterWidth;
         SetHorizontalOffset(point);
     }
 
@@ -2884,9 +2885,9 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         if (row == -1 || !HasTreeToggle(column))
             return false;
 
-        double left = 4;
+        double left = mCounterWidth + 4;
         double size = 13;
-        // The toggle box is 13 pixels square, 4 pixels from the left of the content and centred
+        // The toggle box is 13 pixels square, 4 pixels from the left of the first column and centred
         // vertically in the row. The x test adds the horizontal offset, so the box stays at the
         // left edge of the content.
         double top = GetHeaderHeight() + GetRowHeight() * row + (GetRowHeight() - size) / 2;
@@ -3124,7 +3125,8 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
         // The scroll handler is attached on load, because ScrollOwner is only set once the canvas
-        // is placed in a ScrollViewer.
+        // is placed in a ScrollViewer. It is removed first, so loading again attaches it once.
+        ScrollOwner.ScrollChanged -= OnScrollOwnerScrollChanged;
         ScrollOwner.ScrollChanged += OnScrollOwnerScrollChanged;
     }
 

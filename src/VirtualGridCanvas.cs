@@ -334,6 +334,7 @@ internal sealed class VirtualGridCanvas
 
     void OnLoaded(object sender, RoutedEventArgs e)
     {
+        ScrollOwner.ScrollChanged -= OnScrollChanged;
         ScrollOwner.ScrollChanged += OnScrollChanged;
     }
 
@@ -1045,13 +1046,17 @@ internal sealed class VirtualGridCanvas
 
         if (e.ChangedButton == MouseButton.Left)
         {
+            // The suppression flag is cleared on every left release, so it affects only the
+            // release right after an edge double-click.
+            bool suppressSort = suppressHeaderClick;
+            suppressHeaderClick = false;
             if (resizeColumnIndex > -1)
             {
                 resizeColumnIndex = -1;
                 resizeStartX = 0;
                 resizeStartWidth = 0;
             }
-            else if (GetSortOnHeaderClick() && !suppressHeaderClick &&
+            else if (GetSortOnHeaderClick() && !suppressSort &&
                      headerColumn > -1 && resizeColumn == -1)
             {
                 ColumnDefinition clickedColumn = GetColumns()[headerColumn];
@@ -1098,10 +1103,6 @@ internal sealed class VirtualGridCanvas
                     GetRowClicked()?.Invoke(GetSelectedIndex());
                 }
             }
-
-            // The suppression flag is cleared on every left release that returns normally, so it
-            // affects only the release right after an edge double-click.
-            suppressHeaderClick = false;
         }
         else if (e.ChangedButton == MouseButton.Right)
         {
@@ -1272,8 +1273,8 @@ internal sealed class VirtualGridCanvas
 
     public bool TrySelectRow(int index)
     {
-        // Reselecting the current index returns false. Callers treat that false as "no change", so
-        // clicking the current row does not run the single-select rebuild through TrySelectRow.
+        // Reselecting the current index returns false. Callers that must still act on the current
+        // row (reduce the selection to it, or toggle it) skip this call for it.
         if (GetSelectedIndex() == index)
         {
             return false;
@@ -1381,7 +1382,7 @@ internal sealed class VirtualGridCanvas
             // clicks do not raise selectionChanged.
             if (GetSelectedIndex() != index || GetSelectedItems().Count != 1)
             {
-                if (!TrySelectRow(index))
+                if (GetSelectedIndex() != index && !TrySelectRow(index))
                 {
                     return false;
                 }
@@ -1393,7 +1394,7 @@ internal sealed class VirtualGridCanvas
         }
         else if (ctrlDown)
         {
-            if (!TrySelectRow(index))
+            if (GetSelectedIndex() != index && !TrySelectRow(index))
             {
                 return false;
             }
@@ -1762,10 +1763,14 @@ internal sealed class VirtualGridCanvas
             if (item != null && StringUtil.StringStartsWithCaseInsensitive(item.ToString(), s))
             {
                 SetSelectedIndex(i);
+                // The found row becomes the only selected row, as a plain click makes it.
+                GetSelectedItems().Clear();
+                GetSelectedItems().Add(GetItemsSource()[i]);
                 if (!ScrollRowIntoView(GetSelectedIndex(), false))
                 {
                     RedrawVisual();
                 }
+                GetSelectionChanged()?.Invoke();
                 return true;
             }
         }
@@ -2301,7 +2306,7 @@ internal sealed class VirtualGridCanvas
     private void ShowToolTip(Point mouseLoc)
     {
         int hitRowIndex = GetHitRowIndex(mouseLoc.Y, GetExtendOnClick());
-        int hitColumnIndex = GetRowIndexAtOffset(mouseLoc.X, false);
+        int hitColumnIndex = GetRowIndexAtOffset(mouseLoc.X + HorizontalOffset, false);
         int imageHitIndex = GetImageIndexAt(mouseLoc.X);
 
         // The tooltip is rebuilt only when the row, column or icon under the pointer changes, so

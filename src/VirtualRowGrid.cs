@@ -199,6 +199,7 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
         }
 
         // Columns are image, toggle button and a star-sized label that takes the remaining width.
+        ColumnDefinitions.Clear();
         WpfUtil.AddGridColumns(this, GridLength.Auto, GridLength.Auto, new GridLength(1, GridUnitType.Star));
         Children.Clear();
         RowDefinitions.Clear();
@@ -494,9 +495,13 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
     public ScrollViewer ScrollOwner
     {
         get => scrollOwner;
-        // Subscribes on every assignment; assigning the same viewer twice attaches the handler
-        // twice.
-        set { scrollOwner = value; scrollOwner.ScrollChanged += ScrollOwner_ScrollChanged; }
+        // The handler moves from the previous viewer to the new one; null unhooks it.
+        set
+        {
+            if (scrollOwner != null) { scrollOwner.ScrollChanged -= ScrollOwner_ScrollChanged; }
+            scrollOwner = value;
+            if (scrollOwner != null) { scrollOwner.ScrollChanged += ScrollOwner_ScrollChanged; }
+        }
     }
 
     /// <summary>
