@@ -1946,6 +1946,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
             {
                 // A double click on a border auto-sizes using at most 1000 pixels.
                 AutoSizeColumn(resizeColumn, 1000);
+                GetOnColumnResized()?.Invoke(resizeColumn, mColumns[resizeColumn].Width);
                 RefreshView();
                 return;
             }

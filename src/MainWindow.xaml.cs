@@ -195,6 +195,8 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         WpfUtil.AddToGrid(dropTarget, content, 0, 2);
         sidebar.SetDropTarget(dropTarget);
         grid.Grid.SetAllowDrag(true);
+        // A header click selects its column, which Copy the selected columns and the drag need.
+        grid.IsSortingEnabled = true;
         return content;
     }
 

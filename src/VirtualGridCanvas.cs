@@ -453,6 +453,7 @@ internal sealed class VirtualGridCanvas
         itemsSource = list;
         GetSelectedItems().Clear();
         SetSelectedIndex(-1);
+        anchorIndex = 0;
         RefreshLayout(true);
     }
 

@@ -281,14 +281,11 @@ namespace App.Controls
 
       if (addValues && this.ViewState == ViewState.Ready && this.fieldView != null)
       {
-        // Only selected values are added, in the field view's current order; nothing is added
-        // outside the Normal state or without a field view.
-        for (var i = 0; i <= this.fieldView.Length - 1; i++)
+        // The applied values are added, those that the card's text filter hides included; nothing
+        // is added outside the Normal state or without a field view.
+        foreach (var cell in this.fieldView.GetAppliedSelectedCells())
         {
-          if (this.fieldView.IsSelected(i))
-          {
-            filter.Values.Add(this.fieldView.GetLine(i).Value);
-          }
+          filter.Values.Add(cell);
         }
       }
 
@@ -442,8 +439,9 @@ namespace App.Controls
       }
 
       // Shift-click selects the whole range between the anchor row and the clicked row without
-      // moving the anchor, so repeated shift-clicks extend from the same start row.
-      if (Keyboard.Modifiers == ModifierKeys.Shift && this.profileGrid.GetCursorRow() != this.lastClickedRowForSelection)
+      // moving the anchor, so repeated shift-clicks extend from the same start row. An anchor that
+      // the card's filter has left beyond the rows shown counts as none.
+      if (Keyboard.Modifiers == ModifierKeys.Shift && this.profileGrid.GetCursorRow() != this.lastClickedRowForSelection && this.lastClickedRowForSelection < this.fieldView.Length)
       {
         var lastClicked = this.profileGrid.GetCursorRow();
         var first = this.lastClickedRowForSelection;

@@ -97,9 +97,8 @@ namespace App.Controls
 
         public List<int> GetItemIndexes()
         {
-            // This returns a flag per item rather than a position: 1 when the item has a tag, 0
-            // when it does not.
-            return itemDataList != null ? itemDataList.Select( itemDataPair => itemDataPair.Item3 != null ? 1 : 0 ).ToList() : new List<int>();
+            // This returns each item's number tag, as LoadIndexedItems stores it; a null tag gives 0.
+            return itemDataList != null ? itemDataList.Select( itemDataPair => Convert.ToInt32( itemDataPair.Item3 ) ).ToList() : new List<int>();
         }
 
         public bool ValidateHasItems( string itemType, Action onEmpty )
