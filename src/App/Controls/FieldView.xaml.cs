@@ -283,10 +283,7 @@ namespace App.Controls
       {
         // The applied values are added, those that the card's text filter hides included; nothing
         // is added outside the Normal state or without a field view.
-        foreach (var cell in this.fieldView.GetAppliedSelectedCells())
-        {
-          filter.Values.Add(cell);
-        }
+        filter.Values.UnionWith(this.fieldView.GetAppliedSelectedCells());
       }
 
       return filter;
