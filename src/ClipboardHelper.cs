@@ -47,10 +47,10 @@ internal static class ClipboardHelper
     }
     public static void CopyCellText(DataGridControl grid)
     {
-        var s = grid.GetHeaderText();
-        if (s != null)
+        var text = grid.GetHeaderText();
+        if (text != null)
         {
-            CopyToClipboard(s);
+            CopyToClipboard(text);
         }
     }
 
@@ -70,8 +70,7 @@ internal static class ClipboardHelper
         }
         // Counts rows times chosen columns; 2000 rows by 50 columns reaches the 100000 limit and
         // asks for confirmation.
-        var b = dataset.Length * columns.Count >= 100000;
-        if (b)
+        if (dataset.Length * columns.Count >= 100000)
         {
             if (!MessageDialogs.ConfirmYesNo("Copy over 100 000 cells can be long (This may take several minutes).\nDo you want to continue?", null))
             {
@@ -80,19 +79,19 @@ internal static class ClipboardHelper
         }
         Mouse.OverrideCursor = Cursors.Wait;
         DialogHost.ShowBusy("Copy in progress (please wait)...", null, null, 500);
-        string r;
+        string text;
         try
         {
             // The text is built off the UI thread; the clipboard call runs after the await, back
             // on the calling context.
-            r = await Task.Run(() =>
+            text = await Task.Run(() =>
             {
                 return BuildColumnsText(dataset, columns);
             });
             DialogHost.CloseBusy();
-            if (!string.IsNullOrEmpty(r))
+            if (!string.IsNullOrEmpty(text))
             {
-                WinFormsUtil.CopyToClipboard(r, 10, 10);
+                WinFormsUtil.CopyToClipboard(text, 10, 10);
             }
             Mouse.OverrideCursor = null;
         }
@@ -125,50 +124,50 @@ internal static class ClipboardHelper
     /// </summary>
     internal static string BuildColumnsText(Morph.FSContracts.IDataset dataset, System.Collections.Generic.List<int> columns)
     {
-        var s = new StringBuilder();
+        var builder = new StringBuilder();
 
         var metas = new List<MetaColumn>();
-        for (var n = 0; n <= columns.Count - 1; n++)
+        for (var i = 0; i <= columns.Count - 1; i++)
         {
-            var c = columns[n];
+            var column = columns[i];
 
-            var m = dataset.Fields[c].MetaColumn;
-            s.Append(dataset.Fields[c].Name);
-            if (n < columns.Count - 1)
+            var metaColumn = dataset.Fields[column].MetaColumn;
+            builder.Append(dataset.Fields[column].Name);
+            if (i < columns.Count - 1)
             {
-                s.Append('\t');
+                builder.Append('\t');
             }
 
-            metas.Add(m);
+            metas.Add(metaColumn);
         }
 
-        for (var r = 0; r <= dataset.Length - 1; r++)
+        for (var row = 0; row <= dataset.Length - 1; row++)
         {
             // The header always makes the builder non-empty when columns are given, so each data
             // row starts with a line break.
-            if (s.Length > 0)
+            if (builder.Length > 0)
             {
-                s.Append("\r\n");
+                builder.Append("\r\n");
             }
-            for (var n = 0; n <= columns.Count - 1; n++)
+            for (var i = 0; i <= columns.Count - 1; i++)
             {
-                var c = columns[n];
+                var column = columns[i];
 
-                var g = Morph.CSContracts.Util.ContractsUtil.GetCell(dataset, c, r);
-                var t = Morph.CSContracts.Util.ContractsUtil.GetCellText(g, metas[n].Format, null);
+                var cell = Morph.CSContracts.Util.ContractsUtil.GetCell(dataset, column, row);
+                var text = Morph.CSContracts.Util.ContractsUtil.GetCellText(cell, metas[i].Format, null);
 
                 // A value holding a tab, a quote or a line break is put in quotes, its quotes doubled.
-                t = StringUtil.QuoteIfNeeded(t, "\t");
+                text = StringUtil.QuoteIfNeeded(text, "\t");
 
-                s.Append(t);
-                if (n < columns.Count - 1)
+                builder.Append(text);
+                if (i < columns.Count - 1)
                 {
-                    s.Append('\t');
+                    builder.Append('\t');
                 }
             }
         }
 
-        return s.ToString();
+        return builder.ToString();
     }
 
 
@@ -179,18 +178,18 @@ internal static class ClipboardHelper
             return string.Empty;
         }
 
-        var s = new StringBuilder();
+        var builder = new StringBuilder();
 
-        foreach (var k in cells)
+        foreach (var cell in cells)
         {
-            if (s.Length > 0)
+            if (builder.Length > 0)
             {
-                s.Append("\r\n");
+                builder.Append("\r\n");
             }
-            s.Append(k.ToString());
+            builder.Append(cell.ToString());
         }
 
-        return s.ToString();
+        return builder.ToString();
     }
 
     public static async void CopyCellsAsync(System.Collections.Generic.IEnumerable<Morph.FSContracts.Cell> cells)
@@ -200,8 +199,7 @@ internal static class ClipboardHelper
             return;
         }
         // Count() enumerates cells once here and JoinCells enumerates them again.
-        var b = cells.Count() >= 100000;
-        if (b)
+        if (cells.Count() >= 100000)
         {
             if (!MessageDialogs.ConfirmYesNo("Copy over 100 000 cells can be long (This may take several minutes).\nDo you want to continue?", null))
             {
@@ -210,17 +208,17 @@ internal static class ClipboardHelper
         }
         Mouse.OverrideCursor = Cursors.Wait;
         DialogHost.ShowBusy("Copy in progress (please wait)...", null, null, 500);
-        string r;
+        string text;
         try
         {
-            r = await Task.Run(() =>
+            text = await Task.Run(() =>
             {
                 return JoinCells(cells);
             });
             DialogHost.CloseBusy();
-            if (!string.IsNullOrEmpty(r))
+            if (!string.IsNullOrEmpty(text))
             {
-                WinFormsUtil.CopyToClipboard(r, 10, 10);
+                WinFormsUtil.CopyToClipboard(text, 10, 10);
             }
             Mouse.OverrideCursor = null;
 

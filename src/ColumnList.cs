@@ -10,10 +10,10 @@ internal sealed class ColumnList : Collection<ColumnDefinition>
     /// <summary>
     /// Adds a new column definition to the collection.
     /// </summary>
-    public void AddColumn(string name, string header, int width)
+    public void AddColumn(string header, string bindingPath, int width)
     {
         // Convenience wrapper so callers need not construct the definition themselves.
-        Add(new ColumnDefinition(name, header, width));
+        Add(new ColumnDefinition(header, bindingPath, width));
     }
 
     #endregion

@@ -10,14 +10,14 @@ internal class ControlBase : ContentControl
 
     public ControlBase()
     {
-        ame = new Border() { Child = image };
-        Content = ame;
+        ImageBorder = new Border() { Child = image };
+        Content = ImageBorder;
     }
 
     /// <summary>
     /// The image shown.
     /// </summary>
-    protected ImageSource ii1i1i1IIlll
+    protected ImageSource DisplayedImage
     {
         get { return image.Source; }
         set { image.Source = value; }
@@ -26,5 +26,5 @@ internal class ControlBase : ContentControl
     /// <summary>
     /// The border around the image.
     /// </summary>
-    protected Border ame { get; private set; }
+    protected Border ImageBorder { get; private set; }
 }

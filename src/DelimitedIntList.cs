@@ -10,7 +10,7 @@ internal sealed class DelimitedIntList
 {
     private string mSeparator = "`p05e337`";
     private string mElementName = string.Empty;
-    private List<int> mSelectedXLColumnInfo = new List<int>();
+    private List<int> mValues = new List<int>();
 
     public DelimitedIntList(string elementName)
     {
@@ -37,11 +37,11 @@ internal sealed class DelimitedIntList
 
     public List<int> GetValues()
     {
-        return mSelectedXLColumnInfo;
+        return mValues;
     }
     public void SetValues(List<int> value)
     {
-        mSelectedXLColumnInfo = value;
+        mValues = value;
     }
 
     public int[] GetValuesArray()
@@ -65,16 +65,16 @@ internal sealed class DelimitedIntList
     {
         GetValues().Clear();
 
-        string @string = XmlUtil.GetXElementValue(root, GetName(), string.Empty);
-        if (!string.IsNullOrEmpty(@string))
+        string text = XmlUtil.GetXElementValue(root, GetName(), string.Empty);
+        if (!string.IsNullOrEmpty(text))
         {
             // Empty pieces are dropped, so doubled separators do not add zeros.
-            string[] array = @string.Split(new string[] { GetSeparator() }, System.StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i <= array.Length - 1; i++)
+            string[] parts = text.Split(new string[] { GetSeparator() }, System.StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i <= parts.Length - 1; i++)
             {
                 // Convert.ToInt32 throws on any piece that is not an integer, leaving the list
                 // partly filled.
-                GetValues().Add(System.Convert.ToInt32(array[i]));
+                GetValues().Add(System.Convert.ToInt32(parts[i]));
             }
         }
     }
@@ -87,7 +87,7 @@ internal sealed class DelimitedIntList
             return;
         }
 
-        string @string = string.Join(GetSeparator(), GetValues().Select(c => c.ToString()));
-        root.Add(new XElement(GetName(), @string));
+        string text = string.Join(GetSeparator(), GetValues().Select(c => c.ToString()));
+        root.Add(new XElement(GetName(), text));
     }
 }

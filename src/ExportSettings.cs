@@ -149,7 +149,7 @@ internal sealed class ExportSettings : IXmlPersistable
     /// <summary>
     /// Creates a copy of the settings.
     /// </summary>
-    public ExportSettings Clone5()
+    public ExportSettings Clone()
     {
         // Separator and encoding are cloned because they are mutable reference objects; the
         // remaining values are enums, booleans or an immutable string and can be assigned

@@ -13,7 +13,7 @@ internal sealed class FileLoadItem : INotifyPropertyChanged
     private string mFileName;
     private FileLoadStatus mStatus;
     private string mErrorMessage = string.Empty;
-    private PropertyChangedEventHandler PropertyChangedEvent;
+    private PropertyChangedEventHandler propertyChanged;
 
     public FileLoadItem(string fullFilePath)
     {
@@ -104,24 +104,24 @@ internal sealed class FileLoadItem : INotifyPropertyChanged
         // delegate in between.
         add
         {
-            PropertyChangedEventHandler handler = PropertyChangedEvent;
+            PropertyChangedEventHandler handler = propertyChanged;
             PropertyChangedEventHandler oldValue;
             do
             {
                 oldValue = handler;
                 PropertyChangedEventHandler newValue = (PropertyChangedEventHandler)System.Delegate.Combine(oldValue, value);
-                handler = Interlocked.CompareExchange(ref PropertyChangedEvent, newValue, oldValue);
+                handler = Interlocked.CompareExchange(ref propertyChanged, newValue, oldValue);
             } while (handler != oldValue);
         }
         remove
         {
-            PropertyChangedEventHandler handler = PropertyChangedEvent;
+            PropertyChangedEventHandler handler = propertyChanged;
             PropertyChangedEventHandler oldValue;
             do
             {
                 oldValue = handler;
                 PropertyChangedEventHandler newValue = (PropertyChangedEventHandler)System.Delegate.Remove(oldValue, value);
-                handler = Interlocked.CompareExchange(ref PropertyChangedEvent, newValue, oldValue);
+                handler = Interlocked.CompareExchange(ref propertyChanged, newValue, oldValue);
             } while (handler != oldValue);
         }
     }
@@ -130,9 +130,9 @@ internal sealed class FileLoadItem : INotifyPropertyChanged
     {
         // Reads the field twice, so a handler removed on another thread between the check and the
         // call can leave it null.
-        if (PropertyChangedEvent != null)
+        if (propertyChanged != null)
         {
-            PropertyChangedEvent(this, e);
+            propertyChanged(this, e);
         }
     }
 

@@ -96,7 +96,7 @@ internal sealed class ImportProfile : IXmlPersistable
         }
         else
         {
-            this.ProfileView((Morph.FSContracts.Profiling.Views.ProfileDatasetView)null);
+            this.ProfileView(null);
         }
         this.SyncColumns(this.loadedDataset);
     }
@@ -166,7 +166,7 @@ internal sealed class ImportProfile : IXmlPersistable
 
     public System.Xml.Linq.XElement Save(string name)
     {
-        var r = new System.Xml.Linq.XElement(name, 
+        var element = new System.Xml.Linq.XElement(name, 
             this.Settings().Save("DatasetViewSetup"), 
             this.Filters().Save("DatasetFilterCollection", true),
             this.Columns().Save("Columns"));
@@ -174,10 +174,10 @@ internal sealed class ImportProfile : IXmlPersistable
         // Export can be null, so DsProfile is written only when it is set.
         if (this.Export() is ExportSettings)
         {
-            r.Add(this.Export().Save("DsProfile"));
+            element.Add(this.Export().Save("DsProfile"));
         }
 
-        return r;
+        return element;
     }
 
     /// <summary>
@@ -190,30 +190,27 @@ internal sealed class ImportProfile : IXmlPersistable
             return;
         }
 
-        var d = System.Xml.Linq.XDocument.Load(path);
+        var document = System.Xml.Linq.XDocument.Load(path);
 
-        this.Read(d.Element("Document"));
+        this.Read(document.Element("Document"));
     }
 
     public void SaveFile(string path)
     {
-        var r = this.Save("Document");
-
-        var d = new System.Xml.Linq.XDocument(r);
-        d.Save(path);
+        new System.Xml.Linq.XDocument(this.Save("Document")).Save(path);
     }
 
-    public ImportProfile Clone2()
+    public ImportProfile Clone()
     {
-        var d = new ImportProfile();
-        d.Settings(this.Settings().Clone3());
+        var copy = new ImportProfile();
+        copy.Settings(this.Settings().Clone());
 
-        d.Filters(this.Filters().Clone());
-        d.Columns(this.Columns().Clone());
+        copy.Filters(this.Filters().Clone());
+        copy.Columns(this.Columns().Clone());
 
-        d.Export(this.Export() != null ? this.Export().Clone5() : null);
+        copy.Export(this.Export() != null ? this.Export().Clone() : null);
 
-        return d;
+        return copy;
     }
 
     public bool IsSameProfile(ImportProfile other)
@@ -236,24 +233,24 @@ internal sealed class ImportProfile : IXmlPersistable
             return false;
         }
 
-        var q = this.Settings().Source();
-        var r = q.GetMode() == other.GetMode();
-        if (r)
+        var source = this.Settings().Source();
+        var same = source.GetMode() == other.GetMode();
+        if (same)
         {
-            if (q.GetMode() == SelectionMode2.Single)
+            if (source.GetMode() == SelectionMode2.Single)
             {
-                r = q.FileName == other.FileName;
+                same = source.FileName == other.FileName;
             }
             else
             {
-                r = q.GetFolderPath() == other.GetFolderPath() &&
-                    Morph.CSContracts.Util.CollectionUtil.AreSetsEqual(q.GetFileNames(), other.GetFileNames()) &&
-                    q.GetSearchString() == other.GetSearchString() &&
-                    q.GetSearchExtension() == other.GetSearchExtension() &&
-                    q.GetSearchMode() == other.GetSearchMode();
+                same = source.GetFolderPath() == other.GetFolderPath() &&
+                    Morph.CSContracts.Util.CollectionUtil.AreSetsEqual(source.GetFileNames(), other.GetFileNames()) &&
+                    source.GetSearchString() == other.GetSearchString() &&
+                    source.GetSearchExtension() == other.GetSearchExtension() &&
+                    source.GetSearchMode() == other.GetSearchMode();
             }
         }
-        return r;
+        return same;
 
     }
 
@@ -271,20 +268,20 @@ internal sealed class ImportProfile : IXmlPersistable
         if (loaded.Width > 0)
         {
             // Iterates backwards so removals do not shift the indices still to be visited.
-            for (var k = this.Columns().Count - 1; k >= 0; k--)
+            for (var i = this.Columns().Count - 1; i >= 0; i--)
             {
-                if (loaded.FindField(this.Columns()[k].GetName()) == null)
+                if (loaded.FindField(this.Columns()[i].GetName()) == null)
                 {
-                    this.Columns().Remove(this.Columns()[k]);
+                    this.Columns().Remove(this.Columns()[i]);
                 }
             }
 
-            for (var k = 0; k <= loaded.Fields.Length - 1; k++)
+            for (var i = 0; i <= loaded.Fields.Length - 1; i++)
             {
-                var n = loaded.Fields[k].Name;
-                if (this.Columns().Find(n) == null)
+                var name = loaded.Fields[i].Name;
+                if (this.Columns().Find(name) == null)
                 {
-                    this.Columns().Add(new ViewSettings(n));
+                    this.Columns().Add(new ViewSettings(name));
                 }
             }
         }

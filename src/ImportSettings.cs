@@ -166,7 +166,7 @@ internal sealed class ImportSettings : IXmlPersistable
 
     public System.Xml.Linq.XElement Save(string name)
     {
-        var r = new System.Xml.Linq.XElement(name,
+        var element = new System.Xml.Linq.XElement(name,
             this.Source().Save("FileDefinition"),
             new System.Xml.Linq.XAttribute("ln", this.SkipLines()),
             new System.Xml.Linq.XAttribute("mln", this.MaxLines()),
@@ -183,36 +183,36 @@ internal sealed class ImportSettings : IXmlPersistable
         // Read.
         if (!this.LoadAllColumns())
         {
-            r.Add(this.ColumnNames().Save("ColumnNames"));
+            element.Add(this.ColumnNames().Save("ColumnNames"));
         }
 
-        return r;
+        return element;
     }
 
     /// <summary>
     /// Copies the nested settings objects through their own clone methods so the copy can be edited
     /// apart from this instance.
     /// </summary>
-    public ImportSettings Clone3()
+    public ImportSettings Clone()
     {
-        var p = new ImportSettings();
+        var copy = new ImportSettings();
 
 
-        p.Source(this.Source().Clone4());
+        copy.Source(this.Source().Clone());
 
-        p.Separator(this.Separator().Clone());
-        p.Encoding(this.Encoding().Clone());
-        p.NumberSeparator(this.NumberSeparator());
-        p.SkipLines(this.SkipLines());
-        p.MaxLines(this.MaxLines());
-        p.ShowParsingErrors(this.ShowParsingErrors());
-        p.IgnoreQuoting(this.IgnoreQuoting());
-        p.AddColumnsForExtraValues(this.AddColumnsForExtraValues());
-        p.ColumnsDontHaveHeaders(this.ColumnsDontHaveHeaders());
-        p.LoadAllColumns(this.LoadAllColumns());
-        p.ColumnNames(this.ColumnNames().Clone());
+        copy.Separator(this.Separator().Clone());
+        copy.Encoding(this.Encoding().Clone());
+        copy.NumberSeparator(this.NumberSeparator());
+        copy.SkipLines(this.SkipLines());
+        copy.MaxLines(this.MaxLines());
+        copy.ShowParsingErrors(this.ShowParsingErrors());
+        copy.IgnoreQuoting(this.IgnoreQuoting());
+        copy.AddColumnsForExtraValues(this.AddColumnsForExtraValues());
+        copy.ColumnsDontHaveHeaders(this.ColumnsDontHaveHeaders());
+        copy.LoadAllColumns(this.LoadAllColumns());
+        copy.ColumnNames(this.ColumnNames().Clone());
 
-        return p;
+        return copy;
     }
 
     public static string RootNodeName()

@@ -190,7 +190,7 @@ internal sealed class InputFileSettings : IXmlPersistable
   /// Copies every field whatever the mode, so switching mode on the copy still finds the other
   /// mode's values. The file name list is cloned so edits to the copy do not reach the original.
   /// </summary>
-  public InputFileSettings Clone4()
+  public InputFileSettings Clone()
   {
     InputFileSettings result = new InputFileSettings();
 

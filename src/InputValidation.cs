@@ -29,7 +29,7 @@ internal static class InputValidation
       }
 
       textBox.Focus();
-      MessageDialogs.ShowError(caption + " darf nicht leer sein.", (DependencyObject)textBox);
+      MessageDialogs.ShowError(caption + " darf nicht leer sein.", textBox);
       return false;
     }
 
@@ -52,7 +52,7 @@ internal static class InputValidation
       }
 
       comboBox.Focus();
-      MessageDialogs.ShowError(caption + " darf nicht leer sein.", (DependencyObject)comboBox);
+      MessageDialogs.ShowError(caption + " darf nicht leer sein.", comboBox);
       return false;
     }
 
@@ -69,7 +69,7 @@ internal static class InputValidation
       }
 
       passwordBox.Focus();
-      MessageDialogs.ShowError(caption + " darf nicht leer sein.", (DependencyObject)passwordBox);
+      MessageDialogs.ShowError(caption + " darf nicht leer sein.", passwordBox);
       return false;
     }
 
@@ -81,7 +81,7 @@ internal static class InputValidation
     if (!ValidationUtil.IsValidColumnName(textBox.Text))
     {
       textBox.Focus();
-      MessageDialogs.ShowError(caption + " ist kein gültiger Spaltenname.", (DependencyObject)textBox);
+      MessageDialogs.ShowError(caption + " ist kein gültiger Spaltenname.", textBox);
       return false;
     }
 
@@ -114,7 +114,7 @@ internal static class InputValidation
     if (MetaDataset.IsCalculated(metaDataset) && ContractsUtil.ColumnExists(columnName, metaDataset.Dataset))
     {
       textBox.Focus();
-      MessageDialogs.ShowError("Die Spalte '" + columnName + "' existiert bereits in '" + datasetName + "'.", (DependencyObject)textBox);
+      MessageDialogs.ShowError("Die Spalte '" + columnName + "' existiert bereits in '" + datasetName + "'.", textBox);
       return false;
     }
 
@@ -154,7 +154,7 @@ internal static class InputValidation
                                              context,
                                              duplicates.Count == 1 ? "Wert" : "Werte",
                                              StringUtil.FormatStrings(duplicates, ", ")),
-                               (DependencyObject)control);
+                               control);
       return false;
     }
 
@@ -171,7 +171,7 @@ internal static class InputValidation
         control.Focus();
       }
 
-      MessageDialogs.ShowError("Für relative Pfade muss das Projekt zuerst gespeichert werden.", (DependencyObject)control);
+      MessageDialogs.ShowError("Für relative Pfade muss das Projekt zuerst gespeichert werden.", control);
       return false;
     }
 

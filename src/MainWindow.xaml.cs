@@ -321,7 +321,7 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
     private void OnExportCsvClick(object sender, RoutedEventArgs e)
     {
         ImportProfile profile = GetCurrentProfile();
-        ExportSettings settings = (profile.Export() ?? ExportSettings.FromSettingsSource(profile.Settings())).Clone5();
+        ExportSettings settings = (profile.Export() ?? ExportSettings.FromSettingsSource(profile.Settings())).Clone();
         if (!TextFileDialog.ShowDialog(settings, this))
         {
             return;

@@ -119,8 +119,7 @@ internal static class MessageDialogs
             parentWindow = Window.GetWindow(owner);
         }
 
-        bool result = ConfirmYesNo(message, parentWindow);
-        return result;
+        return ConfirmYesNo(message, parentWindow);
     }
 
     /// <summary>
@@ -162,8 +161,7 @@ internal static class MessageDialogs
             parentWindow = Window.GetWindow(owner);
         }
 
-        bool? result = ConfirmYesNoCancel(message, parentWindow);
-        return result;
+        return ConfirmYesNoCancel(message, parentWindow);
     }
 
     /// <summary>

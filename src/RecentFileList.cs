@@ -203,7 +203,7 @@ internal sealed class RecentFileList
                     ImageLoader.Load(ResourceStrings.GetString(1641165355));
                 var mruFileItem = ControlFactory.CreateMenuItem(mruFile.SourceFileName(), imageSource, null, mruFile, MenuItem_Click);
 
-                TextBlock pathItem = ControlFactory.CreateTextBlock(mruFile.SourceFileName(), new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, true, null);
+                TextBlock fileNameItem = ControlFactory.CreateTextBlock(mruFile.SourceFileName(), new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, true, null);
                 // The trimmed path is measured with the menu item's own font so the 350-unit width
                 // fits what is actually drawn.
                 mruFile.UpdateTrimmedPath(350, mruFileItem.FontFamily, mruFileItem.FontSize, mruFileItem.Foreground);
@@ -211,7 +211,7 @@ internal sealed class RecentFileList
                 TextBlock trimmedPathItem = ControlFactory.CreateTextBlock(mruFile.TrimmedPath(), new Thickness(5, 0, 5, 5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, false, null);
                 trimmedPathItem.Foreground = (Brush)System.Windows.Application.Current.FindResource(ResourceStrings.GetString(1641165115));
 
-                mruFileItem.Header = new StackPanel() { Orientation = Orientation.Vertical, Children = { pathItem, trimmedPathItem } };
+                mruFileItem.Header = new StackPanel() { Orientation = Orientation.Vertical, Children = { fileNameItem, trimmedPathItem } };
 
                 menuItems.Add(mruFileItem);
             }
@@ -219,9 +219,9 @@ internal sealed class RecentFileList
         else
         {
             // An empty list shows one disabled placeholder item instead of an empty menu.
-            MenuItem mruFile = ControlFactory.CreateMenuItem(ResourceStrings.GetString(1641165081), null, null, null);
-            mruFile.IsEnabled = false;
-            menuItems.Add(mruFile);
+            MenuItem placeholderItem = ControlFactory.CreateMenuItem(ResourceStrings.GetString(1641165081), null, null, null);
+            placeholderItem.IsEnabled = false;
+            menuItems.Add(placeholderItem);
         }
     }
 

@@ -97,30 +97,25 @@ internal sealed class SavedProfile
     /// </summary>
     public void LoadFromDirectory(string directory)
     {
-        var f = Path.Combine(directory, this.FileName());
+        var path = Path.Combine(directory, this.FileName());
 
-        if (!File.Exists(f))
+        if (!File.Exists(path))
         {
             return;
         }
 
-        var d = System.Xml.Linq.XDocument.Load(f);
+        var document = System.Xml.Linq.XDocument.Load(path);
 
-        this.ReadProfile(d.Root);
+        this.ReadProfile(document.Root);
 
-        var fi = new FileInfo(f);
-
-        this.LastSaved(fi.LastWriteTime);
+        this.LastSaved(new FileInfo(path).LastWriteTime);
     }
 
     public void SaveToDirectory(string directory)
     {
-        var f = Path.Combine(directory, this.FileName());
+        var path = Path.Combine(directory, this.FileName());
 
-        var r = this.ToXElement();
-
-        var d = new XDocument(r);
-        d.Save(f);
+        new XDocument(this.ToXElement()).Save(path);
 
         this.LastSaved(DateTime.Now);
     }
@@ -143,14 +138,14 @@ internal sealed class SavedProfile
     {
         if (!string.IsNullOrEmpty(this.SourceDirectory()))
         {
-            var y = this.SourceDirectory();
+            var directory = this.SourceDirectory();
 
             // Trailing separators are removed so the width trimming measures the path without
             // them.
-            y = StringUtil.RemoveIfEndsWith(y, "\\");
-            y = StringUtil.RemoveIfEndsWith(y, "/");
+            directory = StringUtil.RemoveIfEndsWith(directory, "\\");
+            directory = StringUtil.RemoveIfEndsWith(directory, "/");
 
-            this.TrimmedPath(WpfUtil.GetTrimmedPath(y, maxWidth, fontFamily, fontSize, foreground));
+            this.TrimmedPath(WpfUtil.GetTrimmedPath(directory, maxWidth, fontFamily, fontSize, foreground));
         }
         else
         {

@@ -125,11 +125,11 @@ internal class TextListDialog : OwnedDialogWindow
             {
                 // Each row scans the whole list, and SingleOrDefault throws if two tuples share a
                 // row number.
-                Tuple<int, string, string> sln = this.GetItems().SingleOrDefault(c => c.Item1 == i);
-                if (sln != null)
+                Tuple<int, string, string> line = this.GetItems().SingleOrDefault(c => c.Item1 == i);
+                if (line != null)
                 {
-                    displayHeading = sln.Item2;
-                    rowModel = sln.Item3;
+                    displayHeading = line.Item2;
+                    rowModel = line.Item3;
                 }
             }
             // The format only uses argument {1}, so the caption is passed but not shown; row 3

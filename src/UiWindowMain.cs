@@ -252,7 +252,7 @@ internal static class AppStartup
     AppStartup.LoadConfiguration();
 
     SetMainWindow(new MainWindow());
-    OwnedDialogWindow.SetParentWindow((Window)AppStartup.GetMainWindow());
+    OwnedDialogWindow.SetParentWindow(AppStartup.GetMainWindow());
     DialogHost.SetWindow(AppStartup.GetMainWindow());
     AppStartup.GetMainWindow().Show();
 

@@ -194,8 +194,7 @@ abstract partial class UpdateCheckerBase
 		try
 		{
 			//++++
-			var webVersionsBuilder = new ProfileCollection(webUpdateXml);
-			webVersions = webVersionsBuilder.FindForArchitecture();
+			webVersions = new ProfileCollection(webUpdateXml).FindForArchitecture();
 
 			if (this.VersionDetails.GetMode() == UpdateMode.AutoBugFixes)
 			{

@@ -121,9 +121,9 @@ internal sealed class UpdateInfo
         // to them.
         this.Tags().Clear();
         // Descendants matches Note elements at any depth, not only direct children.
-        foreach (var z in element.Descendants("Note"))
+        foreach (var note in element.Descendants("Note"))
         {
-            this.Tags().Add(z.Value);
+            this.Tags().Add(note.Value);
         }
     }
 

@@ -143,29 +143,29 @@ public static class WpfHelpers
         {
             // Only whether a break exists matters here; the index itself is not used after the
             // checks.
-            var count = text.IndexOf(Environment.NewLine);
+            var breakIndex = text.IndexOf(Environment.NewLine);
 
-            if (count == -1)
+            if (breakIndex == -1)
             {
-                count = text.IndexOf('\n');
+                breakIndex = text.IndexOf('\n');
             }
 
-            if (count == -1)
+            if (breakIndex == -1)
             {
-                count = text.IndexOf('\x000B');
+                breakIndex = text.IndexOf('\x000B');
             }
 
-            if (count == -1)
+            if (breakIndex == -1)
             {
-                count = text.IndexOf('\x000C');
+                breakIndex = text.IndexOf('\x000C');
             }
 
-            if (count == -1)
+            if (breakIndex == -1)
             {
-                count = text.IndexOf('\r');
+                breakIndex = text.IndexOf('\r');
             }
 
-            if (count > -1)
+            if (breakIndex > -1)
             {
                 // Environment.NewLine comes first among the separators so a CRLF pair splits once
                 // rather than leaving an empty line between its two characters.

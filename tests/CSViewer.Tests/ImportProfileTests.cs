@@ -28,7 +28,7 @@ public class ImportProfileTests
         profile.Export(new ExportSettings() { FileName = "out.csv" });
 
         string path = Path.GetTempFileName();
-        profile.Clone2().SaveFile(path);
+        profile.Clone().SaveFile(path);
         ImportProfile read = new ImportProfile();
         read.LoadFile(path);
         File.Delete(path);
@@ -62,7 +62,7 @@ public class ImportProfileTests
         source.SetMode(SelectionMode2.MultipleSelect);
         source.SetFolderPath("/data");
         source.GetFileNames().AddRange(new[] { "a.csv", "b.csv" });
-        other = source.Clone4();
+        other = source.Clone();
         other.GetFileNames().Reverse();
         Assert.True(profile.IsSameSource(other));
         other.GetFileNames().Remove("a.csv");

@@ -29,7 +29,7 @@ public class SettingsTests
         // An encoding without a byte-order mark saves no BOM flag, and reading keeps the current one.
         settings.GetTextEncoding().EncodingType = TextEncodingType.ASCII;
         read.SetWriteBom(false);
-        read.Read(settings.Clone5().Save("DsProfile"));
+        read.Read(settings.Clone().Save("DsProfile"));
         Assert.False(read.GetWriteBom());
         Assert.Equal(TextEncodingType.ASCII, read.GetTextEncoding().EncodingType);
     }

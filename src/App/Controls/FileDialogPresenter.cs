@@ -69,7 +69,7 @@ namespace App.Controls
         public void bbr(FileItem value)
         {
             file = value;
-            settings = file.Profile.Settings().Clone3();
+            settings = file.Profile.Settings().Clone();
             separatorPanel.SetSeparatorTypes(Array.Empty<TextSeparatorType>());
             separatorPanel.SetSeparator(settings.Separator());
             encodingPicker.SetEncoding(settings.Encoding());

@@ -13,11 +13,11 @@ namespace App.Controls
         {
             // The loading image is placed in a bordered, padded frame that uses the popup theme
             // brushes.
-            this.ii1i1i1IIlll = ImageLoader.Load("_UILoadingDynamic");
-            this.ame.Background = (Brush)this.FindResource("PopupContentBackground");
-            this.ame.BorderBrush = (Brush)this.FindResource("PopupContentBorderBrush");
-            this.ame.BorderThickness = new Thickness(1);
-            this.ame.Padding = new Thickness(5);
+            this.DisplayedImage = ImageLoader.Load("_UILoadingDynamic");
+            this.ImageBorder.Background = (Brush)this.FindResource("PopupContentBackground");
+            this.ImageBorder.BorderBrush = (Brush)this.FindResource("PopupContentBorderBrush");
+            this.ImageBorder.BorderThickness = new Thickness(1);
+            this.ImageBorder.Padding = new Thickness(5);
         }
     }
 }
