@@ -4,169 +4,164 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 /// <summary>
-/// Hosts a VirtualRowGrid inside a drag scroll viewer and forwards its settings under different
-/// names.
+/// Hosts a VirtualRowGrid inside a drag scroll viewer and forwards its settings.
 /// </summary>
 internal class ScrollableHost : UserControl
 {
-    private VirtualRowGrid mMultiViewControl;
+    private VirtualRowGrid rowGrid;
 
     public ScrollableHost()
     {
         this.IsTabStop = false;
 
-        mMultiViewControl = new VirtualRowGrid();
-        DragScrollViewer scrollViewer = ControlFactory.CreateScrollViewer(mMultiViewControl, true, null, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
+        rowGrid = new VirtualRowGrid();
+        DragScrollViewer scrollViewer = ControlFactory.CreateScrollViewer(rowGrid, true, null, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
         // The grid is given its scroll viewer so it can drive scrolling itself.
-        mMultiViewControl.ScrollOwner = scrollViewer;
+        rowGrid.ScrollOwner = scrollViewer;
 
         Content = scrollViewer;
         SizeChanged += ScrollableHost_SizeChanged;
         Background = (Brush)FindResource("WindowBackground");
     }
 
-    public void SetShowHeader(bool value)
+    public void RebuildRows(bool resetOffset)
     {
-        mMultiViewControl.RebuildRows(value);
+        rowGrid.RebuildRows(resetOffset);
     }
 
     public void Refresh()
     {
-        mMultiViewControl.UpdateRowValues();
+        rowGrid.UpdateRowValues();
     }
 
-    public void Reset()
+    public void FocusFirstRow()
     {
-        mMultiViewControl.FocusFirstRow();
+        rowGrid.FocusFirstRow();
     }
 
-    /// <summary>
-    /// Forwards to the grid's total row count, not a selection.
-    /// </summary>
-    public int GetSelectedIndex()
+    public int GetTotalRowCount()
     {
-        return mMultiViewControl.GetTotalRowCount();
+        return rowGrid.GetTotalRowCount();
     }
-    public void SetSelectedIndex(int value)
+    public void SetTotalRowCount(int value)
     {
-        mMultiViewControl.SetTotalRowCount(value);
+        rowGrid.SetTotalRowCount(value);
     }
 
-    public bool GetIsReadOnly()
+    public bool GetUseRadioButtons()
     {
-        return mMultiViewControl.GetUseRadioButtons();
+        return rowGrid.GetUseRadioButtons();
     }
-    public void SetIsReadOnly(bool value)
+    public void SetUseRadioButtons(bool value)
     {
-        mMultiViewControl.SetUseRadioButtons(value);
+        rowGrid.SetUseRadioButtons(value);
     }
 
     public Func<int, string> GetTextFormatter()
     {
-        return mMultiViewControl.GetTextProvider();
+        return rowGrid.GetTextProvider();
     }
     public void SetTextFormatter(Func<int, string> value)
     {
-        mMultiViewControl.SetCheckedProvider(value);
+        rowGrid.SetTextProvider(value);
     }
 
-    public Func<int, string> GetHeaderFormatter()
+    public Func<int, string> GetLabelProvider()
     {
-        return mMultiViewControl.GetLabelProvider();
+        return rowGrid.GetLabelProvider();
     }
-    public void SetHeaderFormatter(Func<int, string> value)
+    public void SetLabelProvider(Func<int, string> value)
     {
-        mMultiViewControl.SetLabelProvider(value);
+        rowGrid.SetLabelProvider(value);
     }
 
     public Func<int, string> GetTooltipFormatter()
     {
-        return mMultiViewControl.GetTooltipProvider();
+        return rowGrid.GetTooltipProvider();
     }
     public void SetTooltipFormatter(Func<int, string> value)
     {
-        mMultiViewControl.SetTooltipProvider(value);
+        rowGrid.SetTooltipProvider(value);
     }
 
-    public Func<int, bool> GetIsEnabledPredicate()
+    public Func<int, bool> GetCheckedProvider()
     {
-        return mMultiViewControl.GetCheckedProvider();
+        return rowGrid.GetCheckedProvider();
     }
-    public void SetIsEnabledPredicate(Func<int, bool> value)
+    public void SetCheckedProvider(Func<int, bool> value)
     {
-        mMultiViewControl.SetCheckedProvider(value);
+        rowGrid.SetCheckedProvider(value);
     }
 
     public Action<int, bool> GetSelectionChanged()
     {
-        return mMultiViewControl.GetCheckChangedHandler();
+        return rowGrid.GetCheckChangedHandler();
     }
     public void SetSelectionChanged(Action<int, bool> value)
     {
-        mMultiViewControl.SetCheckChangedHandler(value);
+        rowGrid.SetCheckChangedHandler(value);
     }
 
     public Func<int, ImageSource> GetImageProvider()
     {
-        return mMultiViewControl.GetImageProvider();
+        return rowGrid.GetImageProvider();
     }
     public void SetImageProvider(Func<int, ImageSource> value)
     {
-        mMultiViewControl.SetCheckedProvider(value);
+        rowGrid.SetImageProvider(value);
     }
 
-    public Func<int, string> GetItemLabelFormatter()
+    public Func<int, string> GetImageTooltipProvider()
     {
-        return mMultiViewControl.GetImageTooltipProvider();
+        return rowGrid.GetImageTooltipProvider();
     }
-    public void SetItemLabelFormatter(Func<int, string> value)
+    public void SetImageTooltipProvider(Func<int, string> value)
     {
-        mMultiViewControl.SetImageTooltipProvider(value);
-    }
-
-    public Action<int, bool> GetItemClicked()
-    {
-        return mMultiViewControl.GetDoubleClickHandler();
-    }
-    public void SetItemClicked(Action<int, bool> value)
-    {
-        mMultiViewControl.SetDoubleClickHandler(value);
+        rowGrid.SetImageTooltipProvider(value);
     }
 
-    public bool GetIsMultiSelect()
+    public Action<int, bool> GetDoubleClickHandler()
     {
-        return mMultiViewControl.GetShowImages();
+        return rowGrid.GetDoubleClickHandler();
     }
-    public void SetIsMultiSelect(bool value)
+    public void SetDoubleClickHandler(Action<int, bool> value)
     {
-        mMultiViewControl.SetShowImages(value);
-    }
-
-    public double GetSpacing()
-    {
-        return mMultiViewControl.GetImageWidth();
-    }
-    public void SetSpacing(double value)
-    {
-        mMultiViewControl.SetImageWidth(value);
+        rowGrid.SetDoubleClickHandler(value);
     }
 
-    public double GetItemWidth()
+    public bool GetShowImages()
     {
-        return mMultiViewControl.GetImageHeight();
+        return rowGrid.GetShowImages();
     }
-    public void SetItemWidth(double value)
+    public void SetShowImages(bool value)
     {
-        mMultiViewControl.SetImageHeight(value);
+        rowGrid.SetShowImages(value);
+    }
+
+    public double GetImageWidth()
+    {
+        return rowGrid.GetImageWidth();
+    }
+    public void SetImageWidth(double value)
+    {
+        rowGrid.SetImageWidth(value);
+    }
+
+    public double GetImageHeight()
+    {
+        return rowGrid.GetImageHeight();
+    }
+    public void SetImageHeight(double value)
+    {
+        rowGrid.SetImageHeight(value);
     }
 
     #region On Events
 
     private void ScrollableHost_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
     {
-        // Every resize rebuilds rows with false, the same value SetShowHeader passes for no
-        // header.
-        mMultiViewControl.RebuildRows(false);
+        // Every resize rebuilds rows with false, which keeps the scroll offset.
+        rowGrid.RebuildRows(false);
     }
 
     #endregion On Events

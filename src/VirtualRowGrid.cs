@@ -71,7 +71,7 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
     /// <summary>
     /// Sets the function that returns the text of the specified button.
     /// </summary>
-    public void SetCheckedProvider(Func<int, string> provider) => textProvider = provider;
+    public void SetTextProvider(Func<int, string> provider) => textProvider = provider;
 
     /// <summary>
     /// Gets the function that returns the label contents of the specified row.
@@ -111,7 +111,7 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
     /// <summary>
     /// Sets the function that returns the image of the specified row.
     /// </summary>
-    public void SetCheckedProvider(Func<int, ImageSource> provider) => imageProvider = provider;
+    public void SetImageProvider(Func<int, ImageSource> provider) => imageProvider = provider;
 
     /// <summary>
     /// Gets the function that returns the image tooltip of the specified row.
@@ -224,8 +224,8 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
             /* Show the images. */
             if (GetShowImages())
             {
-                Image bitButton = ControlFactory.CreateImage(null, GetImageWidth(), GetImageHeight(), new Thickness(1), HorizontalAlignment.Left, VerticalAlignment.Top, null);
-                WpfUtil.AddToGrid(bitButton, this, 0, RowDefinitions.Count - 1, 1, 1);
+                Image image = ControlFactory.CreateImage(null, GetImageWidth(), GetImageHeight(), new Thickness(1), HorizontalAlignment.Left, VerticalAlignment.Top, null);
+                WpfUtil.AddToGrid(image, this, 0, RowDefinitions.Count - 1, 1, 1);
             }
 
             /* Show the checkboxes/radio buttons. */
@@ -288,8 +288,7 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
             if (GetTextProvider() != null)
             {
                 text = GetTextProvider()(rowIndex);
-                string displayText = StringUtil.AbbreviateMultilineTextWithEllipsis(text);
-                toggleButton.Content = displayText;
+                toggleButton.Content = StringUtil.AbbreviateMultilineTextWithEllipsis(text);
             }
 
             /* Set the tooltip of the button. */
@@ -338,14 +337,13 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
             /* Set the image of the icon (if applicable). */
             if (GetShowImages() && GetImageProvider() != null)
             {
-                Image bitButton = Children.OfType<Image>().Single(x => Grid.GetRow(x) == i);
-                ImageSource imageSource = GetImageProvider()(rowIndex);
-                bitButton.Source = imageSource;
+                Image image = Children.OfType<Image>().Single(x => Grid.GetRow(x) == i);
+                image.Source = GetImageProvider()(rowIndex);
 
                 /* Set the image's tooltip after the image has been set. */
                 if (GetImageTooltipProvider() != null)
                 {
-                    bitButton.ToolTip = GetImageTooltipProvider()(rowIndex);
+                    image.ToolTip = GetImageTooltipProvider()(rowIndex);
                 }
             }
 

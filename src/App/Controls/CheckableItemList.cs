@@ -23,13 +23,13 @@ namespace App.Controls {
 
 		public CheckableItemList() {
 			if (!WpfUtil.IsDesignMode()) {
-				SetSpacing(16d);
-				SetItemWidth(16d);
+				SetImageWidth(16d);
+				SetImageHeight(16d);
 				SetTextFormatter(new Func<int, string>(GetItemText));
-				SetIsEnabledPredicate(new Func<int, bool>(IsItemChecked));
+				SetCheckedProvider(new Func<int, bool>(IsItemChecked));
 				SetSelectionChanged(new Action<int, bool>(SetItemChecked));
 				SetImageProvider(new Func<int, ImageSource>(GetItemImage));
-				SetItemLabelFormatter(new Func<int, string>(GetItemLabel));
+				SetImageTooltipProvider(new Func<int, string>(GetItemLabel));
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace App.Controls {
 			set { requireSelection = value; }
 		}
 
-		public int? GetSelectedIndex2() {
+		public int? GetSelectedIndex() {
 			return selectedIndex;
 		}
 
@@ -88,9 +88,9 @@ namespace App.Controls {
 					allItems.Add(new ListItem(value, GetItemPlaceholder(value), true, true, null));
 				}
 			}
-			// Multi-select mode is switched on only when at least one missing entry exists; an
+			// The image column is shown only when at least one missing entry exists; an
 			// empty list or a fully matched selection leaves it off.
-			SetIsMultiSelect(allItems.Any(item => item.GetIsDefault()));
+			SetShowImages(allItems.Any(item => item.GetIsDefault()));
 			ApplyFilter(string.Empty, sort);
 		}
 
@@ -107,7 +107,7 @@ namespace App.Controls {
 					allItems.Add(new ListItem(value, GetItemPlaceholder(value), true, true, null));
 				}
 			}
-			SetIsMultiSelect(allItems.Any(item => item.GetIsDefault()));
+			SetShowImages(allItems.Any(item => item.GetIsDefault()));
 			ApplyFilter(string.Empty, sort);
 		}
 
@@ -128,7 +128,7 @@ namespace App.Controls {
 					allItems.Add(new ListItem(item.Item1, GetItemPlaceholder(item.Item1), true, true, item.Item2));
 				}
 			}
-			SetIsMultiSelect(allItems.Any(item => item.GetIsDefault()));
+			SetShowImages(allItems.Any(item => item.GetIsDefault()));
 			ApplyFilter(string.Empty, sort);
 		}
 
@@ -226,7 +226,7 @@ namespace App.Controls {
 				if (onMissingSelection != null) {
 					onMissingSelection.Invoke();
 				}
-				Reset();
+				FocusFirstRow();
 				MessageDialogs.ShowError(ResourceStrings.GetString(1641164207) + fieldName + ResourceStrings.GetString(1641164219), this);
 				return false;
 			}
@@ -243,7 +243,7 @@ namespace App.Controls {
 			}
 			bool changed = visibleItems.Any(item => !item.GetIsSelected());
 			visibleItems.ForEach(item => item.SetIsSelected(true));
-			SetShowHeader(false);
+			RebuildRows(false);
 			if (changed) {
 				OnSelectionChanged(EventArgs.Empty);
 			}
@@ -255,7 +255,7 @@ namespace App.Controls {
 			}
 			bool changed = visibleItems.Any(item => item.GetIsSelected());
 			visibleItems.ForEach(item => item.SetIsSelected(false));
-			SetShowHeader(false);
+			RebuildRows(false);
 			if (changed) {
 				OnSelectionChanged(EventArgs.Empty);
 			}
@@ -289,7 +289,7 @@ namespace App.Controls {
 			}
 			bool changed = !allItems[index].GetIsSelected();
 			allItems[index].SetIsSelected(true);
-			SetShowHeader(false);
+			RebuildRows(false);
 			if (changed) {
 				OnSelectionChanged(EventArgs.Empty);
 			}
@@ -297,7 +297,7 @@ namespace App.Controls {
 
 		public void ResetItems() {
 			allItems = new List<ListItem>();
-			SetIsMultiSelect(false);
+			SetShowImages(false);
 			ApplyFilter(string.Empty, false);
 		}
 
@@ -315,8 +315,8 @@ namespace App.Controls {
 				visibleItems = visibleItems.OrderBy(item => item.GetLabel()).ToList();
 			}
 			// The base is handed the visible count, so the host is sized to the filtered list.
-			base.SetSelectedIndex(visibleItems.Count);
-			SetShowHeader(true);
+			base.SetTotalRowCount(visibleItems.Count);
+			RebuildRows(true);
 		}
 
 		protected void OnSelectionChanged(EventArgs e) {

@@ -119,7 +119,7 @@ namespace App.Controls
 			}
 			if (this.listModel.HasItems())
 			{
-				this.listModel.Reset();
+				this.listModel.FocusFirstRow();
 				return;
 			}
 			this.firstPicker.FocusLink();
