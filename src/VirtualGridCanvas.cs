@@ -37,12 +37,12 @@ internal sealed class VirtualGridCanvas
     private double rowHeight;
     private double? clipHeight;
 
-    private int rowsPageCounting;
-    private int viewableColumnPageCount;
-    private int rowTopPage;
-    private int rowBottomPage;
-    private int columnLeftPage;
-    private int columnRightPage;
+    private int visibleRowCount;
+    private int visibleColumnCount;
+    private int firstRowIndex;
+    private int lastRowIndex;
+    private int firstColumnIndex;
+    private int lastColumnIndex;
 
     private int imageCount;
     private int imageSize = 16;
@@ -247,7 +247,7 @@ internal sealed class VirtualGridCanvas
         return toolTipProvider;
     }
 
-    public void SetImageProvider(Func<int, int, string> value)
+    public void SetTooltipProvider(Func<int, int, string> value)
     {
         toolTipProvider = value;
     }
@@ -267,7 +267,7 @@ internal sealed class VirtualGridCanvas
         return rowClicked;
     }
 
-    public void SetCellClicked(Action<int> value)
+    public void SetRowClicked(Action<int> value)
     {
         rowClicked = value;
     }
@@ -287,7 +287,7 @@ internal sealed class VirtualGridCanvas
         return rowHasDivider;
     }
 
-    public void SetImageProvider(Func<int, bool> value)
+    public void SetRowHasDivider(Func<int, bool> value)
     {
         rowHasDivider = value;
     }
@@ -307,7 +307,7 @@ internal sealed class VirtualGridCanvas
         return selectionChanged;
     }
 
-    public void SetCellClicked(Action value)
+    public void SetSelectionChanged(Action value)
     {
         selectionChanged = value;
     }
@@ -350,9 +350,7 @@ internal sealed class VirtualGridCanvas
 
     public object GetRowPropertyValue(int row, string columnName)
     {
-        object item = itemsSource[row];
-
-        return GetPropertyValue(item, columnName);
+        return GetPropertyValue(itemsSource[row], columnName);
     }
 
     public object GetPropertyValue(object obj, string columnName)
@@ -402,7 +400,7 @@ internal sealed class VirtualGridCanvas
     {
         foreach (ColumnDefinition column in columns)
         {
-            column.SetSortDirection((ListSortDirection?)null);
+            column.SetSortDirection(null);
         }
     }
 
@@ -520,9 +518,8 @@ internal sealed class VirtualGridCanvas
         // The height is 0 when there are no columns, even if there are items, so nothing can
         // scroll until columns are defined. The header height counts toward the extent.
         double newHeight = columns.Count > 0 ? GetItemCount() * GetRowHeight() + GetVisibleHeaderHeight() : 0;
-        // Despite its name, this returns the sum of all column widths, which becomes the
-        // scrollable width.
-        double newWidth = ComputeTotalRowHeight();
+        // The sum of all column widths becomes the scrollable width.
+        double newWidth = ComputeTotalColumnWidth();
 
         if (newHeight < 0)
         {
@@ -541,27 +538,27 @@ internal sealed class VirtualGridCanvas
         // The number of whole rows that fit below the header. Example: viewport 230, header 20 and
         // rowHeight 20 give 10 rows. PageUp and PageDown step by this count, and it sets the
         // visible window's height.
-        rowsPageCounting = (int)Math.Floor((ViewportHeight - GetVisibleHeaderHeight()) / GetRowHeight());
+        visibleRowCount = (int)Math.Floor((ViewportHeight - GetVisibleHeaderHeight()) / GetRowHeight());
 
-        rowTopPage = (int)Math.Floor(VerticalOffset / GetRowHeight());
-        rowBottomPage = rowTopPage + rowsPageCounting;
+        firstRowIndex = (int)Math.Floor(VerticalOffset / GetRowHeight());
+        lastRowIndex = firstRowIndex + visibleRowCount;
 
         // With an empty list both bounds become -1. The render loop then draws no rows, and the
         // hit test treats every point as outside a row.
-        if (rowTopPage > GetItemCount() - 1)
+        if (firstRowIndex > GetItemCount() - 1)
         {
-            rowTopPage = GetItemCount() - 1;
+            firstRowIndex = GetItemCount() - 1;
         }
-        if (rowBottomPage > GetItemCount() - 1)
+        if (lastRowIndex > GetItemCount() - 1)
         {
-            rowBottomPage = GetItemCount() - 1;
+            lastRowIndex = GetItemCount() - 1;
         }
 
         // Passing true means an offset past the last column still returns the last index, so the
         // render loop's column range is never -1 while columns exist.
-        columnLeftPage = GetRowIndexAtOffset(HorizontalOffset, true);
-        columnRightPage = GetRowIndexAtOffset(HorizontalOffset + ViewportWidth, true);
-        viewableColumnPageCount = columnRightPage - columnLeftPage + 1;
+        firstColumnIndex = GetColumnIndexAtOffset(HorizontalOffset, true);
+        lastColumnIndex = GetColumnIndexAtOffset(HorizontalOffset + ViewportWidth, true);
+        visibleColumnCount = lastColumnIndex - firstColumnIndex + 1;
     }
     #endregion
 
@@ -596,7 +593,7 @@ internal sealed class VirtualGridCanvas
 
         // The screen x of the first visible column. Its left part may be scrolled off, which gives
         // a negative value, so text and images clip correctly at the left edge.
-        double columnLeft = ComputeRowOffset(columnLeftPage) - HorizontalOffset;
+        double columnLeft = ComputeColumnOffset(firstColumnIndex) - HorizontalOffset;
 
         double x = columnLeft;
 
@@ -607,7 +604,7 @@ internal sealed class VirtualGridCanvas
             Rect rcColumnHeaders = GetHeaderBounds();
             dc.DrawRectangle(columnHeaderBackBrush, null, rcColumnHeaders);
 
-            for (int i = columnLeftPage; i <= columnRightPage; i++)
+            for (int i = firstColumnIndex; i <= lastColumnIndex; i++)
             {
                 double textPadding = 4;
 
@@ -674,15 +671,15 @@ internal sealed class VirtualGridCanvas
             {
                 double availableHeight = ViewportHeight - GetVisibleHeaderHeight();
 
-                FormattedText ft2 = WpfUtil.FormatText(GetEmptyMessage(), fontFace, GetFontSize(), false, ViewportWidth - 20,
+                FormattedText emptyMessageText = WpfUtil.FormatText(GetEmptyMessage(), fontFace, GetFontSize(), false, ViewportWidth - 20,
                     availableHeight, TextAlignment.Center, foreBrush, true);
 
                 // The message is drawn only when its formatted height fits below the header.
                 // Otherwise the body stays blank.
-                if (ft2.Height < availableHeight)
+                if (emptyMessageText.Height < availableHeight)
                 {
                     double centerNoRows = GetVisibleHeaderHeight() + (availableHeight - TextHeight) / 2;
-                    dc.DrawText(ft2, new Point(10, centerNoRows));
+                    dc.DrawText(emptyMessageText, new Point(10, centerNoRows));
                     return;
                 }
             }
@@ -693,7 +690,7 @@ internal sealed class VirtualGridCanvas
 
         #region Render row contents
 
-        for (int row = rowTopPage; row <= rowBottomPage; row++)
+        for (int row = firstRowIndex; row <= lastRowIndex; row++)
         {
             Rect rcRow = GetRowBounds(row);
 
@@ -711,7 +708,7 @@ internal sealed class VirtualGridCanvas
             }
 
             double x2 = columnLeft;
-            for (int column = columnLeftPage; column <= columnRightPage; column++)
+            for (int column = firstColumnIndex; column <= lastColumnIndex; column++)
             {
                 string text = GetTextForCell(row, column);
 
@@ -762,12 +759,12 @@ internal sealed class VirtualGridCanvas
                 // A clip height, when set, replaces rowHeight minus 1 as the text height limit.
                 double maxHeight = clipHeight.HasValue ? clipHeight.Value : rowHeight - 1;
 
-                FormattedText ftx = GetText(text, false, rightEdge - GetTextOffset(), maxHeight, columns[column].GetAlignment(), textBrush);
+                FormattedText cellText = GetText(text, false, rightEdge - GetTextOffset(), maxHeight, columns[column].GetAlignment(), textBrush);
 
-                if (ftx != null)
+                if (cellText != null)
                 {
                     double top = rcRow.Top + (rcRow.Height - TextHeight) / 2;
-                    dc.DrawText(ftx, new Point(leftEdge, top));
+                    dc.DrawText(cellText, new Point(leftEdge, top));
                 }
                 x2 += columns[column].GetWidth();
             }
@@ -789,7 +786,7 @@ internal sealed class VirtualGridCanvas
         {
             left += GetCellPadding();
 
-            double left1 = Math.Floor(left);
+            double imageLeft = Math.Floor(left);
             // Icons are centred vertically and laid out at slots 1 unit apart. A null entry still
             // takes up its slot, so later icons keep their positions.
             double imageTop = Math.Ceiling(top + (height - GetImageSize()) / 2);
@@ -797,9 +794,9 @@ internal sealed class VirtualGridCanvas
             {
                 if (imageSources[i] != null)
                 {
-                    dc.DrawImage(imageSources[i], new Rect(left1, imageTop, imageSources[i].Width, GetImageSize()));
+                    dc.DrawImage(imageSources[i], new Rect(imageLeft, imageTop, imageSources[i].Width, GetImageSize()));
                 }
-                left1 += GetImageSize() + 1;
+                imageLeft += GetImageSize() + 1;
             }
         }
     }
@@ -821,7 +818,7 @@ internal sealed class VirtualGridCanvas
         return obj.ToString();
     }
 
-    private FormattedText GetText(string text, bool paint, double maxWidth, double maxHeight, TextAlignment align, Brush brush)
+    private FormattedText GetText(string text, bool bold, double maxWidth, double maxHeight, TextAlignment align, Brush brush)
     {
         if (string.IsNullOrEmpty(text))
         {
@@ -845,7 +842,7 @@ internal sealed class VirtualGridCanvas
 
         return WpfUtil.FormatText(StringUtil.AbbreviateMultilineTextWithEllipsis(text), fontFace,
                                   GetFontSize(),
-                                  paint,
+                                  bold,
                                   maxWidth, maxHeight, align, brush, true);
     }
     #endregion
@@ -888,9 +885,9 @@ internal sealed class VirtualGridCanvas
             case Key.PageDown:
                 // PageDown stops at the last row rather than going past it. PageUp likewise stops
                 // at row 0.
-                if ((GetSelectedIndex() + rowsPageCounting) <= (GetItemCount() - 1))
+                if ((GetSelectedIndex() + visibleRowCount) <= (GetItemCount() - 1))
                 {
-                    newActiveIndex = GetSelectedIndex() + rowsPageCounting;
+                    newActiveIndex = GetSelectedIndex() + visibleRowCount;
                 }
                 else
                 {
@@ -900,9 +897,9 @@ internal sealed class VirtualGridCanvas
                 break;
 
             case Key.PageUp:
-                if ((GetSelectedIndex() - rowsPageCounting) >= 0)
+                if ((GetSelectedIndex() - visibleRowCount) >= 0)
                 {
-                    newActiveIndex = GetSelectedIndex() - rowsPageCounting;
+                    newActiveIndex = GetSelectedIndex() - visibleRowCount;
                 }
                 else
                 {
@@ -1068,17 +1065,17 @@ internal sealed class VirtualGridCanvas
                 // SingleOrDefault. The previously sorted column is cleared first.
                 if (sortedColumn != null && !ReferenceEquals(sortedColumn, clickedColumn))
                 {
-                    sortedColumn.SetSortDirection((ListSortDirection?)null);
+                    sortedColumn.SetSortDirection(null);
                 }
 
                 // The first click sorts ascending, and later clicks flip the direction.
                 if (!clickedColumn.GetSortDirection().HasValue)
                 {
-                    clickedColumn.SetSortDirection((ListSortDirection?)ListSortDirection.Ascending);
+                    clickedColumn.SetSortDirection(ListSortDirection.Ascending);
                 }
                 else
                 {
-                    clickedColumn.SetSortDirection((ListSortDirection?)(clickedColumn.GetSortDirection() == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending));
+                    clickedColumn.SetSortDirection(clickedColumn.GetSortDirection() == ListSortDirection.Ascending ? ListSortDirection.Descending : ListSortDirection.Ascending);
                 }
 
                 SortByColumn(clickedColumn);
@@ -1137,7 +1134,7 @@ internal sealed class VirtualGridCanvas
         // inside the visible window is left as it is.
         if (ViewportHeight > 0 && index != -1)
         {
-            if (index < rowTopPage)
+            if (index < firstRowIndex)
             {
                 int space = 0;
                 if (centerIfPossible)
@@ -1145,7 +1142,7 @@ internal sealed class VirtualGridCanvas
                     // When centering, the target is moved half a page away from the edge, limited
                     // so it stays within the list. Example: index 3 on a 10-row page gives space
                     // 3, so row 0 ends up at the top.
-                    space = rowsPageCounting / 2;
+                    space = visibleRowCount / 2;
                     if ((index - space) < 0)
                     {
                         space = index;
@@ -1157,12 +1154,12 @@ internal sealed class VirtualGridCanvas
                 SetVerticalOffset(newOffset - GetVisibleHeaderHeight());
                 scrolled = true;
             }
-            else if (index > rowBottomPage)
+            else if (index > lastRowIndex)
             {
                 int oversize = 0;
                 if (centerIfPossible)
                 {
-                    oversize = rowsPageCounting / 2;
+                    oversize = visibleRowCount / 2;
                     if ((index + oversize) > GetItemCount() - 1)
                     {
                         oversize = GetItemCount() - index - 1;
@@ -1781,32 +1778,32 @@ internal sealed class VirtualGridCanvas
 
     public int GetVisibleRowCount()
     {
-        return rowsPageCounting;
+        return visibleRowCount;
     }
 
     public int GetVisibleColumnCount()
     {
-        return viewableColumnPageCount;
+        return visibleColumnCount;
     }
 
     public int GetFirstRowIndex()
     {
-        return rowTopPage;
+        return firstRowIndex;
     }
 
     public int GetLastRowIndex()
     {
-        return rowBottomPage;
+        return lastRowIndex;
     }
 
     public int GetFirstColumnIndex()
     {
-        return columnLeftPage;
+        return firstColumnIndex;
     }
 
     public int GetLastColumnIndex()
     {
-        return columnRightPage;
+        return lastColumnIndex;
     }
 
     protected override Size MeasureOverride(Size constraint)
@@ -1997,7 +1994,7 @@ internal sealed class VirtualGridCanvas
     #endregion
 
     #region Column logic
-    public double ComputeTotalRowHeight()
+    public double ComputeTotalColumnWidth()
     {
         double colWidth = 0;
         for (int i = 0; i <= columns.Count - 1; i++)
@@ -2008,7 +2005,7 @@ internal sealed class VirtualGridCanvas
         return colWidth;
     }
 
-    public double ComputeRowOffset(int column)
+    public double ComputeColumnOffset(int column)
     {
         double totalColWidth = 0;
 
@@ -2027,7 +2024,7 @@ internal sealed class VirtualGridCanvas
         return totalColWidth;
     }
 
-    public int GetRowIndexAtOffset(double x, bool returnLastColumnWhenPastEnd)
+    public int GetColumnIndexAtOffset(double x, bool returnLastColumnWhenPastEnd)
     {
         int colIndex = -1;
         if (x < 0)
@@ -2059,7 +2056,7 @@ internal sealed class VirtualGridCanvas
         return colIndex;
     }
 
-    public int FindRowNear(double x, int nearness)
+    public int FindColumnNear(double x, int nearness)
     {
         int colIndex = -1;
         if (x >= 0)
@@ -2087,7 +2084,7 @@ internal sealed class VirtualGridCanvas
         {
             return -1;
         }
-        return FindRowNear(pt.X + HorizontalOffset, 3);
+        return FindColumnNear(pt.X + HorizontalOffset, 3);
     }
 
     private int GetHeaderColumnAtPoint(Point pt)
@@ -2096,7 +2093,7 @@ internal sealed class VirtualGridCanvas
         {
             return -1;
         }
-        return GetRowIndexAtOffset(pt.X + HorizontalOffset, false);
+        return GetColumnIndexAtOffset(pt.X + HorizontalOffset, false);
     }
 
     private bool IsInHeader(Point pt)
@@ -2111,13 +2108,13 @@ internal sealed class VirtualGridCanvas
         // clamped or become -1.
         int rowIndex = (int)Math.Ceiling((y + VerticalOffset - GetVisibleHeaderHeight()) / GetRowHeight()) - 1;
 
-        if (rowIndex < rowTopPage)
+        if (rowIndex < firstRowIndex)
         {
-            rowIndex = clampToVisible ? rowTopPage : -1;
+            rowIndex = clampToVisible ? firstRowIndex : -1;
         }
-        if (rowIndex > rowBottomPage)
+        if (rowIndex > lastRowIndex)
         {
-            rowIndex = clampToVisible ? rowBottomPage : -1;
+            rowIndex = clampToVisible ? lastRowIndex : -1;
         }
 
         return rowIndex;
@@ -2307,7 +2304,7 @@ internal sealed class VirtualGridCanvas
     private void ShowToolTip(Point mouseLoc)
     {
         int hitRowIndex = GetHitRowIndex(mouseLoc.Y, GetExtendOnClick());
-        int hitColumnIndex = GetRowIndexAtOffset(mouseLoc.X + HorizontalOffset, false);
+        int hitColumnIndex = GetColumnIndexAtOffset(mouseLoc.X + HorizontalOffset, false);
         int imageHitIndex = GetImageIndexAt(mouseLoc.X);
 
         // The tooltip is rebuilt only when the row, column or icon under the pointer changes, so
@@ -2386,10 +2383,10 @@ internal sealed class VirtualGridCanvas
             string text = GetTextForCell(hitRowIndex, hitColumnIndex);
             if (!string.IsNullOrEmpty(text))
             {
-                string text2 = WpfHelpers.AbbreviateFirstLines(text);
-                if (!string.IsNullOrEmpty(text2))
+                string abbreviatedText = WpfHelpers.AbbreviateFirstLines(text);
+                if (!string.IsNullOrEmpty(abbreviatedText))
                 {
-                    toolTip.Content = text2;
+                    toolTip.Content = abbreviatedText;
                     toolTip.IsOpen = true;
                     return;
                 }

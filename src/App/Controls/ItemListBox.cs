@@ -371,7 +371,7 @@ namespace App.Controls
     /// </summary>
     public double VerticalOffset()
     {
-      return _grid.ComputeTotalRowHeight();
+      return _grid.ComputeTotalColumnWidth();
     }
 
     /// <summary>
@@ -649,7 +649,7 @@ namespace App.Controls
     /// </summary>
     public void IconProvider(Func<int, int, string> value)
     {
-      _grid.SetImageProvider(value);
+      _grid.SetTooltipProvider(value);
     }
 
     /// <summary>
@@ -681,7 +681,7 @@ namespace App.Controls
     /// </summary>
     public void ChangedHandler(Action<int> value)
     {
-      _grid.SetCellClicked(value);
+      _grid.SetRowClicked(value);
     }
 
     /// <summary>
@@ -729,7 +729,7 @@ namespace App.Controls
     /// </summary>
     public void ChangedHandler(Action value)
     {
-      _grid.SetCellClicked(value);
+      _grid.SetSelectionChanged(value);
     }
 
     /// <summary>
@@ -745,7 +745,7 @@ namespace App.Controls
     /// </summary>
     public void CanSelectItem(Func<int, bool> value)
     {
-      _grid.SetImageProvider(value);
+      _grid.SetRowHasDivider(value);
     }
 
     /// <summary>
