@@ -36,12 +36,12 @@ internal sealed partial class GridCanvas
     private sealed partial class TextWidthProbe
     {
         /// <summary>
-        /// Compares the width of the first index + 1 filler characters, in the font named by text,
+        /// Compares the width of the first index + 1 filler characters, in the font named by fontFamilyName,
         /// with the width given.
         /// </summary>
         public int Compare(int index, int width)
         {
-            return WpfUtil.FormatText(fillerText.Substring(0, index + 1), text, fontSize, false, brush).Width.CompareTo(width);
+            return WpfUtil.FormatText(fillerText.Substring(0, index + 1), fontFamilyName, fontSize, false, brush).Width.CompareTo(width);
         }
     }
 }

@@ -101,7 +101,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     private Action mOnActiveCellChanged;
     private Action mOnSelectionSetChanged;
     private Action<int> mOnHeaderClicked;
-    private Action<int> mOnRowDoubleClicked;
+    private Action<int> mOnHeaderDoubleClicked;
     private Action mOnCellActivated;
     private Action mOnBackgroundDoubleClicked;
     private Func<List<int>, IEnumerable> mDragDataProvider;
@@ -109,7 +109,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     private Action mOnDragStarting;
     private Action mOnDragCompleted;
     private Func<int, bool> mChildIndicatorProvider;
-    private Action<int> mOnCursorColumnChanged;
+    private Action<int> mOnTreeToggleClicked;
     private Action<DrawingContext, int, int, Rect> mCellRenderer;
 
     private int mCursorRow;
@@ -118,7 +118,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     /// <summary>
     /// Stores the selected indexes that are highlighted
     /// </summary>
-    private SortedSet<int> mRowsSelected;
+    private SortedSet<int> mSelectedColumns;
 
     #region Column Resizing
 
@@ -135,7 +135,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     /// <summary>
     /// Stores the specified x position where the resize started
     /// </summary>
-    private double mColumnResize;
+    private double mColumnResizeStartX;
 
     #endregion
 
@@ -329,7 +329,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         TextOptions.SetTextHintingMode(this, TextHintingMode.Fixed); 
         SetCursorRow(-1);
         SetCursorColumn(-1);
-        SetSelectedRows(new SortedSet<int>());
+        SetSelectedColumns(new SortedSet<int>());
         this.Loaded += OnLoaded;
         // The timer drives horizontal auto-scroll in 100 ms steps. It is stopped on mouse up and
         // on drag leave.
@@ -559,14 +559,14 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         mOnHeaderClicked = action;
     }
 
-    public Action<int> GetOnRowDoubleClicked()
+    public Action<int> GetOnHeaderDoubleClicked()
     {
-        return mOnRowDoubleClicked;
+        return mOnHeaderDoubleClicked;
     }
 
-    public void SetOnRowDoubleClicked(Action<int> action)
+    public void SetOnHeaderDoubleClicked(Action<int> action)
     {
-        mOnRowDoubleClicked = action;
+        mOnHeaderDoubleClicked = action;
     }
 
     public Action GetOnCellActivated()
@@ -643,14 +643,14 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         mChildIndicatorProvider = provider;
     }
 
-    public Action<int> GetOnCursorColumnChanged()
+    public Action<int> GetOnTreeToggleClicked()
     {
-        return mOnCursorColumnChanged;
+        return mOnTreeToggleClicked;
     }
 
-    public void SetOnCursorColumnChanged(Action<int> action)
+    public void SetOnTreeToggleClicked(Action<int> action)
     {
-        mOnCursorColumnChanged = action;
+        mOnTreeToggleClicked = action;
     }
 
     /// <summary>
@@ -690,14 +690,14 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     /// <summary>
     /// Stores the specified selected indexes
     /// </summary>
-    public SortedSet<int> GetSelectedRows()
+    public SortedSet<int> GetSelectedColumns()
     {
-        return mRowsSelected;
+        return mSelectedColumns;
     }
 
-    public void SetSelectedRows(SortedSet<int> selectedRows)
+    public void SetSelectedColumns(SortedSet<int> selectedColumns)
     {
-        mRowsSelected = selectedRows;
+        mSelectedColumns = selectedColumns;
     }
 
     public ContextMenu GetCellContextMenu()
@@ -1067,7 +1067,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
         SetCursorColumn(-1);
         SetCursorRow(-1);
-        GetSelectedRows().Clear();
+        GetSelectedColumns().Clear();
 
         SetHorizontalOffset(0);
         SetVerticalOffset(0);
@@ -1374,7 +1374,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                     // The selected set holds column indexes, not row indexes. Clicks and keys add
                     // the clicked or cursor column to it. A selected column is only painted as
                     // selected while the cursor sits on the header row (-1).
-                    bool isSelectedColumn = GetSelectedRows().Contains(column) && GetCursorRow() == -1;
+                    bool isSelectedColumn = GetSelectedColumns().Contains(column) && GetCursorRow() == -1;
 
                     // Normal cells use the provider's background and text brush. Cursor and
                     // selected cells switch to the cursor or selected colours, unless those are
@@ -1422,8 +1422,8 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
                         // For highlighted cells the provider's foreground still wins. The cursor
                         // text brush is only a fallback.
-                        var dcText = queryResult.Item4 == null ? mColorCursorCellTextBrush : queryResult.Item4;
-                        var cellValue = FormatCellText(queryResult.Item1, cellHighlight, mColumns[column].Width - 4 - toggleShift, GetRowHeight() - 1, queryResult.Item2, dcText);
+                        var textBrush = queryResult.Item4 == null ? mColorCursorCellTextBrush : queryResult.Item4;
+                        var cellValue = FormatCellText(queryResult.Item1, cellHighlight, mColumns[column].Width - 4 - toggleShift, GetRowHeight() - 1, queryResult.Item2, textBrush);
                         if (cellValue != null)
                         {
                             var renderYPoint = rowY + (GetRowHeight() - textLineHeight) / 2;
@@ -1483,38 +1483,38 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
             // The active header look only appears when the cursor may sit on the header, which
             // requires deselect to be allowed.
             var isActiveColumn = GetAllowDeselect() && GetCursorColumn() == column && GetCursorRow() == -1;
-            var isSelectedColumn = GetSelectedRows().Contains(column) && GetCursorRow() == -1;
+            var isSelectedColumn = GetSelectedColumns().Contains(column) && GetCursorRow() == -1;
 
-            Brush colSelected;
+            Brush headerBackground;
             if (isActiveColumn)
             {
-                colSelected = mColorActiveHeaderBrush;
+                headerBackground = mColorActiveHeaderBrush;
             }
             else if (isSelectedColumn)
             {
-                colSelected = mColorSelectedHeaderBrush;
+                headerBackground = mColorSelectedHeaderBrush;
             }
             else
             {
-                colSelected = mColorRowBackgroundBrush;
+                headerBackground = mColorRowBackgroundBrush;
             }
             Rect rHeader = new Rect(hPoint, GetShowRowBorders() ? 1 : 0, mColumns[column].Width, GetHeaderHeight() - 1);
 
-            dc.DrawRectangle(colSelected, null, rHeader);
+            dc.DrawRectangle(headerBackground, null, rHeader);
 
-            Brush colHeaderCol = null;
+            Brush headerTextBrush = null;
             // A header brush provider overrides both the active and normal header text colours.
             if (GetHeaderBrushProvider() != null)
             {
-                colHeaderCol = GetHeaderBrushProvider()(column);
+                headerTextBrush = GetHeaderBrushProvider()(column);
             }
             else if (isActiveColumn | isSelectedColumn)
             {
-                colHeaderCol = mColorActiveHeaderTextBrush;
+                headerTextBrush = mColorActiveHeaderTextBrush;
             }
             else
             {
-                colHeaderCol = mColorHeaderTextBrush;
+                headerTextBrush = mColorHeaderTextBrush;
             }
 
             // Arrow of the column header
@@ -1529,8 +1529,8 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 // With hover buttons the right end of the header belongs to the button, so the
                 // sort arrow moves to the left edge. Otherwise it sits at the right edge.
                 double columnHeaderXPoint = !GetHoverButtons()
-                    ? hPoint + mColumns[column].Width - (geometryForColumn.Bounds.Width + 4 /* padding */)
-                    : hPoint + 4;
+                    ? hPoint + mColumns[column].Width - (geometryForColumn.Bounds.Width + DataGridColumn.ArrowContentMargin)
+                    : hPoint + DataGridColumn.ArrowContentMargin;
 
                 var columnHeaderYPoint = (GetHeaderHeight() - geometryForColumn.Bounds.Height) / 2;
                 geometryForColumn.Transform = new TranslateTransform(columnHeaderXPoint, columnHeaderYPoint);
@@ -1577,7 +1577,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
             }
 
             var title = FormatCellText(mColumns[column].Name, true,
-                mColumns[column].Width - hoverButtonShift - arrowShift - 4, GetHeaderHeight() - 1, TextAlignment.Left, colHeaderCol);
+                mColumns[column].Width - hoverButtonShift - arrowShift - 4, GetHeaderHeight() - 1, TextAlignment.Left, headerTextBrush);
             if (title != null)
             {
                 // The title only moves right when the arrow is on the left, which is only with
@@ -1905,11 +1905,11 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
             // bypasses the veto.
             if (this.GetResizeColumnAt(pt) <= -1 || e.ChangedButton != MouseButton.Left)
             {
-                int row2, col2;
-                this.HitTestCell(pt.X, pt.Y, out row2, out col2);
+                int row, column;
+                this.HitTestCell(pt.X, pt.Y, out row, out column);
                 // The callback is asked only when the target cell differs from the current cursor.
                 // Returning false marks the event handled, so the press goes no further.
-                if ((GetCursorRow() != row2 || GetCursorColumn() != col2) && !GetCanChangeSelection()(col2, row2))
+                if ((GetCursorRow() != row || GetCursorColumn() != column) && !GetCanChangeSelection()(column, row))
                 {
                     e.Handled = true;
                     return;
@@ -1945,7 +1945,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
             if (resizeColumn > -1)
             {
                 // A double click on a border auto-sizes using at most 1000 pixels.
-                AutoSizeColumn(resizeColumn, 1000);
+                AutoSizeColumn(resizeColumn, DataGridColumn.MaxWidth);
                 GetOnColumnResized()?.Invoke(resizeColumn, mColumns[resizeColumn].Width);
                 RefreshView();
                 return;
@@ -1953,10 +1953,10 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
             // A header double click reports the cursor column. Clicks on the hover button are
             // excluded so they only open its menu.
-            if (GetCursorRow() == -1 && GetCursorColumn() != -1 && GetOnRowDoubleClicked() != null 
+            if (GetCursorRow() == -1 && GetCursorColumn() != -1 && GetOnHeaderDoubleClicked() != null 
                 && !mIsHoverButtonOver)
             {
-                GetOnRowDoubleClicked()(GetCursorColumn());
+                GetOnHeaderDoubleClicked()(GetCursorColumn());
                 return;
             }
 
@@ -1968,7 +1968,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         if (resizeColumn > -1 && e.ChangedButton == MouseButton.Left)
         {
             this.mColumnResizing = resizeColumn;
-            this.mColumnResize = pt.X;
+            this.mColumnResizeStartX = pt.X;
             // The starting width and x are kept, so each move computes the width from the press
             // point. Capture keeps moves arriving when the pointer leaves the canvas.
             this.mColumnResizeWidth = mColumns[mColumnResizing].Width;
@@ -2001,13 +2001,13 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                     if (column > -1)
                     {
                         // If the column is selected, remove from the selection
-                        if (GetSelectedRows().Contains(column))
+                        if (GetSelectedColumns().Contains(column))
                         {
-                            GetSelectedRows().Remove(column);
+                            GetSelectedColumns().Remove(column);
                         }
                         else // Otherwise add the column to the selection
                         {
-                            GetSelectedRows().Add(column);
+                            GetSelectedColumns().Add(column);
                         }
 
                         // The toggled column becomes the anchor for a following Shift click.
@@ -2015,7 +2015,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                     }
                     else
                     {
-                        GetSelectedRows().Clear();
+                        GetSelectedColumns().Clear();
                     }
 
                     hasChanged = true;
@@ -2025,7 +2025,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 {
                     // A Shift range replaces the whole selection with anchor..column inclusive.
                     // With no anchor yet, the clicked column alone is selected.
-                    GetSelectedRows().Clear();
+                    GetSelectedColumns().Clear();
 
                     if (column > -1)
                     {
@@ -2038,31 +2038,31 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                         {
                             for (int index = mLastColumnSelected; index <= column; index++)
                             {
-                                GetSelectedRows().Add(index);
+                                GetSelectedColumns().Add(index);
                             }
                         }
                         else if (column < mLastColumnSelected)
                         {
                             for (int index = column; index <= mLastColumnSelected; index++)
                             {
-                                GetSelectedRows().Add(index);
+                                GetSelectedColumns().Add(index);
                             }
                         }
                         else
                         {
-                            GetSelectedRows().Add(column);
+                            GetSelectedColumns().Add(column);
                         }
                     }
 
                     hasChanged = true;
                 }
             }
-            else if (e.ChangedButton == MouseButton.Left || !GetSelectedRows().Contains(column))
+            else if (e.ChangedButton == MouseButton.Left || !GetSelectedColumns().Contains(column))
             {
-                GetSelectedRows().Clear();
+                GetSelectedColumns().Clear();
                 if (column > -1)
                 {
-                    GetSelectedRows().Add(column);
+                    GetSelectedColumns().Add(column);
                 }
 
                 // Use as anchor for the shift key
@@ -2076,12 +2076,12 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 mIsHoverButtonOver = mHeaderMouseOver > -1 && GetHoverButtonColumnAt(pt) == mHeaderMouseOver;
             }
         }
-        else if (GetSelectedRows().Count != 1 || !GetSelectedRows().Contains(column))
+        else if (GetSelectedColumns().Count != 1 || !GetSelectedColumns().Contains(column))
         {
-            GetSelectedRows().Clear();
+            GetSelectedColumns().Clear();
             if (column > -1)
             {
-                GetSelectedRows().Add(column);
+                GetSelectedColumns().Add(column);
             }
 
             hasChanged = true;
@@ -2113,9 +2113,9 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
         // A click on the tree toggle reports the cursor row to this callback, after the cursor has
         // already moved there.
-        if (IsOnTreeToggle(pt.X, pt.Y, GetCursorColumn(), GetCursorRow()) && GetOnCursorColumnChanged() != null)
+        if (IsOnTreeToggle(pt.X, pt.Y, GetCursorColumn(), GetCursorRow()) && GetOnTreeToggleClicked() != null)
         {
-            GetOnCursorColumnChanged()(GetCursorRow());
+            GetOnTreeToggleClicked()(GetCursorRow());
             this.InvalidateVisual();
         }
 
@@ -2158,7 +2158,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                     // Query for additional data to add to the event
                     if (GetDragDataProvider() != null)
                     {
-                        var returnObjects = GetDragDataProvider()(GetSelectedRows().ToList());
+                        var returnObjects = GetDragDataProvider()(GetSelectedColumns().ToList());
 
                         if (returnObjects != null)
                         {
@@ -2184,7 +2184,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                     var columnsDragStartList = new List<DataGridColumn>();
 
                     // The columns travel in index order, whatever order they were selected in.
-                    foreach (var column in GetSelectedRows().OrderBy(x => x))
+                    foreach (var column in GetSelectedColumns().OrderBy(x => x))
                         columnsDragStartList.Add(mColumns[column]);
 
                     // The column list is set last, so it replaces any provider entry stored under
@@ -2231,12 +2231,12 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         else
         {
             // Column resizing
-            double change = pt.X - this.mColumnResize;
+            double change = pt.X - this.mColumnResizeStartX;
             double potentialWidth = this.mColumnResizeWidth + change;
 
             // Dragged widths are kept within 25..1000 pixels, the same range as auto-size. The
             // width is then truncated to an integer.
-            NumberUtil.MakeBetween(ref potentialWidth, 25, 1000);
+            NumberUtil.MakeBetween(ref potentialWidth, DataGridColumn.MinWidth, DataGridColumn.MaxWidth);
 
             if (mColumns[this.mColumnResizing].Width != potentialWidth)
             {
@@ -2279,7 +2279,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 GetOnColumnResized()?.Invoke(mColumnResizing, mColumns[mColumnResizing].Width);
                 mHeaderPressed = -1;
                 mColumnResizing = -1;
-                mColumnResize = 0;
+                mColumnResizeStartX = 0;
                 mColumnResizeWidth = 0;
             }
             else if (GetHoverButtons())
@@ -2360,12 +2360,12 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         if (GetRowCount() == 0 || CollectionUtil.IsListNullOrEmpty(mColumns))
             return;
         
-        int cur, previousColumn;
+        int previousColumn;
         int previousRow = GetCursorRow();
         previousColumn = GetCursorColumn();
 
         // The count is kept so that a selection change can be detected after the key is processed.
-        int countSelectedRows = GetSelectedRows().Count;
+        int countSelectedColumns = GetSelectedColumns().Count;
 
         switch (e.Key)
         {
@@ -2375,13 +2375,12 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 if (GetCursorColumn() == -1)
                 {
                     SetCursorColumn(0);
-                    GetSelectedRows().Clear();
-                    GetSelectedRows().Add(GetCursorColumn());
+                    GetSelectedColumns().Clear();
+                    GetSelectedColumns().Add(GetCursorColumn());
                 }
                 if (GetCursorRow() + 1 <= GetRowCount() - 1)
                 {
-                    cur = GetCursorRow();
-                    SetCursorRow(cur + 1);
+                    SetCursorRow(GetCursorRow() + 1);
                 }
                 e.Handled = true;
                 break;
@@ -2391,15 +2390,14 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 {
                     SetCursorColumn(0);
                 }
-                if (!GetSelectedRows().Contains(GetCursorColumn()))
+                if (!GetSelectedColumns().Contains(GetCursorColumn()))
                 {
-                    GetSelectedRows().Clear();
-                    GetSelectedRows().Add(GetCursorColumn());
+                    GetSelectedColumns().Clear();
+                    GetSelectedColumns().Add(GetCursorColumn());
                 }
                 if (GetCursorRow() - 1 >= 0)
                 {
-                    cur = GetCursorRow();
-                    SetCursorRow(cur - 1);
+                    SetCursorRow(GetCursorRow() - 1);
                 }
                 else if (GetAllowDeselect())
                 {
@@ -2420,36 +2418,32 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                         {
                             mLastColumnSelected = GetCursorColumn();
 
-                            GetSelectedRows().Clear();
-                            GetSelectedRows().Add(this.mLastColumnSelected);
+                            GetSelectedColumns().Clear();
+                            GetSelectedColumns().Add(this.mLastColumnSelected);
                         }
-                        else if (GetSelectedRows().Contains(GetCursorColumn()) && GetCursorColumn() > mLastColumnSelected)
+                        else if (GetSelectedColumns().Contains(GetCursorColumn()) && GetCursorColumn() > mLastColumnSelected)
                         {
                             // Shrinking the range: remove the last item
-                            GetSelectedRows().Remove(GetCursorColumn());
+                            GetSelectedColumns().Remove(GetCursorColumn());
 
-                            cur = GetCursorColumn();
-                            SetCursorColumn(cur - 1);
-                            GetSelectedRows().Add(GetCursorColumn());
+                            SetCursorColumn(GetCursorColumn() - 1);
+                            GetSelectedColumns().Add(GetCursorColumn());
                         }
                         else
                         {
-                            cur = GetCursorColumn();
-                            SetCursorColumn(cur - 1);
-                            GetSelectedRows().Add(GetCursorColumn());
+                            SetCursorColumn(GetCursorColumn() - 1);
+                            GetSelectedColumns().Add(GetCursorColumn());
                         }
                     }
                     else if (e.KeyboardDevice.Modifiers == ModifierKeys.Control)
                     {
-                        cur = GetCursorColumn();
-                        SetCursorColumn(cur - 1);
+                        SetCursorColumn(GetCursorColumn() - 1);
                     }
                     else
                     {
-                        GetSelectedRows().Clear();
-                        cur = GetCursorColumn();
-                        SetCursorColumn(cur - 1);
-                        GetSelectedRows().Add(GetCursorColumn());
+                        GetSelectedColumns().Clear();
+                        SetCursorColumn(GetCursorColumn() - 1);
+                        GetSelectedColumns().Add(GetCursorColumn());
                         mLastColumnSelected = GetCursorColumn();
                     }
                 }
@@ -2465,36 +2459,32 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                         {
                             mLastColumnSelected = GetCursorColumn();
 
-                            GetSelectedRows().Clear();
-                            GetSelectedRows().Add(this.mLastColumnSelected);
+                            GetSelectedColumns().Clear();
+                            GetSelectedColumns().Add(this.mLastColumnSelected);
                         }
-                        else if (GetSelectedRows().Contains(GetCursorColumn()) && GetCursorColumn() < mLastColumnSelected)
+                        else if (GetSelectedColumns().Contains(GetCursorColumn()) && GetCursorColumn() < mLastColumnSelected)
                         {
                             // Shrinking the range: remove the last item
-                            GetSelectedRows().Remove(GetCursorColumn());
+                            GetSelectedColumns().Remove(GetCursorColumn());
 
-                            cur = GetCursorColumn();
-                            SetCursorColumn(cur + 1);
-                            GetSelectedRows().Add(GetCursorColumn());
+                            SetCursorColumn(GetCursorColumn() + 1);
+                            GetSelectedColumns().Add(GetCursorColumn());
                         }
                         else
                         {
-                            cur = GetCursorColumn();
-                            SetCursorColumn(cur + 1);
-                            GetSelectedRows().Add(GetCursorColumn());
+                            SetCursorColumn(GetCursorColumn() + 1);
+                            GetSelectedColumns().Add(GetCursorColumn());
                         }
                     }
                     else if (e.KeyboardDevice.Modifiers == ModifierKeys.Control)
                     {
-                        cur = GetCursorColumn();
-                        SetCursorColumn(cur + 1);
+                        SetCursorColumn(GetCursorColumn() + 1);
                     }
                     else
                     {
-                        GetSelectedRows().Clear();
-                        cur = GetCursorColumn();
-                        SetCursorColumn(cur + 1);
-                        GetSelectedRows().Add(GetCursorColumn());
+                        GetSelectedColumns().Clear();
+                        SetCursorColumn(GetCursorColumn() + 1);
+                        GetSelectedColumns().Add(GetCursorColumn());
                         mLastColumnSelected = GetCursorColumn();
                     }
                 }
@@ -2542,13 +2532,13 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                     }
                     else
                     {
-                        if (GetSelectedRows().Contains(GetCursorColumn()))
+                        if (GetSelectedColumns().Contains(GetCursorColumn()))
                         {
-                            GetSelectedRows().Remove(GetCursorColumn());
+                            GetSelectedColumns().Remove(GetCursorColumn());
                         }
                         else
                         {
-                            GetSelectedRows().Add(GetCursorColumn());
+                            GetSelectedColumns().Add(GetCursorColumn());
                         }
 
                         mLastColumnSelected = -1;
@@ -2577,7 +2567,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
         // A cursor column change also raises the selection event, because plain arrow keys move
         // the selection with the column.
-        if (GetSelectedRows().Count != countSelectedRows || GetCursorColumn() != previousColumn)
+        if (GetSelectedColumns().Count != countSelectedColumns || GetCursorColumn() != previousColumn)
         {
             GetOnSelectionSetChanged()?.Invoke();
         }
@@ -2606,12 +2596,12 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
 
         // Moving to a column outside the selection resets it. Only a header position selects the
         // new column.
-        if (column == -1 || !GetSelectedRows().Contains(column))
+        if (column == -1 || !GetSelectedColumns().Contains(column))
         {
-            GetSelectedRows().Clear();
+            GetSelectedColumns().Clear();
             if (row == -1 && column > -1 && mColumns.Count > 0)
             {
-                GetSelectedRows().Add(column);
+                GetSelectedColumns().Add(column);
             }
 
             hasChanged = true;
@@ -2636,12 +2626,12 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     public bool HasSelection()
     {
         // A selection counts only while the cursor is on the header row.
-        return GetSelectedRows() != null && GetSelectedRows().Any() && GetCursorRow() == -1;
+        return GetSelectedColumns() != null && GetSelectedColumns().Any() && GetCursorRow() == -1;
     }
 
     public bool HasMultipleSelection()
     {
-        return HasSelection() && GetSelectedRows().Count > 1;
+        return HasSelection() && GetSelectedColumns().Count > 1;
     }
 
     public void ClearSelection()
@@ -2661,8 +2651,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     {
         // The column's left edge goes to the right of the row numbers, which stay at the viewport's
         // left.
-        double point = GetColumnOffset(column) - mCounterWidth;
-        SetHorizontalOffset(point);
+        SetHorizontalOffset(GetColumnOffset(column) - mCounterWidth);
     }
 
     public void ScrollToRow(int row)
@@ -2944,7 +2933,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
         int newWidth = (int)width;
         // The result is kept within 25..1000, and maxWidth caps it further only when it is
         // positive.
-        NumberUtil.MakeBetween(ref newWidth, 25, 1000);
+        NumberUtil.MakeBetween(ref newWidth, DataGridColumn.MinWidth, DataGridColumn.MaxWidth);
 
         if (maxWidth > 0 && newWidth > maxWidth)
             newWidth = maxWidth;
@@ -3046,7 +3035,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
             if (atRightEdge)
                 x += GetColumns()[column].Width;
 
-            mResizeAdorner = new ColumnResizeAdorner(this, false, x, (double?)null);
+            mResizeAdorner = new ColumnResizeAdorner(this, false, x, null);
 
             if (NumberUtil.IsBetween(x, 0, mViewport.Width, true, true))
             {
@@ -3089,10 +3078,10 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     /// <summary>
     /// Searches for the number of characters that fit, with a 1000 character filler text
     /// </summary>
-    public static int CountFittingChars(string text, double fontSize, Brush brush)
+    public static int CountFittingChars(string fontFamilyName, double fontSize, Brush brush)
     {
         var probe = new TextWidthProbe();
-        probe.text = text;
+        probe.fontFamilyName = fontFamilyName;
         probe.fontSize = fontSize;
         probe.brush = brush;
         probe.fillerText = new string('.', 1000);
@@ -3142,7 +3131,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
     private sealed partial class TextWidthProbe
     {
         public string fillerText;
-        public string text;
+        public string fontFamilyName;
         public double fontSize;
         public Brush brush;
     }

@@ -142,14 +142,14 @@ namespace App.Controls
          grid.SetCursorColumn(value);
       }
 
-      public SortedSet<int> GetSelectedRows()
+      public SortedSet<int> GetSelectedColumns()
       {
-         return grid.GetSelectedRows();
+         return grid.GetSelectedColumns();
       }
 
-      public void SetSelectedRows(SortedSet<int> value)
+      public void SetSelectedColumns(SortedSet<int> value)
       {
-         grid.SetSelectedRows(value);
+         grid.SetSelectedColumns(value);
       }
 
       /// <summary>
@@ -270,12 +270,12 @@ namespace App.Controls
 
       public Action<int> GetRefreshHandler()
       {
-         return grid.GetOnRowDoubleClicked();
+         return grid.GetOnHeaderDoubleClicked();
       }
 
       public void SetRefreshHandler(Action<int> value)
       {
-         grid.SetOnRowDoubleClicked(value);
+         grid.SetOnHeaderDoubleClicked(value);
       }
 
       public Action GetRowCallback()
@@ -350,12 +350,12 @@ namespace App.Controls
 
       public Action<int> GetPageSize()
       {
-         return grid.GetOnCursorColumnChanged();
+         return grid.GetOnTreeToggleClicked();
       }
 
       public void SetPageSize(Action<int> value)
       {
-         grid.SetOnCursorColumnChanged(value);
+         grid.SetOnTreeToggleClicked(value);
       }
 
       public Action<DrawingContext, int, int, Rect> GetCellRenderer()

@@ -109,7 +109,7 @@ namespace App.Controls
             this.Grid.GetHeaderText();
 
         public SortedSet<int> GetSelectedIndices() => 
-            this.Grid.GetSelectedRows();
+            this.Grid.GetSelectedColumns();
 
         /// <summary>
         /// The names follow the ascending order of the selected column indices, because the sorted
@@ -124,7 +124,7 @@ namespace App.Controls
                 return new List<string>();
             }
             List<string> list = new List<string>();
-            using (SortedSet<int>.Enumerator enumerator = this.Grid.GetSelectedRows().GetEnumerator())
+            using (SortedSet<int>.Enumerator enumerator = this.Grid.GetSelectedColumns().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
