@@ -167,7 +167,7 @@ internal class TextListDialog : OwnedDialogWindow
         dataViewWindow.WindowStyle = WindowStyle.ToolWindow;
         dataViewWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
         // Called before Owner is set so the tool window is not closed with its owner.
-        dataViewWindow.SetCloseWithOwner(false);
+        dataViewWindow.SetNotifyParentWindow(false);
         dataViewWindow.Owner = owner;
         dataViewWindow.Show();
 

@@ -6,7 +6,7 @@ namespace App.Controls
         {
             // The two keys name the texts this panel passes on for its choice.
             this.SetRemoteText("EnumDataGridSelectYes");
-            this.SetSearchText("EnumDataGridContinue");
+            this.SetPlaceholderText("EnumDataGridContinue");
             // The height is fixed at 300 units.
             this.Height = 300;
         }

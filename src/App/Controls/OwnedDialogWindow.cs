@@ -27,7 +27,7 @@ namespace App.Controls
     /// <summary>
     /// When true the shared parent window is notified on load and on close.
     /// </summary>
-    private bool closeWithOwner = true;
+    private bool notifyParentWindow = true;
     #endregion
 
     #region R2ライフサイクル
@@ -37,7 +37,7 @@ namespace App.Controls
     public OwnedDialogWindow()
     {
       //背景の色
-      this.Background = (System.Windows.Media.Brush)this.FindResource((object)ResourceStrings.GetString((int)1641164403));
+      this.Background = (System.Windows.Media.Brush)this.FindResource(ResourceStrings.GetString(1641164403));
       // 互換性は構わず、ピクセルを整数で描画
       this.SnapsToDevicePixels = true;
       // 互換性は構わず、レイアウトを整数で描画
@@ -58,9 +58,9 @@ namespace App.Controls
     /// <summary>
     /// 親ウィンドウを設定
     /// </summary>
-    public static void SetParentWindow(System.Windows.Window e)
+    public static void SetParentWindow(System.Windows.Window window)
     {
-      parentWindow = e;
+      parentWindow = window;
     }
     /// <summary>
     /// ウインドウのアイコンを取得
@@ -73,9 +73,9 @@ namespace App.Controls
     /// <summary>
     /// ウインドウのアイコンを設定
     /// </summary>
-    public static void SetWindowIcon(System.Windows.Media.ImageSource e)
+    public static void SetWindowIcon(System.Windows.Media.ImageSource icon)
     {
-      windowIcon = e;
+      windowIcon = icon;
     }
     /// <summary>
     /// 未ハンドル例外発生時の処理を取得
@@ -87,21 +87,21 @@ namespace App.Controls
     /// <summary>
     /// 未ハンドル例外発生時の処理を登録
     /// </summary>
-    public static void SetErrorHandler(System.Action<System.Exception, string> e)
+    public static void SetErrorHandler(System.Action<System.Exception, string> handler)
     {
-      errorHandler = e;
+      errorHandler = handler;
     }
     /// <summary>
     /// 表示・クローズ時に親ウィンドウへ通知するかどうか
     /// </summary>
-    public bool GetCloseWithOwner()
+    public bool GetNotifyParentWindow()
     {
 
-      return closeWithOwner;
+      return notifyParentWindow;
     }
-    public void SetCloseWithOwner(bool e)
+    public void SetNotifyParentWindow(bool value)
     {
-      closeWithOwner = e;
+      notifyParentWindow = value;
     }
     #endregion
 
@@ -158,7 +158,7 @@ namespace App.Controls
     {
       // The parent is notified only while it is still loaded, so a dialog closing during shutdown
       // makes no call.
-      if (GetCloseWithOwner() && GetParentWindow() != null && GetParentWindow().IsLoaded)
+      if (GetNotifyParentWindow() && GetParentWindow() != null && GetParentWindow().IsLoaded)
       {
         {
           IUpdateChecker win = (GetParentWindow() as IUpdateChecker);
@@ -180,14 +180,14 @@ namespace App.Controls
     /// </summary>
     private void OnWindowLoaded(object sender, System.Windows.RoutedEventArgs args)
     {
-      if (GetCloseWithOwner() && GetParentWindow() != null && GetParentWindow().IsLoaded)
+      if (GetNotifyParentWindow() && GetParentWindow() != null && GetParentWindow().IsLoaded)
       {
         {
           IUpdateChecker target = (GetParentWindow() as IUpdateChecker);
           {
             if (target != null)
             {
-              // Paired with ApplyUpdate in OnClosed; both run only when closeWithOwner is true and
+              // Paired with ApplyUpdate in OnClosed; both run only when notifyParentWindow is true and
               // the parent implements IUpdateChecker.
               target.CheckForUpdates();
             }
@@ -202,16 +202,16 @@ namespace App.Controls
     /// <summary>
     /// 指定したウィンドウ内の指定したコントロールの指定プロパティを一括設定します。
     /// </summary>
-    protected void ApplyResourceKeys<T>(string e, string[] names) where T : System.Windows.Controls.Control
+    protected void ApplyTemplateExceptNamed<T>(string resourceName, string[] skipNames) where T : System.Windows.Controls.Control
     {
-      WpfHelpers.ApplyTemplateExceptNamed<T>(this, e, names);
+      WpfHelpers.ApplyTemplateExceptNamed<T>(this, resourceName, skipNames);
     }
     /// <summary>
     /// 指定したウィンドウ内の指定したコントロールの指定プロパティを一括設定します。
     /// </summary>
-    protected void ApplyResourceTypes<T>(string e, System.Type[] types) where T : System.Windows.Controls.Control
+    protected void ApplyTemplateExceptTypes<T>(string resourceName, System.Type[] skipTypes) where T : System.Windows.Controls.Control
     {
-      WpfHelpers.ApplyTemplateExceptTypes<T>(this, e, types);
+      WpfHelpers.ApplyTemplateExceptTypes<T>(this, resourceName, skipTypes);
     }
     #endregion
 

@@ -98,17 +98,17 @@ namespace App.Controls
 			// so GetSelectedIndices can cast the tags back.
 			List<Tuple<string, object>> source = new List<Tuple<string, object>>(from number in items
 			select new Tuple<string, object>(number.ToString(), number));
-			List<Tuple<string, object>> source2 = new List<Tuple<string, object>>(from number in selectedItems
+			List<Tuple<string, object>> selectedSource = new List<Tuple<string, object>>(from number in selectedItems
 			select new Tuple<string, object>(number.ToString(), number));
 			// Ordering by the boxed int sorts numerically: 10, 2, 33 load as 2, 10, 33 rather than
 			// the text order "10", "2", "33". Sort is then passed as false so this order is kept.
 			source = new List<Tuple<string, object>>(from item in source
 			orderby item.Item2
 			select item);
-			this.LoadItems(source, source2, false);
+			this.LoadItems(source, selectedSource, false);
 		}
 
-		public void ApplyChanges()
+		public void FocusContent()
 		{
 			// Focus goes to the tag picker in remote mode, else to the list when it has items,
 			// else to the select-all link.
@@ -249,7 +249,7 @@ namespace App.Controls
 			return this.listModel.GetLabelSelector();
 		}
 
-		public void SetImageSelector(Func<object, string> selector)
+		public void SetLabelSelector(Func<object, string> selector)
 		{
 			this.listModel.SetIconSelector(selector);
 		}
@@ -335,18 +335,18 @@ namespace App.Controls
 			// With no title row and no search box, the header grid is hidden and the panel draws
 			// no border or padding and has a transparent background. Otherwise it gets a 1 px
 			// border, 3 px padding and a resource background.
-			bool flag = this.IsTitleVisible() || this.IsSecondTitleVisible() || this.IsSearchVisible();
-			WpfUtil.SetVisibility(flag, new UIElement[]
+			bool showHeader = this.IsTitleVisible() || this.IsSecondTitleVisible() || this.IsSearchVisible();
+			WpfUtil.SetVisibility(showHeader, new UIElement[]
 			{
 				this.rootGrid
 			});
 			Brush brush = (Brush)this.FindResource(ResourceStrings.GetString(1641161664));
 			Brush brush2 = (Brush)this.FindResource(ResourceStrings.GetString(1641164375));
-			this.modeBorder.BorderBrush = ((!flag) ? brush2 : brush);
-			this.remoteSource.HighlightBrush = ((!flag) ? brush2 : brush);
-			this.outerBorder.BorderThickness = ((!flag) ? new Thickness(0.0) : new Thickness(1.0));
-			this.outerBorder.Padding = ((!flag) ? new Thickness(0.0) : new Thickness(3.0));
-			this.outerBorder.Background = ((!flag) ? Brushes.Transparent : ((Brush)this.FindResource(ResourceStrings.GetString(1641161689))));
+			this.modeBorder.BorderBrush = ((!showHeader) ? brush2 : brush);
+			this.remoteSource.HighlightBrush = ((!showHeader) ? brush2 : brush);
+			this.outerBorder.BorderThickness = ((!showHeader) ? new Thickness(0.0) : new Thickness(1.0));
+			this.outerBorder.Padding = ((!showHeader) ? new Thickness(0.0) : new Thickness(3.0));
+			this.outerBorder.Background = ((!showHeader) ? Brushes.Transparent : ((Brush)this.FindResource(ResourceStrings.GetString(1641161689))));
 		}
 
 		public void SelectAll()
@@ -372,7 +372,7 @@ namespace App.Controls
 		/// <summary>
 		/// This acts on the checkable list only, even in remote mode.
 		/// </summary>
-		public void ToggleItem(int index)
+		public void CheckItem(int index)
 		{
 			this.listModel.SelectItem(index);
 		}
@@ -387,12 +387,12 @@ namespace App.Controls
 			this.remoteSource.SetActionText(value);
 		}
 
-		public string GetDisplayText()
+		public string GetPlaceholderText()
 		{
 			return this.listModel.GetPlaceholderText();
 		}
 
-		public void SetSearchText(string value)
+		public void SetPlaceholderText(string value)
 		{
 			// Both views get the same text, so switching modes keeps the same prompt.
 			this.listModel.SetPlaceholderText(value);

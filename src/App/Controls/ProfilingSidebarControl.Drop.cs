@@ -51,10 +51,10 @@ namespace App.Controls
         {
             RemoveInsertAdorner();
             bool isCard = e.Data.GetDataPresent(typeof(Filter));
-            e.Effects = isCard ? DragDropEffects.Move : DragDetectClose(this, e) ? DragDropEffects.Copy : DragDropEffects.None;
+            e.Effects = isCard ? DragDropEffects.Move : DragDetectColumns(this, e) ? DragDropEffects.Copy : DragDropEffects.None;
             if (card != null && e.Effects != DragDropEffects.None)
             {
-                SetInsertAdornerPositionNew(card, IsAfter(card, e));
+                SetInsertAdornerPosition(card, IsAfter(card, e));
             }
             e.Handled = true;
         }
@@ -86,7 +86,7 @@ namespace App.Controls
         /// <summary>
         /// Whether columns dragged from the grid are over the sidebar, to be dropped there.
         /// </summary>
-        private bool DragDetectClose(object sender, DragEventArgs e)
+        private bool DragDetectColumns(object sender, DragEventArgs e)
         {
             bool columns = e.Data.GetDataPresent(typeof(List<DataGridColumn>));
             e.Effects = columns ? DragDropEffects.Copy : DragDropEffects.None;

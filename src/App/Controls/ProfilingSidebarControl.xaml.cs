@@ -126,7 +126,7 @@ namespace App.Controls
             // Clearing the running count update comes first, so that the removal below can request
             // a fresh cancellation token instead of competing with work that is still in flight.
             UpdateCountsIfAffectsFilterCanceling();
-            RemoveFileView(v);
+            RemoveFieldView(v);
 
             if (rowViewBackingView != null && v.CurrentView != null)
             {
@@ -147,7 +147,7 @@ namespace App.Controls
                     OnProfileColumnsChanged(EventArgs.Empty);
                     if (updateAll)
                     {
-                        OnDatasetUpdated(rowViewBackingView.FilteredDataset);
+                        OnFilteredDatasetUpdated(rowViewBackingView.FilteredDataset);
                     }
                 }
                 catch (OperationCanceledException) { }
@@ -157,7 +157,7 @@ namespace App.Controls
         public void RemoveAllColumns()
         {
             UpdateCountsIfAffectsFilterCanceling();
-            RemoveAllFileViews();
+            RemoveAllFieldViews();
 
             if (rowViewBackingView != null)
             {
@@ -169,7 +169,7 @@ namespace App.Controls
                     OnProfileColumnsChanged(EventArgs.Empty);
                     if (updateAll)
                     {
-                        OnDatasetUpdated(rowViewBackingView.FilteredDataset);
+                        OnFilteredDatasetUpdated(rowViewBackingView.FilteredDataset);
                     }
                 }
                 catch (OperationCanceledException) { }
@@ -181,21 +181,21 @@ namespace App.Controls
             OnAllProfileColumnsRemoved(EventArgs.Empty);
         }
 
-        public void RemoveAllFileViews()
+        public void RemoveAllFieldViews()
         {
-            // The list is copied before iterating because RemoveFileView changes
+            // The list is copied before iterating because RemoveFieldView changes
             // stackPanel.Children, which FieldViews enumerates lazily.
             var children = new List<ProfileFieldControl>(FieldViews());
             for (int i = children.Count - 1; i >= 0; --i)
             {
-                RemoveFileView(children[i]);
+                RemoveFieldView(children[i]);
             }
         }
         /// <summary>
         /// This only detaches the card from the panel and from this control's handlers; it does not
         /// touch rowViewBackingView, so callers must update that themselves if needed.
         /// </summary>
-        private void RemoveFileView(ProfileFieldControl child)
+        private void RemoveFieldView(ProfileFieldControl child)
         {
             stackPanel.Children.Remove(child);
 
@@ -228,12 +228,12 @@ namespace App.Controls
             }
         }
 
-        public void AddOrSelectColumnAndShowCounts(TableMetadataFilter y)
+        public void AddOrSelectColumnAndShowCounts(TableMetadataFilter metadataFilter)
         {
-            var fv = FindColumnView(y.GetName());
+            var fv = FindColumnView(metadataFilter.GetName());
             if (fv == null)
             {
-                fv = AddColumnView(y.GetName(), default(FilterSortColumn), default(SortOrderWithNone), DefaultMinimumWidth, DefaultValueColumnWidth, DefaultCountColumnWidth);
+                fv = AddColumnView(metadataFilter.GetName(), default(FilterSortColumn), default(SortOrderWithNone), DefaultMinimumWidth, DefaultValueColumnWidth, DefaultCountColumnWidth);
                 OnDatasetUpdated(EventArgs.Empty);
             }
             else
@@ -243,13 +243,13 @@ namespace App.Controls
 
             // The selection is set on the card whether it was just created or already existed, so
             // a metadata filter always overwrites whatever the card held before.
-            fv.SetSelectionMode(Morph.FSContracts.Profiling.Views.SelectionMode.NewTableMetadataSelection(y.GetSelection(), y.GetSelectionMode()));
+            fv.SetSelectionMode(Morph.FSContracts.Profiling.Views.SelectionMode.NewTableMetadataSelection(metadataFilter.GetSelection(), metadataFilter.GetSelectionMode()));
 
             // ApplyChanges returns true only when the filtered dataset changed. rowViewBackingView
             // may be null here, and then null is passed on.
             if (fv.ApplyChanges())
             {
-                OnDatasetUpdated(rowViewBackingView?.FilteredDataset);
+                OnFilteredDatasetUpdated(rowViewBackingView?.FilteredDataset);
             }
 
             OnProfileColumnsChanged(EventArgs.Empty);
@@ -283,7 +283,7 @@ namespace App.Controls
 
             if (fv.ApplyChanges())
             {
-                OnDatasetUpdated(rowViewBackingView.FilteredDataset);
+                OnFilteredDatasetUpdated(rowViewBackingView.FilteredDataset);
             }
 
             OnProfileColumnsChanged(EventArgs.Empty);
@@ -363,7 +363,7 @@ namespace App.Controls
             }
         }
 
-        public void SetSource(Dataset val, ProfileDatasetView view)
+        public void SetSource(Dataset dataset, ProfileDatasetView view)
         {
             // The handler is detached from the previous view first, so replacing the source never
             // leaves two views sending counts to this control.
@@ -372,7 +372,7 @@ namespace App.Controls
                 rowViewBackingView.ProfileFieldViewCountsUpdated -= RowView_ProfileFieldViewCountsUpdated;
             }
 
-            sourceDataset = val;
+            sourceDataset = dataset;
             // The view is kept only when a dataset is present. A null dataset clears both, so
             // rowViewBackingView is never non-null while sourceDataset is null.
             if (sourceDataset != null)
@@ -438,11 +438,11 @@ namespace App.Controls
 
         private void SidebarControl_MouseHover(object sender, EventArgs e)
         {
-            var s = (ProfileFieldControl)sender;
+            var card = (ProfileFieldControl)sender;
             DragStart();
             // DoDragDrop blocks until the drop ends, which is why DragEnd can safely hide the drop
             // target straight afterwards.
-            DragDrop.DoDragDrop(s, s.BuildFilter(false), DragDropEffects.Move);
+            DragDrop.DoDragDrop(card, card.BuildFilter(false), DragDropEffects.Move);
             DragEnd();
         }
 
@@ -479,13 +479,13 @@ namespace App.Controls
             return true;
         }
 
-        public void SetInsertAdornerPositionNew(ProfileFieldControl fv, bool priorPosition)
+        public void SetInsertAdornerPosition(ProfileFieldControl fv, bool after)
         {
             // Only one insert adorner exists at a time; a later call keeps the first position
             // until RemoveInsertAdorner runs.
             if (insertAdorner == null)
             {
-                insertAdorner = new ColumnResizeAdorner(fv, priorPosition, 0d, null);
+                insertAdorner = new ColumnResizeAdorner(fv, after, 0d, null);
 
                 fv.BringIntoView();
                 AdornerLayer.GetAdornerLayer(this).Add(insertAdorner);
@@ -566,7 +566,7 @@ namespace App.Controls
 
         private void dropMessagePanel_DragEnter(object sender, DragEventArgs e)
         {
-            if (DragDetectClose(sender, e))
+            if (DragDetectColumns(sender, e))
             {
                 SetDropMessageBorder(true);
             }
@@ -579,7 +579,7 @@ namespace App.Controls
 
         private void dropMessagePanel_DragOver(object sender, DragEventArgs e)
         {
-            DragDetectClose(sender, e);
+            DragDetectColumns(sender, e);
             // Marking the event handled stops rootGrid_DragOver from also placing an insert
             // adorner under the message panel.
             e.Handled = true;
@@ -857,9 +857,9 @@ namespace App.Controls
         {
             // This removes cards from the panel only; rowViewBackingView is updated by the Apply
             // call below with the cards rebuilt from the filters.
-            RemoveAllFileViews();
+            RemoveAllFieldViews();
 
-            var ffs = new List<ProfileFieldView>();
+            var viewsToApply = new List<ProfileFieldView>();
 
             foreach (var filter in filters)
             {
@@ -870,7 +870,7 @@ namespace App.Controls
                 {
                     sidebarView.SelectMatchingRows(filter.Values);
 
-                    ffs.Add(sidebarView.CurrentView);
+                    viewsToApply.Add(sidebarView.CurrentView);
                 }
             }
 
@@ -882,7 +882,7 @@ namespace App.Controls
                 {
                     // The counts that Apply works out set the cards Ready again as they arrive; when
                     // the rows did not change, the cards are also set Ready here.
-                    if (!rowViewBackingView.Apply(ffs.ToArray(), GetUpdateCountsCancellationToken()))
+                    if (!rowViewBackingView.Apply(viewsToApply.ToArray(), GetUpdateCountsCancellationToken()))
                     {
                         foreach (var sidebarView in FieldViews())
                         {
@@ -894,7 +894,7 @@ namespace App.Controls
 
                     // The filtered dataset is published whether or not Apply changed anything, so
                     // listeners always resync after a restore.
-                    OnDatasetUpdated(rowViewBackingView.FilteredDataset);
+                    OnFilteredDatasetUpdated(rowViewBackingView.FilteredDataset);
                 }
                 catch (OperationCanceledException) { }
             }
@@ -984,7 +984,7 @@ namespace App.Controls
                     {
                         if (rowViewBackingView.Apply(toUpdate.Select(i => i.CurrentView).ToArray(), GetUpdateCountsCancellationToken()))
                         {
-                            OnDatasetUpdated(rowViewBackingView.FilteredDataset);
+                            OnFilteredDatasetUpdated(rowViewBackingView.FilteredDataset);
                         }
                         else
                         {
@@ -1129,9 +1129,9 @@ namespace App.Controls
             profileColumnsChanged?.Invoke(this, e);
         }
 
-        protected void OnDatasetUpdated(IDataset e)
+        protected void OnFilteredDatasetUpdated(IDataset dataset)
         {
-            FilteredDatasetUpdated?.Invoke(this, new ObjectEventArgs<IDataset>(e));
+            FilteredDatasetUpdated?.Invoke(this, new ObjectEventArgs<IDataset>(dataset));
         }
 
         #endregion Events

@@ -19,18 +19,18 @@ namespace App.Controls
         private InputFileSettings settings;
 
         /// <summary>
-        /// The search text.
+        /// The file-extension filter handed to the search panel.
         /// </summary>
-        private string searchText;
+        private string extensionFilter;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SelectionDialog" /> class.
         /// </summary>
         public SelectionDialog()
         {
-            // Start with an empty string rather than null so a dialog opened without search text
+            // Start with an empty string rather than null so a dialog opened without an extension filter
             // passes a non-null value to the search panel.
-            searchText = string.Empty;
+            extensionFilter = string.Empty;
             this.InitializeComponent();
             // Select the first mode before any settings arrive; InitializeForm later replaces it
             // with the mode stored in the settings.
@@ -52,31 +52,31 @@ namespace App.Controls
         /// <summary>
         /// Sets search settings.
         /// </summary>
-        public void SetSettings(InputFileSettings e)
+        public void SetSettings(InputFileSettings value)
         {
-            settings = e;
+            settings = value;
         }
 
         /// <summary>
-        /// Gets the search text.
+        /// Gets the extension filter.
         /// </summary>
-        public string GetSearchText()
+        public string GetExtensionFilter()
         {
-            return searchText;
+            return extensionFilter;
         }
 
         /// <summary>
-        /// Sets the search text.
+        /// Sets the extension filter.
         /// </summary>
-        public void SetSearchText(string e)
+        public void SetExtensionFilter(string mask)
         {
-            searchText = e;
+            extensionFilter = mask;
         }
 
         /// <summary>
         /// Handle form loaded event.
         /// </summary>
-        private void OnLoaded(object e, System.EventArgs args)
+        private void OnLoaded(object sender, System.EventArgs e)
         {
             // The dialog is owned and modal, so only the close box is kept on its title bar.
             WpfUtil.RemoveWindowMinimizeButton(this);
@@ -116,11 +116,11 @@ namespace App.Controls
             {
                 // An empty or null stored folder falls back to the user's Personal folder, so the
                 // path box is never empty on load.
-                this.SetFilterText(string.IsNullOrEmpty(this.GetSettings().GetFolderPath()) ? Environment.GetFolderPath(Environment.SpecialFolder.Personal) : this.GetSettings().GetFolderPath());
+                this.SetSearchBoxText(string.IsNullOrEmpty(this.GetSettings().GetFolderPath()) ? Environment.GetFolderPath(Environment.SpecialFolder.Personal) : this.GetSettings().GetFolderPath());
 
                 this.MultipleSelectPanel.SetFileSelection(this.GetSettings());
                 this.MultipleSearchPanel.SetSearchSettings(this.GetSettings());
-                this.MultipleSearchPanel.SetExtensionFilter(this.GetSearchText());
+                this.MultipleSearchPanel.SetExtensionFilter(this.GetExtensionFilter());
                 // The mode is restored after both panels have their settings, so the mode-change
                 // handler that may fire here sees panels that are already filled.
                 this.SetSelectionMode(this.GetSettings().GetMode());
@@ -166,7 +166,7 @@ namespace App.Controls
         /// <summary>
         /// Handle tab page selected index change.
         /// </summary>
-        private void OnModeChanged(object e, System.EventArgs args)
+        private void OnModeChanged(object sender, System.EventArgs e)
         {
             this.UpdatePanelVisibility();
             this.ApplySearchPath();
@@ -175,7 +175,7 @@ namespace App.Controls
         /// <summary>
         /// Clear search results when search path has been changed.
         /// </summary>
-        private void OnSearchTextChanged(object e, TextChangedEventArgs args)
+        private void OnSearchTextChanged(object sender, TextChangedEventArgs e)
         {
             // A new path makes the earlier file choices invalid, so they are dropped before the
             // panel reloads.
@@ -215,7 +215,7 @@ namespace App.Controls
         /// <summary>
         /// Handles OK button clicked event.
         /// </summary>
-        private void OnOkClick(object e, RoutedEventArgs args)
+        private void OnOkClick(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -250,9 +250,9 @@ namespace App.Controls
         /// <summary>
         /// Sets selected tab index.
         /// </summary>
-        public void SetSelectionMode(SelectionMode2 e)
+        public void SetSelectionMode(SelectionMode2 mode)
         {
-            this.ModeToggle.ApplySelectedIndex(e == SelectionMode2.MultipleSelect ? 0 : 1);
+            this.ModeToggle.ApplySelectedIndex(mode == SelectionMode2.MultipleSelect ? 0 : 1);
         }
 
         /// <summary>
@@ -266,9 +266,9 @@ namespace App.Controls
         /// <summary>
         /// Sets path.
         /// </summary>
-        public void SetFilterText(string e)
+        public void SetSearchBoxText(string text)
         {
-            this.SearchBox.Text = e;
+            this.SearchBox.Text = text;
         }
 
         /// <summary>
@@ -284,26 +284,25 @@ namespace App.Controls
         /// <summary>
         /// Sets whether file paths are included.
         /// </summary>
-        public void SetOptionChecked(bool e)
+        public void SetOptionChecked(bool isChecked)
         {
-            this.OptionCheckBox.IsChecked = e;
+            this.OptionCheckBox.IsChecked = isChecked;
         }
 
         /// <summary>
         /// Display and execute this form.
         /// </summary>
-        public static bool ShowSelectionDialog(InputFileSettings e, string text, Window owner)
+        public static bool ShowSelectionDialog(InputFileSettings settings, string extensionFilter, Window owner)
         {
-            SelectionDialog created = new SelectionDialog
+            SelectionDialog dialog = new SelectionDialog
             {
                 Owner = owner
             };
-            created.SetSearchText(text);
+            dialog.SetExtensionFilter(extensionFilter);
 
-            SelectionDialog dialog = created;
-            if (e != null)
+            if (settings != null)
             {
-                dialog.SetSettings(e);
+                dialog.SetSettings(settings);
             }
 
             // ShowDialog returns false for Cancel or the close box, so the caller gets true only

@@ -313,8 +313,7 @@ namespace App.Controls
             TableMetadataItem item = (TableMetadataItem)this.metadataGrid.GetItems()[rowIndex];
             double? barLength = null;
             Brush dataBrush = null;
-            string propName = column.PropertyName;
-            switch (propName)
+            switch (column.PropertyName)
             {
                 case nameof(TableMetadataItem.UniquesPercentage): 
                     barLength = item.UniquesPercentage;

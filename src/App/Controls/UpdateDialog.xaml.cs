@@ -10,7 +10,7 @@ using Morph.CSContracts.Util;
 namespace App.Controls {
     internal sealed partial class UpdateDialog: Window {
         readonly UpdateSettings settings;
-        readonly Action onAlertCleared;
+        readonly Action onGetUpdate;
 
         string skippedVersion = string.Empty;
 
@@ -18,10 +18,10 @@ namespace App.Controls {
         /// The mode's numeric value is used as the radio index, so UpdateMode values must match the
         /// order of the items in UpdateModes.
         /// </summary>
-        public UpdateDialog(UpdateSettings settings, Action onAlertCleared) {
+        public UpdateDialog(UpdateSettings settings, Action onGetUpdate) {
             InitializeComponent();
             this.settings = settings;
-            this.onAlertCleared = onAlertCleared;
+            this.onGetUpdate = onGetUpdate;
             optionSelector.SelectedIndex = (int) settings.GetMode();
         }
         protected override void OnClosing(CancelEventArgs e) {
@@ -46,7 +46,7 @@ namespace App.Controls {
                 callbackButton.Visibility = Visibility.Collapsed;
             } else {
                 outputBox.AppendText("Alert ID: " + info.FormatVersion() + ";");
-                if (!CollectionUtil.IsListNullOrEmpty((IList) info.Tags())) {
+                if (!CollectionUtil.IsListNullOrEmpty(info.Tags())) {
                     outputBox.AppendText(" Alert Headers:");
                     foreach (string header in info.Tags()) {
                         outputBox.AppendText(" " + header + ";");
@@ -63,7 +63,7 @@ namespace App.Controls {
         }
         void OnSilenceClick(object sender, RoutedEventArgs e) {
             // Leaves the dialog open, unlike the skip button.
-            onAlertCleared?.Invoke();
+            onGetUpdate?.Invoke();
         }
         void OnClose(object sender, RoutedEventArgs e) {
             Close();
