@@ -14,21 +14,21 @@ namespace App.Controls
     /// <summary>
     /// The icon image. It is re-parented into the grid on every layout rebuild.
     /// </summary>
-    private Image _label;
+    private Image _icon;
     private TextBlock _textBlock;
     private Grid _grid;
     /// <summary>
     /// This holds the TextMargin value.
     /// </summary>
-    private int _secondaryPadding;
+    private int _textMargin;
     /// <summary>
     /// This holds the IconMargin value.
     /// </summary>
-    private int _textPadding;
+    private int _iconMargin;
     /// <summary>
     /// When true, the icon goes after the text, in the column or row that follows it.
     /// </summary>
-    private bool _isIconFirstInSequence;
+    private bool _iconAfterText;
     private Orientation _orientation;
 
     /// <summary>
@@ -43,8 +43,8 @@ namespace App.Controls
 
       // The icon defaults to a 16 by 16 box, and Fill stretches the source to whatever IconWidth
       // and IconHeight set.
-      _label = ControlFactory.CreateImage(null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null);
-      _label.Stretch = Stretch.Fill;
+      _icon = ControlFactory.CreateImage(null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null);
+      _icon.Stretch = Stretch.Fill;
       _textBlock = ControlFactory.CreateTextBlock(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center,
         true, true, false, null);
       // This applies a 5-unit margin on the left and right of the text, independent of
@@ -67,7 +67,7 @@ namespace App.Controls
     {
       // A disabled item dims its icon to 30% opacity and switches the text brush. Both brushes
       // must resolve through FindResource.
-      _label.Opacity = this.IsEnabled ? 1 : 0.3;
+      _icon.Opacity = this.IsEnabled ? 1 : 0.3;
       _textBlock.Foreground = this.IsEnabled ?
         (Brush)this.FindResource("SelectedFore") :
         (Brush)this.FindResource("WhiteAlpha");
@@ -78,8 +78,8 @@ namespace App.Controls
     /// </summary>
     public ImageSource Icon
     {
-      get { return _label.Source; }
-      set { _label.Source = value; }
+      get { return _icon.Source; }
+      set { _icon.Source = value; }
     }
 
     /// <summary>
@@ -87,8 +87,8 @@ namespace App.Controls
     /// </summary>
     public double IconWidth
     {
-      get { return _label.Width; }
-      set { _label.Width = value; }
+      get { return _icon.Width; }
+      set { _icon.Width = value; }
     }
 
     /// <summary>
@@ -96,8 +96,8 @@ namespace App.Controls
     /// </summary>
     public double IconHeight
     {
-      get { return _label.Height; }
-      set { _label.Height = value; }
+      get { return _icon.Height; }
+      set { _icon.Height = value; }
     }
 
     /// <summary>
@@ -115,20 +115,20 @@ namespace App.Controls
     /// </summary>
     public int IconMargin
     {
-      get { return _textPadding; }
+      get { return _iconMargin; }
       set
       {
-        _textPadding = value;
+        _iconMargin = value;
 
         if (_orientation == Orientation.Horizontal)
         {
           // The margin is applied only when this property is set. A later orientation change does
           // not reapply it, and the vertical layout overwrites the icon margin with 2.
-          _label.Margin = new Thickness(_textPadding, 0, 0, 0);
+          _icon.Margin = new Thickness(_iconMargin, 0, 0, 0);
         }
         else
         {
-          _label.Margin = new Thickness(0, _textPadding, 0, 0);
+          _icon.Margin = new Thickness(0, _iconMargin, 0, 0);
         }
       }
     }
@@ -138,11 +138,11 @@ namespace App.Controls
     /// </summary>
     public int TextMargin
     {
-      get { return _secondaryPadding; }
+      get { return _textMargin; }
       set
       {
-        _secondaryPadding = value;
-        _textBlock.Margin = new Thickness(_secondaryPadding, 0, _secondaryPadding, 0);
+        _textMargin = value;
+        _textBlock.Margin = new Thickness(_textMargin, 0, _textMargin, 0);
       }
     }
 
@@ -165,7 +165,7 @@ namespace App.Controls
     /// </summary>
     public bool GetIconAfterText()
     {
-      return _isIconFirstInSequence;
+      return _iconAfterText;
     }
 
     /// <summary>
@@ -173,7 +173,7 @@ namespace App.Controls
     /// </summary>
     public void SetIconAfterText(bool value)
     {
-      _isIconFirstInSequence = value;
+      _iconAfterText = value;
       ResetLayout();
     }
 
@@ -199,43 +199,43 @@ namespace App.Controls
 
       if (_orientation == Orientation.Horizontal)
       {
-        _label.HorizontalAlignment = HorizontalAlignment.Left;
-        _label.VerticalAlignment = VerticalAlignment.Center;
+        _icon.HorizontalAlignment = HorizontalAlignment.Left;
+        _icon.VerticalAlignment = VerticalAlignment.Center;
         _textBlock.TextAlignment = TextAlignment.Left;
 
-        if (_isIconFirstInSequence)
+        if (_iconAfterText)
         {
           // In this layout the text takes the star column and the icon sits in the auto-sized
           // column after it. The AddToGrid calls take the column index before the row index.
           Wpf.AddGridColumns(_grid, new GridLength(1.0, GridUnitType.Star), GridLength.Auto);
 
-          Wpf.AddToGrid(_label, _grid, 1, 0);
+          Wpf.AddToGrid(_icon, _grid, 1, 0);
           Wpf.AddToGrid(_textBlock, _grid, 0, 0);
         }
         else
         {
           Wpf.AddGridColumns(_grid, GridLength.Auto, new GridLength(1.0, GridUnitType.Star));
 
-          Wpf.AddToGrid(_label, _grid, 0, 0);
+          Wpf.AddToGrid(_icon, _grid, 0, 0);
           Wpf.AddToGrid(_textBlock, _grid, 1, 0);
         }
       }
       else
       {
-        _label.HorizontalAlignment = HorizontalAlignment.Center;
-        _label.VerticalAlignment = VerticalAlignment.Top;
+        _icon.HorizontalAlignment = HorizontalAlignment.Center;
+        _icon.VerticalAlignment = VerticalAlignment.Top;
         // The vertical layout always gives the icon a uniform margin of 2, replacing any earlier
         // IconMargin.
-        _label.Margin = new Thickness(2);
+        _icon.Margin = new Thickness(2);
         _textBlock.TextAlignment = TextAlignment.Center;
 
-        if (_isIconFirstInSequence)
+        if (_iconAfterText)
         {
           // The star row gives the text the remaining height, while the icon row sizes to the
           // image.
           Wpf.AddGridRows(_grid, new GridLength(1.0, GridUnitType.Star), GridLength.Auto);
 
-          Wpf.AddToGrid(_label, _grid, 0, 1);
+          Wpf.AddToGrid(_icon, _grid, 0, 1);
           Wpf.AddToGrid(_textBlock, _grid, 0, 0);
         }
         else
@@ -244,7 +244,7 @@ namespace App.Controls
 
           // With the icon first, it takes the auto row on top and the text fills the star row
           // below it.
-          Wpf.AddToGrid(_label, _grid, 0, 0);
+          Wpf.AddToGrid(_icon, _grid, 0, 0);
           Wpf.AddToGrid(_textBlock, _grid, 0, 1);
         }
       }

@@ -88,7 +88,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the font family of the canvas.
     /// </summary>
-    public string Filter()
+    public string GetFontFamily()
     {
       return _grid.GetFontFamily();
     }
@@ -96,7 +96,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the font family of the canvas.
     /// </summary>
-    public void Filter(string value)
+    public void SetFontFamily(string value)
     {
       _grid.SetFontFamily(value);
     }
@@ -104,7 +104,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the font size of the canvas.
     /// </summary>
-    public int SelectedIndex()
+    public int GetFontSize()
     {
       return _grid.GetFontSize();
     }
@@ -112,7 +112,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the font size of the canvas.
     /// </summary>
-    public void SelectedIndex(int value)
+    public void SetFontSize(int value)
     {
       _grid.SetFontSize(value);
     }
@@ -136,7 +136,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the number of items in the canvas.
     /// </summary>
-    public int FirstVisibleIndex()
+    public int GetItemCount()
     {
       return _grid.GetItemCount();
     }
@@ -144,7 +144,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the row height of the canvas.
     /// </summary>
-    public double ScrollStep()
+    public double GetRowHeight()
     {
       return _grid.GetRowHeight();
     }
@@ -152,7 +152,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the row height of the canvas.
     /// </summary>
-    public void ScrollStep(double value)
+    public void SetRowHeight(double value)
     {
       _grid.SetRowHeight(value);
     }
@@ -160,7 +160,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the clip height of the canvas.
     /// </summary>
-    public double? ItemHeight()
+    public double? GetClipHeight()
     {
       return _grid.GetClipHeight();
     }
@@ -168,7 +168,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the clip height of the canvas.
     /// </summary>
-    public void ItemHeight(double? value)
+    public void SetClipHeight(double? value)
     {
       _grid.SetClipHeight(value);
     }
@@ -176,7 +176,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the header height of the canvas.
     /// </summary>
-    public double ExtentHeight()
+    public double GetHeaderHeight()
     {
       return _grid.GetHeaderHeight();
     }
@@ -184,7 +184,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the header height of the canvas.
     /// </summary>
-    public void ExtentHeight(double value)
+    public void SetHeaderHeight(double value)
     {
       _grid.SetHeaderHeight(value);
     }
@@ -192,7 +192,7 @@ namespace App.Controls
     /// <summary>
     /// Returns whether the canvas shows its header.
     /// </summary>
-    public bool IsMultiSelect()
+    public bool GetShowHeader()
     {
       return _grid.GetShowHeader();
     }
@@ -200,7 +200,7 @@ namespace App.Controls
     /// <summary>
     /// Sets whether the canvas shows its header.
     /// </summary>
-    public void IsMultiSelect(bool value)
+    public void SetShowHeader(bool value)
     {
       _grid.SetShowHeader(value);
     }
@@ -208,7 +208,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the row index of the selected item in the canvas.
     /// </summary>
-    public int MaxItems()
+    public int GetSelectedIndex()
     {
       return _grid.GetSelectedIndex();
     }
@@ -216,7 +216,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the row index of the selected item in the canvas.
     /// </summary>
-    public void MaxItems(int value)
+    public void SetSelectedIndex(int value)
     {
       _grid.SetSelectedIndex(value);
     }
@@ -230,19 +230,19 @@ namespace App.Controls
       // The fallback applies only when no path is set and at least one column exists. With no
       // columns, the empty path is passed on to the canvas as it is.
       string path = DisplayPath();
-      if (string.IsNullOrEmpty(path) && !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty((IList)Columns()))
+      if (string.IsNullOrEmpty(path) && !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(Columns()))
       {
         path = Columns()[0].BindingPath();
       }
 
       // A missing list or a row index of -1 yields null before the canvas is queried. For example,
       // with the path "Name" and row 3 selected, this returns row 3's Name value.
-      if (Items() == null || MaxItems() == -1)
+      if (Items() == null || GetSelectedIndex() == -1)
       {
         return null;
       }
 
-      return _grid.GetRowPropertyValue(MaxItems(), path);
+      return _grid.GetRowPropertyValue(GetSelectedIndex(), path);
     }
 
     /// <summary>
@@ -345,7 +345,7 @@ namespace App.Controls
     /// <summary>
     /// Updates the hover state of the canvas from the mouse position.
     /// </summary>
-    public void Refresh()
+    public void UpdateHoverFromMouse()
     {
       _grid.UpdateHoverFromMouse();
     }
@@ -353,7 +353,7 @@ namespace App.Controls
     /// <summary>
     /// Selects all the rows of the canvas.
     /// </summary>
-    public void ScrollToStart()
+    public void SelectAll()
     {
       _grid.SelectAll();
     }
@@ -361,15 +361,15 @@ namespace App.Controls
     /// <summary>
     /// Clears the selection of the canvas.
     /// </summary>
-    public void Reload(bool value)
+    public void ClearSelection(bool redraw)
     {
-      _grid.ClearSelection(value);
+      _grid.ClearSelection(redraw);
     }
 
     /// <summary>
-    /// Returns the total height of all rows.
+    /// Returns the total width of all columns.
     /// </summary>
-    public double VerticalOffset()
+    public double ComputeTotalColumnWidth()
     {
       return _grid.ComputeTotalColumnWidth();
     }
@@ -390,7 +390,7 @@ namespace App.Controls
     {
       // The step is the canvas row height. For example, with a row height of 20 and an offset of
       // 100, the new offset is 80. Any clamping is left to the canvas.
-      _grid.SetVerticalOffset(_grid.VerticalOffset - this.ScrollStep());
+      _grid.SetVerticalOffset(_grid.VerticalOffset - this.GetRowHeight());
     }
 
     /// <summary>
@@ -399,13 +399,13 @@ namespace App.Controls
     public void ScrollPageDown()
     {
       // The offset moves down by one row height, using the same step as ScrollPageUp.
-      _grid.SetVerticalOffset(_grid.VerticalOffset + this.ScrollStep());
+      _grid.SetVerticalOffset(_grid.VerticalOffset + this.GetRowHeight());
     }
 
     /// <summary>
     /// Returns the selection mode of the canvas.
     /// </summary>
-    public ItemTemplateInfo ItemTemplate()
+    public ItemTemplateInfo GetSelectionMode()
     {
       return _grid.GetSelectionMode();
     }
@@ -413,7 +413,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the selection mode of the canvas.
     /// </summary>
-    public void ItemTemplate(ItemTemplateInfo value)
+    public void SetSelectionMode(ItemTemplateInfo value)
     {
       _grid.SetSelectionMode(value);
     }
@@ -421,7 +421,7 @@ namespace App.Controls
     /// <summary>
     /// Returns whether a click extends the selection.
     /// </summary>
-    public bool IsDragEnabled()
+    public bool GetExtendOnClick()
     {
       return _grid.GetExtendOnClick();
     }
@@ -429,7 +429,7 @@ namespace App.Controls
     /// <summary>
     /// Sets whether a click extends the selection.
     /// </summary>
-    public void IsDragEnabled(bool value)
+    public void SetExtendOnClick(bool value)
     {
       _grid.SetExtendOnClick(value);
     }
@@ -437,7 +437,7 @@ namespace App.Controls
     /// <summary>
     /// Returns whether the focused row is highlighted.
     /// </summary>
-    public bool IsSortingEnabled()
+    public bool GetFocusRowEnabled()
     {
       return _grid.GetFocusRowEnabled();
     }
@@ -445,7 +445,7 @@ namespace App.Controls
     /// <summary>
     /// Sets whether the focused row is highlighted.
     /// </summary>
-    public void IsSortingEnabled(bool value)
+    public void SetFocusRowEnabled(bool value)
     {
       _grid.SetFocusRowEnabled(value);
     }
@@ -453,7 +453,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the property that is searched when typing in the canvas.
     /// </summary>
-    public string SortPath()
+    public string GetSearchProperty()
     {
       return _grid.GetSearchProperty();
     }
@@ -461,7 +461,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the property that is searched when typing in the canvas.
     /// </summary>
-    public void SortPath(string value)
+    public void SetSearchProperty(string value)
     {
       _grid.SetSearchProperty(value);
     }
@@ -469,7 +469,7 @@ namespace App.Controls
     /// <summary>
     /// Gets or sets whether the canvas draws column lines.
     /// </summary>
-    public bool IsSelectable
+    public bool ShowColumnLines
     {
       get { return _grid.GetShowColumnLines(); }
       set { _grid.SetShowColumnLines(value); }
@@ -478,7 +478,7 @@ namespace App.Controls
     /// <summary>
     /// Gets or sets whether clicking a header sorts the canvas.
     /// </summary>
-    public bool IsAutoScrollEnabled
+    public bool SortOnHeaderClick
     {
       get { return _grid.GetSortOnHeaderClick(); }
       set { _grid.SetSortOnHeaderClick(value); }
@@ -487,7 +487,7 @@ namespace App.Controls
     /// <summary>
     /// Returns whether several rows can be selected.
     /// </summary>
-    public bool IsReadOnly()
+    public bool GetAllowMultiSelect()
     {
       return _grid.GetAllowMultiSelect();
     }
@@ -495,7 +495,7 @@ namespace App.Controls
     /// <summary>
     /// Sets whether several rows can be selected.
     /// </summary>
-    public void IsReadOnly(bool value)
+    public void SetAllowMultiSelect(bool value)
     {
       _grid.SetAllowMultiSelect(value);
     }
@@ -503,7 +503,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the number of images per row.
     /// </summary>
-    public int CurrentPage()
+    public int GetImageCount()
     {
       return _grid.GetImageCount();
     }
@@ -511,7 +511,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the number of images per row.
     /// </summary>
-    public void CurrentPage(int value)
+    public void SetImageCount(int value)
     {
       _grid.SetImageCount(value);
     }
@@ -519,7 +519,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the size of the row images.
     /// </summary>
-    public int PageSize()
+    public int GetImageSize()
     {
       return _grid.GetImageSize();
     }
@@ -527,7 +527,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the size of the row images.
     /// </summary>
-    public void PageSize(int value)
+    public void SetImageSize(int value)
     {
       _grid.SetImageSize(value);
     }
@@ -535,7 +535,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the cell padding of the canvas.
     /// </summary>
-    public double RowHeight()
+    public double GetCellPadding()
     {
       return _grid.GetCellPadding();
     }
@@ -543,7 +543,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the cell padding of the canvas.
     /// </summary>
-    public void RowHeight(double value)
+    public void SetCellPadding(double value)
     {
       _grid.SetCellPadding(value);
     }
@@ -551,7 +551,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the gap between row images.
     /// </summary>
-    public double ColumnWidth()
+    public double GetImageGap()
     {
       return _grid.GetImageGap();
     }
@@ -559,7 +559,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the gap between row images.
     /// </summary>
-    public void ColumnWidth(double value)
+    public void SetImageGap(double value)
     {
       _grid.SetImageGap(value);
     }
@@ -567,7 +567,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the text offset of the canvas.
     /// </summary>
-    public new double Padding()
+    public double GetTextOffset()
     {
       return _grid.GetTextOffset();
     }
@@ -575,7 +575,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the text offset of the canvas.
     /// </summary>
-    public new void Padding(double value)
+    public void SetTextOffset(double value)
     {
       _grid.SetTextOffset(value);
     }
@@ -583,7 +583,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the image keys of the canvas.
     /// </summary>
-    public string[] Tags()
+    public string[] GetImageKeys()
     {
       return _grid.GetImageKeys();
     }
@@ -591,7 +591,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the image keys of the canvas.
     /// </summary>
-    public void Tags(string[] value)
+    public void SetImageKeys(string[] value)
     {
       _grid.SetImageKeys(value);
     }
@@ -599,9 +599,9 @@ namespace App.Controls
     /// <summary>
     /// Clears the items of the canvas.
     /// </summary>
-    public void ShowHeader(bool value)
+    public void ClearItems(bool clearColumns)
     {
-      _grid.ClearItems(value);
+      _grid.ClearItems(clearColumns);
     }
 
     /// <summary>
@@ -615,7 +615,7 @@ namespace App.Controls
     /// <summary>
     /// Sorts the canvas again by its current column.
     /// </summary>
-    public void ClearSelection()
+    public void ResortCurrentColumn()
     {
       _grid.ResortCurrentColumn();
     }
@@ -639,7 +639,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the func that takes a row index and a column index and returns a tooltip.
     /// </summary>
-    public Func<int, int, string> TextFormatter()
+    public Func<int, int, string> GetTooltipProvider()
     {
       return _grid.GetTooltipProvider();
     }
@@ -647,7 +647,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the func that takes a row index and a column index and returns a tooltip.
     /// </summary>
-    public void IconProvider(Func<int, int, string> value)
+    public void SetTooltipProvider(Func<int, int, string> value)
     {
       _grid.SetTooltipProvider(value);
     }
@@ -655,7 +655,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the action run with a row index and a column index when a cell is clicked.
     /// </summary>
-    public Action<int, int> ItemMovedHandler()
+    public Action<int, int> GetCellClicked()
     {
       return _grid.GetCellClicked();
     }
@@ -663,7 +663,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the action run with a row index and a column index when a cell is clicked.
     /// </summary>
-    public void ChangedHandler(Action<int, int> value)
+    public void SetCellClicked(Action<int, int> value)
     {
       _grid.SetCellClicked(value);
     }
@@ -671,7 +671,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the action run with a row index when a row is clicked.
     /// </summary>
-    public Action<int> ItemSelectedHandler()
+    public Action<int> GetRowClicked()
     {
       return _grid.GetRowClicked();
     }
@@ -679,7 +679,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the action run with a row index when a row is clicked.
     /// </summary>
-    public void ChangedHandler(Action<int> value)
+    public void SetRowClicked(Action<int> value)
     {
       _grid.SetRowClicked(value);
     }
@@ -687,7 +687,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the action run with a row index when a row is activated.
     /// </summary>
-    public Action<int> ItemClickedHandler()
+    public Action<int> GetRowActivated()
     {
       return _grid.GetRowActivated();
     }
@@ -695,7 +695,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the action run with a row index when a row is activated.
     /// </summary>
-    public void ItemClickedHandler(Action<int> value)
+    public void SetRowActivated(Action<int> value)
     {
       _grid.SetRowActivated(value);
     }
@@ -703,7 +703,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the func that decides whether a row can be selected.
     /// </summary>
-    public Func<int, bool> ItemFilter()
+    public Func<int, bool> GetCanSelectRow()
     {
       return _grid.GetCanSelectRow();
     }
@@ -711,7 +711,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the func that decides whether a row can be selected.
     /// </summary>
-    public void IconProvider(Func<int, bool> value)
+    public void SetCanSelectRow(Func<int, bool> value)
     {
       _grid.SetCanSelectRow(value);
     }
@@ -719,7 +719,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the action run when the row selection has changed.
     /// </summary>
-    public Action ChangedHandler()
+    public Action GetSelectionChanged()
     {
       return _grid.GetSelectionChanged();
     }
@@ -727,7 +727,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the action run when the row selection has changed.
     /// </summary>
-    public void ChangedHandler(Action value)
+    public void SetSelectionChanged(Action value)
     {
       _grid.SetSelectionChanged(value);
     }
@@ -735,7 +735,7 @@ namespace App.Controls
     /// <summary>
     /// Returns the func that decides whether a row is followed by a divider.
     /// </summary>
-    public Func<int, bool> CanSelectItem()
+    public Func<int, bool> GetRowHasDivider()
     {
       return _grid.GetRowHasDivider();
     }
@@ -743,7 +743,7 @@ namespace App.Controls
     /// <summary>
     /// Sets the func that decides whether a row is followed by a divider.
     /// </summary>
-    public void CanSelectItem(Func<int, bool> value)
+    public void SetRowHasDivider(Func<int, bool> value)
     {
       _grid.SetRowHasDivider(value);
     }
@@ -786,7 +786,7 @@ namespace App.Controls
     /// Scrolls the row of the specified object into view. When the canvas does not find the row, it is
     /// redrawn.
     /// </summary>
-    public void SetItemSelected(object obj, bool highlightOn)
+    public void ScrollItemIntoView(object obj, bool centerIfPossible)
     {
       if (this.Items() != null)
       {
@@ -795,7 +795,7 @@ namespace App.Controls
           // An object that is not in the list gives -1, which is still passed to the canvas. A
           // failed scroll then triggers a full redraw.
           int index = this.Items().IndexOf(obj);
-          bool indexIsfound = _grid.ScrollRowIntoView(index, highlightOn);
+          bool indexIsfound = _grid.ScrollRowIntoView(index, centerIfPossible);
 
           if (!indexIsfound)
           {
@@ -808,7 +808,7 @@ namespace App.Controls
     /// <summary>
     /// Returns true if the mouse is over the selected row.
     /// </summary>
-    public bool ShowsSearchBox()
+    public bool IsMouseOverSelectedRow()
     {
       return _grid.IsMouseOverSelectedRow();
     }
@@ -883,33 +883,33 @@ namespace App.Controls
     /// <summary>
     /// Computes the width of the column at the specified index.
     /// </summary>
-    public double ItemExtent(int index, double value)
+    public double ComputeColumnWidth(int columnIndex, double maxWidth)
     {
-      return _grid.ComputeColumnWidth(index, value);
+      return _grid.ComputeColumnWidth(columnIndex, maxWidth);
     }
 
     /// <summary>
     /// Adds an item to the canvas.
     /// </summary>
-    public void UpdateItem(object rowTag, bool value, bool focusSelection, bool transferFocus, bool trap)
+    public void AddItem(object item, bool selectItem, bool clearPreviousSelection, bool scrollIntoView, bool makeCurrent)
     {
-      _grid.AddItem(rowTag, value, focusSelection, transferFocus, trap);
+      _grid.AddItem(item, selectItem, clearPreviousSelection, scrollIntoView, makeCurrent);
     }
 
     /// <summary>
     /// Removes an item from the canvas.
     /// </summary>
-    public void SetItemFlag(object rowTag, bool value)
+    public void RemoveItem(object item, bool redraw)
     {
-      _grid.RemoveItem(rowTag, value);
+      _grid.RemoveItem(item, redraw);
     }
 
     /// <summary>
     /// Replaces an item of the canvas with another one.
     /// </summary>
-    public void SetItemValue(object rowTag, object value, bool flag)
+    public void ReplaceItem(object originalItem, object newItem, bool redraw)
     {
-      _grid.ReplaceItem(rowTag, value, flag);
+      _grid.ReplaceItem(originalItem, newItem, redraw);
     }
 
     /// <summary>
@@ -933,7 +933,7 @@ namespace App.Controls
     /// <summary>
     /// Clears the sort indicators of the canvas.
     /// </summary>
-    public void ResetSelection()
+    public void ClearSortIndicators()
     {
       _grid.ClearSortIndicators();
     }
@@ -941,7 +941,7 @@ namespace App.Controls
     /// <summary>
     /// Returns true if the selected item can be moved up.
     /// </summary>
-    public bool IsEditing()
+    public bool CanMoveItemUp()
     {
       return _grid.CanMoveItemUp();
     }
@@ -949,7 +949,7 @@ namespace App.Controls
     /// <summary>
     /// Returns true if the selected item can be moved down.
     /// </summary>
-    public bool IsDirty()
+    public bool CanMoveItemDown()
     {
       return _grid.CanMoveItemDown();
     }
@@ -957,7 +957,7 @@ namespace App.Controls
     /// <summary>
     /// Moves the selected item up.
     /// </summary>
-    public void EnsureVisible()
+    public void MoveItemUp()
     {
       _grid.MoveItemUp();
     }
@@ -965,7 +965,7 @@ namespace App.Controls
     /// <summary>
     /// Moves the selected item down.
     /// </summary>
-    public void Invalidate()
+    public void MoveItemDown()
     {
       _grid.MoveItemDown();
     }

@@ -26,7 +26,7 @@ namespace App.Controls
             // The text height is capped at 200 so long text cannot grow the control without limit.
             cardText.MaxHeight = 200;
 
-            cardImage = ControlFactory.CreateImage( (ImageSource)null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null );
+            cardImage = ControlFactory.CreateImage( null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null );
             WpfUtil.AddToGrid( cardImage, layout, 0, 0, 1, 1 );
             WpfUtil.AddToGrid( cardText, layout, 1, 0, 1, 1 );
 
@@ -87,13 +87,13 @@ namespace App.Controls
             layout.HorizontalAlignment = horizontalAlignment;
         }
 
-        public Button AddButton(string text, double width, HorizontalAlignment HorizontalAlignment, RoutedEventHandler clickHandler )
+        public Button AddButton(string text, double width, HorizontalAlignment horizontalAlignment, RoutedEventHandler clickHandler )
         {
             // Two rows are added each time, so calling this overload more than once keeps adding
             // rows. The button goes in row 1 and spans both columns, under the icon and the text.
             WpfUtil.AddGridRows( layout, GridLength.Auto, GridLength.Auto );
 
-            var button = ControlFactory.CreateButton( text, width, 24, new Thickness( 5 ), HorizontalAlignment, VerticalAlignment.Center, clickHandler );
+            var button = ControlFactory.CreateButton( text, width, 24, new Thickness( 5 ), horizontalAlignment, VerticalAlignment.Center, clickHandler );
             WpfUtil.AddToGrid( button, layout, 0, 1, 2, 1 );
 
             return button;

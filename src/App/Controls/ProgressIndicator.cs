@@ -67,12 +67,12 @@ namespace App.Controls
         /// <summary>
         /// Sets the show <see cref="TextBlock" />'s text.
         /// </summary>
-        public void SetLabelText(string e)
+        public void SetLabelText(string text)
         {
-            this.labelText.Text = e;
+            this.labelText.Text = text;
             // The tooltip shows the same text, so a label clipped by a narrow bar can still be
             // read.
-            this.ToolTip = e;
+            this.ToolTip = text;
         }
 
         /// <summary>
@@ -86,9 +86,9 @@ namespace App.Controls
         /// <summary>
         /// Sets the <see cref="labelText"/> alignment.
         /// </summary>
-        public void SetLabelAlignment(HorizontalAlignment e)
+        public void SetLabelAlignment(HorizontalAlignment alignment)
         {
-            this.labelText.HorizontalAlignment = e;
+            this.labelText.HorizontalAlignment = alignment;
         }
 
         /// <summary>
@@ -120,9 +120,9 @@ namespace App.Controls
         /// <summary>
         /// Sets the <see cref="border"/> thickness.
         /// </summary>
-        public void SetBorderThickness(Thickness e)
+        public void SetBorderThickness(Thickness thickness)
         {
-            this.border.BorderThickness = e;
+            this.border.BorderThickness = thickness;
         }
 
         /// <summary>
@@ -136,9 +136,9 @@ namespace App.Controls
         /// <summary>
         /// Sets the ProgressBar fill brush.
         /// </summary>
-        public void SetFillBrush(System.Windows.Media.Brush e)
+        public void SetFillBrush(System.Windows.Media.Brush brush)
         {
-            this.fillRectangle.Fill = e;
+            this.fillRectangle.Fill = brush;
         }
 
         /// <summary>
@@ -165,7 +165,7 @@ namespace App.Controls
         /// <summary>
         /// Adjust drawing rectangle when this resized.
         /// </summary>
-        private void OnSizeChanged(object e, System.Windows.SizeChangedEventArgs args)
+        private void OnSizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
         {
             this.DrawProgressBar();
         }
@@ -173,7 +173,7 @@ namespace App.Controls
         /// <summary>
         /// Adjust drawing rectangle when this visiable changed.
         /// </summary>
-        private void OnIsVisibleChanged(object e, System.Windows.DependencyPropertyChangedEventArgs args)
+        private void OnIsVisibleChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             this.DrawProgressBar();
         }

@@ -40,23 +40,23 @@ namespace App.Controls
         /// <summary>
         /// Adds <see cref="RadioButton" /> items into <see cref="itemsPanel" /> by items.
         /// </summary>
-        public void AddItem(string e)
+        public void AddItem(string text)
         {
             // New items use the current item margin and report checks through OnItemChecked, the
             // same as buttons added directly.
-            System.Windows.Controls.RadioButton button = ControlFactory.CreateRadioButton(e, this.itemMargin, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, this.OnItemChecked);
+            System.Windows.Controls.RadioButton button = ControlFactory.CreateRadioButton(text, this.itemMargin, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, this.OnItemChecked);
 
             this.itemsPanel.Children.Add(button);
         }
 
         /// <summary>
-        /// Adds the <paramref name="e" />.
+        /// Adds the <paramref name="button" />.
         /// </summary>
-        public void AddRadioButton(System.Windows.Controls.RadioButton e)
+        public void AddRadioButton(System.Windows.Controls.RadioButton button)
         {
-            e.Margin = this.itemMargin;
-            e.Checked += this.OnItemChecked;
-            this.itemsPanel.Children.Add(e);
+            button.Margin = this.itemMargin;
+            button.Checked += this.OnItemChecked;
+            this.itemsPanel.Children.Add(button);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace App.Controls
         /// <summary>
         /// Event handle <see cref="itemsPanel" />'s check changed.
         /// </summary>
-        private void OnItemChecked(object e, System.EventArgs args)
+        private void OnItemChecked(object sender, System.EventArgs e)
         {
             // The selected index is read from the buttons themselves, so a check made by the user
             // is written back to SelectedIndex.
@@ -105,7 +105,7 @@ namespace App.Controls
 
             // The cast assumes the button's content is a TextBlock, as made by the factory;
             // buttons added through AddRadioButton need the same content.
-            var textBlock = (TextBlock)((System.Windows.Controls.RadioButton)e).Content;
+            var textBlock = (TextBlock)((System.Windows.Controls.RadioButton)sender).Content;
 
             OnItemClicked(textBlock.Text);
         }
@@ -162,7 +162,7 @@ namespace App.Controls
         /// <summary>
         /// Sets the <see cref="itemsPanel" /> items.
         /// </summary>
-        public void SetItems(string[] e)
+        public void SetItems(string[] items)
         {
             // ReSharper disable once ConditionIsAlwaysTrueOrFalse
             if (WpfUtil.IsDesignMode())
@@ -172,12 +172,12 @@ namespace App.Controls
 
             this.itemsPanel.Children.Clear();
 
-            if (CollectionUtil.IsListNullOrEmpty(e))
+            if (CollectionUtil.IsListNullOrEmpty(items))
             {
                 return;
             }
 
-            foreach (string item in e)
+            foreach (string item in items)
             {
                 this.AddItem(item);
             }
@@ -189,13 +189,13 @@ namespace App.Controls
         /// <summary>
         /// Gets <see cref="RadioButton" /> item's <see cref="ContentControl.ContentProperty" />.
         /// </summary>
-        public string GetItemText(int e)
+        public string GetItemText(int index)
         {
             // An index out of range returns an empty string, so a SelectionChanged event for -1
             // carries empty text.
-            if (NumberUtil.IsBetween(e, 0, this.GetRadioButtons().Count - 1))
+            if (NumberUtil.IsBetween(index, 0, this.GetRadioButtons().Count - 1))
             {
-                return ((TextBlock)this.GetRadioButtons()[e].Content).Text;
+                return ((TextBlock)this.GetRadioButtons()[index].Content).Text;
             }
 
             return string.Empty;
@@ -204,17 +204,17 @@ namespace App.Controls
         /// <summary>
         /// Sets <see cref="RadioButton" /> item's <see cref="ContentControl.ContentProperty" />.
         /// </summary>
-        public void SetItemText(int e, string text)
+        public void SetItemText(int index, string text)
         {
-            ((TextBlock)this.GetRadioButtons()[e].Content).Text = text;
+            ((TextBlock)this.GetRadioButtons()[index].Content).Text = text;
         }
 
         /// <summary>
         /// Gets the index of the <see cref="RadioButton" /> item with the given content.
         /// </summary>
-        public int IndexOfItem(string e)
+        public int IndexOfItem(string text)
         {
-            return Array.IndexOf(this.GetItems(), e);
+            return Array.IndexOf(this.GetItems(), text);
         }
 
         /// <summary>
@@ -222,11 +222,11 @@ namespace App.Controls
         /// </summary>
         public bool TrySetItemText(string oldText, string newText)
         {
-            int e = this.IndexOfItem(oldText);
+            int index = this.IndexOfItem(oldText);
 
-            if (e >= 0)
+            if (index >= 0)
             {
-                this.SetItemText(e, newText);
+                this.SetItemText(index, newText);
 
                 return true;
             }
@@ -285,12 +285,12 @@ namespace App.Controls
         /// <summary>
         /// Creates items by <see langword="enum" /> type, and select default value.
         /// </summary>
-        public void SetEnumValue<T>(T e)
+        public void SetEnumValue<T>(T value)
         {
             this.SetItems(EnumUtil.GetEnumDescriptions<T>());
             // The enum value is used as the index; this is correct only when the enum values are
             // numbered from 0 without gaps.
-            this.SelectedIndex = Convert.ToInt32(e);
+            this.SelectedIndex = Convert.ToInt32(value);
             this.ApplySelectedIndex(this.SelectedIndex);
         }
 
@@ -305,9 +305,9 @@ namespace App.Controls
         /// <summary>
         /// Sets <see cref="itemMargin" />.
         /// </summary>
-        public void SetItemMargin(Thickness e)
+        public void SetItemMargin(Thickness margin)
         {
-            this.itemMargin = e;
+            this.itemMargin = margin;
             this.GetRadioButtons().ForEach(this.ApplyItemMargin);
         }
 
@@ -318,18 +318,18 @@ namespace App.Controls
         {
             // SingleOrDefault throws if more than one button is checked; the selection methods
             // here always clear the others first.
-            System.Windows.Controls.RadioButton e = this.GetRadioButtons().SingleOrDefault(r => r.IsChecked.Value);
+            System.Windows.Controls.RadioButton checkedButton = this.GetRadioButtons().SingleOrDefault(r => r.IsChecked.Value);
 
-            return e?.Tag;
+            return checkedButton?.Tag;
         }
 
         /// <summary>
-        /// Selects the <see cref="RadioButton" /> item whose <see cref="FrameworkElement.Tag" /> equals <paramref name="e" />.
+        /// Selects the <see cref="RadioButton" /> item whose <see cref="FrameworkElement.Tag" /> equals <paramref name="tag" />.
         /// </summary>
-        public void SelectByTag(object e)
+        public void SelectByTag(object tag)
         {
             // ReSharper disable once VariableHidesOuterVariable
-            System.Windows.Controls.RadioButton match = this.GetRadioButtons().SingleOrDefault(r => Equals(r.Tag, e));
+            System.Windows.Controls.RadioButton match = this.GetRadioButtons().SingleOrDefault(r => Equals(r.Tag, tag));
 
             if (match != null)
             {
@@ -373,7 +373,7 @@ namespace App.Controls
         /// <summary>
         /// Sets <see cref="SelectedIndex"/>.
         /// </summary>
-        public void ApplySelectedIndex(int e)
+        public void ApplySelectedIndex(int index)
         {
             // ReSharper disable once ConditionIsAlwaysTrueOrFalse
             if (WpfUtil.IsDesignMode())
@@ -381,32 +381,32 @@ namespace App.Controls
                 return;
             }
 
-            // When called from the property callback, SelectedIndex already equals e, so changed
+            // When called from the property callback, SelectedIndex already equals index, so changed
             // is false and no event is raised; only direct calls raise it, once.
-            bool changed = this.SelectedIndex != e;
+            bool changed = this.SelectedIndex != index;
 
-            if (e < 0)
+            if (index < 0)
             {
                 this.GetRadioButtons().ForEach(r => r.IsChecked = false);
-                this.SelectedIndex = e;
+                this.SelectedIndex = index;
             }
-            else if (this.GetRadioButtons().Count >= e + 1)
+            else if (this.GetRadioButtons().Count >= index + 1)
             {
-                System.Windows.Controls.RadioButton button = this.GetRadioButtons()[e];
+                System.Windows.Controls.RadioButton button = this.GetRadioButtons()[index];
 
                 if (button != null)
                 {
                     GetRadioButtons().Except(new[] { button }).ToList().ForEach(r => r.IsChecked = false);
                     button.IsChecked = true;
                     // A check that reached OnItemChecked has set the index and raised the event.
-                    changed = this.SelectedIndex != e;
+                    changed = this.SelectedIndex != index;
                 }
             }
 
             if (changed)
             {
                 // A change to -1 still raises the event, with empty text.
-                OnSelectionChanged(new StringEventArgs(GetItemText(e)));
+                OnSelectionChanged(new StringEventArgs(GetItemText(index)));
             }
         }
 
@@ -415,11 +415,11 @@ namespace App.Controls
         /// </summary>
         public int FindSelectedIndex()
         {
-            System.Windows.Controls.RadioButton e = this.GetRadioButtons().SingleOrDefault(r => r.IsChecked.Value);
+            System.Windows.Controls.RadioButton checkedButton = this.GetRadioButtons().SingleOrDefault(r => r.IsChecked.Value);
 
-            if (e != null)
+            if (checkedButton != null)
             {
-                return this.GetRadioButtons().IndexOf(e);
+                return this.GetRadioButtons().IndexOf(checkedButton);
             }
 
             return -1;
@@ -446,15 +446,15 @@ namespace App.Controls
         }
 
         /// <inheritdoc cref="SelectionChanged" />
-        protected void OnItemClicked(string e)
+        protected void OnItemClicked(string text)
         {
-            this.SelectionChanged?.Invoke(this, new StringEventArgs(e));
+            this.SelectionChanged?.Invoke(this, new StringEventArgs(text));
         }
 
         /// <summary>
         /// Toggelt the check event when loaded event.
         /// </summary>
-        private void OnLoaded(object e, System.Windows.RoutedEventArgs args)
+        private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
             // When the property is set before the buttons exist, nothing is checked, so the
             // current index is applied again once the control is loaded.
@@ -462,11 +462,11 @@ namespace App.Controls
         }
 
         /// <summary>
-        /// Sets the margin of <paramref name="e"/>.
+        /// Sets the margin of <paramref name="button"/>.
         /// </summary>
-        private void ApplyItemMargin(System.Windows.Controls.RadioButton e)
+        private void ApplyItemMargin(System.Windows.Controls.RadioButton button)
         {
-            e.Margin = this.itemMargin;
+            button.Margin = this.itemMargin;
         }
     }
 }

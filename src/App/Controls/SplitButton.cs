@@ -66,8 +66,8 @@ namespace App.Controls
 
             // IsPressed raises no event of its own, so a property-change watcher drives the
             // pressed look for each part.
-            var rra = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
-            rra.AddValueChanged(button, new EventHandler(OnIsPressedChanged));
+            var isPressedDescriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+            isPressedDescriptor.AddValueChanged(button, new EventHandler(OnIsPressedChanged));
 
 
             // Not focusable so keyboard focus stays on the left button, where F4 is handled.
@@ -81,8 +81,8 @@ namespace App.Controls
                 VerticalContentAlignment = VerticalAlignment.Stretch
             };
             dropDownToggle.Checked += new RoutedEventHandler(OnDropDownChecked);
-            rra = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
-            rra.AddValueChanged(dropDownToggle, new EventHandler(OnIsPressedChanged));
+            isPressedDescriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
+            isPressedDescriptor.AddValueChanged(dropDownToggle, new EventHandler(OnIsPressedChanged));
 
 
             Path path = new Path()
@@ -221,35 +221,34 @@ namespace App.Controls
         }
         #endregion
 
-        #region ButtonWidth get and set
+        #region IconWidth get and set
         /// <summary>
         /// Gets or sets the icon width.
         /// </summary>
-        public double ButtonWidth
+        public double IconWidth
         {
             get { return button.IconWidth; }
             set { button.IconWidth = value; }
         }
         #endregion
 
-        #region ButtonHeight get and set
+        #region IconHeight get and set
         /// <summary>
         /// Gets or sets the icon height.
         /// </summary>
-        public double ButtonHeight
+        public double IconHeight
         {
             get { return button.IconHeight; }
             set { button.IconHeight = value; }
         }
         #endregion
 
-        #region ItemIndex get and set
+        #region TextMargin get and set
         /// <summary>
         /// Gets or sets the text margin of the inner button.
         /// </summary>
-        public int ItemIndex
+        public int TextMargin
         {
-            // Despite the name, this maps to the inner button's text margin.
             get { return button.TextMargin; }
             set { button.TextMargin = value; }
         }
@@ -289,13 +288,12 @@ namespace App.Controls
         }
         #endregion
 
-        #region Padding get and set
+        #region ButtonFontSize get and set
         /// <summary>
         /// Gets or sets the font size of the inner button.
         /// </summary>
-        public new double Padding
+        public double ButtonFontSize
         {
-            // Hides the base Padding and maps to the inner button's font size, not padding.
             get { return button.FontSize; }
             set { button.FontSize = value; }
         }
@@ -338,28 +336,28 @@ namespace App.Controls
         /// </summary>
         public void AddActivatedHandler(System.Windows.RoutedEventHandler handler)
         {
-            var routedEventHandler = this.activated;
-            System.Windows.RoutedEventHandler routedEventHandler2;
+            var current = this.activated;
+            System.Windows.RoutedEventHandler expected;
             do
             {
-                routedEventHandler2 = routedEventHandler;
-                System.Windows.RoutedEventHandler eventHandler2 = (System.Windows.RoutedEventHandler)System.Delegate.Combine(routedEventHandler2, handler);
-                routedEventHandler = System.Threading.Interlocked.CompareExchange(ref this.activated, eventHandler2, routedEventHandler2);
+                expected = current;
+                System.Windows.RoutedEventHandler combined = (System.Windows.RoutedEventHandler)System.Delegate.Combine(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref this.activated, combined, expected);
             }
-            while (routedEventHandler != routedEventHandler2);
+            while (current != expected);
         }
 
         public void RemoveActivatedHandler(System.Windows.RoutedEventHandler handler)
         {
-            var routedEventHandler = this.activated;
-            System.Windows.RoutedEventHandler routedEventHandler2;
+            var current = this.activated;
+            System.Windows.RoutedEventHandler expected;
             do
             {
-                routedEventHandler2 = routedEventHandler;
-                System.Windows.RoutedEventHandler eventHandler2 = (System.Windows.RoutedEventHandler)System.Delegate.Remove(routedEventHandler2, handler);
-                routedEventHandler = System.Threading.Interlocked.CompareExchange(ref this.activated, eventHandler2, routedEventHandler2);
+                expected = current;
+                System.Windows.RoutedEventHandler remaining = (System.Windows.RoutedEventHandler)System.Delegate.Remove(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref this.activated, remaining, expected);
             }
-            while (routedEventHandler != routedEventHandler2);
+            while (current != expected);
         }
 
         /// <summary>

@@ -82,14 +82,14 @@ namespace App.Controls {
 		public string GetDialogTitle() {
 			return dialogTitle;
 		}
-		public void SetDialogTitle(string e) {
-			dialogTitle = e;
+		public void SetDialogTitle(string title) {
+			dialogTitle = title;
 		}
 		public string GetDefaultExtension() {
 			return defaultExtension;
 		}
-		public void SetDefaultExtension(string e) {
-			defaultExtension = e;
+		public void SetDefaultExtension(string extension) {
+			defaultExtension = extension;
 		}
 		public bool IsSaveMode {
 			get { return isSaveMode; }
@@ -103,14 +103,14 @@ namespace App.Controls {
 		public bool GetAllowWildcards() {
 			return allowWildcards;
 		}
-		public void SetAllowWildcards(bool e) {
-			allowWildcards = e;
+		public void SetAllowWildcards(bool value) {
+			allowWildcards = value;
 		}
 		public bool GetCheckFileExists() {
 			return checkFileExists;
 		}
-		public void SetCheckFileExists(bool e) {
-			checkFileExists = e;
+		public void SetCheckFileExists(bool value) {
+			checkFileExists = value;
 		}
 
 		#region Event methods
@@ -191,8 +191,8 @@ namespace App.Controls {
 		public string GetInitialDirectory() {
 			return initialDirectory;
 		}
-		public void SetInitialDirectory(string e) {
-			initialDirectory = e;
+		public void SetInitialDirectory(string directory) {
+			initialDirectory = directory;
 			// The icon depends on the base directory, so it must be refreshed whenever the base
 			// changes.
 			SetButtonImage();
@@ -283,29 +283,29 @@ namespace App.Controls {
 			// This applies the template for the same reason as SetButtonImage, so the setter works
 			// before the control loads.
 			ApplyTemplate();
-			Border b = (Border)GetTemplateChild(ResourceStrings.GetString(1641162815));
-			if(b != null) {
-				WpfUtil.SetVisibility(ShowBrowseButton, b);
+			Border openButton = (Border)GetTemplateChild(ResourceStrings.GetString(1641162815));
+			if(openButton != null) {
+				WpfUtil.SetVisibility(ShowBrowseButton, openButton);
 			}
 		}
 		/// <summary>
 		/// Validates the path and shows an error to the user if it is missing or invalid.
 		/// </summary>
-		public bool ValidateForDialog(bool e, Action A_0) {
-			// A missing path is an error only when e is true. A_0 runs before focus and the
+		public bool ValidateForDialog(bool pathRequired, Action onInvalid) {
+			// A missing path is an error only when pathRequired is true. onInvalid runs before focus and the
 			// message are shown.
-			if(e && string.IsNullOrEmpty(FileName)) {
-				if(A_0 != null) {
-					A_0();
+			if(pathRequired && string.IsNullOrEmpty(FileName)) {
+				if(onInvalid != null) {
+					onInvalid();
 				}
 				Focus();
 				MessageDialogs.ShowError(ResourceStrings.GetString(1641162575), this);
 				return false;
 			}
-			// This check also runs on an empty path when e is false, and it passes there.
+			// This check also runs on an empty path when pathRequired is false, and it passes there.
 			if(!IsValidPath(FileName, GetAllowWildcards())) {
-				if(A_0 != null) {
-					A_0();
+				if(onInvalid != null) {
+					onInvalid();
 				}
 				Focus();
 				MessageDialogs.ShowError(ResourceStrings.GetString(1641162403), this);
@@ -318,26 +318,26 @@ namespace App.Controls {
 
 		#region Public events
 
-		public void AddPathChanged(EventHandler e) {
-			EventHandler eventHandler1 = pathChanged;
-			EventHandler eventHandler2;
+		public void AddPathChanged(EventHandler handler) {
+			EventHandler current = pathChanged;
+			EventHandler expected;
 			// The loop retries until the swap replaces the exact delegate it combined from, so a
 			// concurrent add or remove is never lost.
 			do {
-				eventHandler2 = eventHandler1;
-				EventHandler eventHandler3 = (EventHandler)Delegate.Combine(eventHandler2, e);
-				eventHandler1 = Interlocked.CompareExchange(ref pathChanged, eventHandler3, eventHandler2);
-			} while(eventHandler1 != eventHandler2);
+				expected = current;
+				EventHandler combined = (EventHandler)Delegate.Combine(expected, handler);
+				current = Interlocked.CompareExchange(ref pathChanged, combined, expected);
+			} while(current != expected);
 		}
 
-		public void RemovePathChanged(EventHandler e) {
-			EventHandler eventHandler1 = pathChanged;
-			EventHandler eventHandler2;
+		public void RemovePathChanged(EventHandler handler) {
+			EventHandler current = pathChanged;
+			EventHandler expected;
 			do {
-				eventHandler2 = eventHandler1;
-				EventHandler eventHandler3 = (EventHandler)Delegate.Remove(eventHandler2, e);
-				eventHandler1 = Interlocked.CompareExchange(ref pathChanged, eventHandler3, eventHandler2);
-			} while(eventHandler1 != eventHandler2);
+				expected = current;
+				EventHandler remaining = (EventHandler)Delegate.Remove(expected, handler);
+				current = Interlocked.CompareExchange(ref pathChanged, remaining, expected);
+			} while(current != expected);
 		}
 		/// <summary>
 		/// Raises the path changed event.

@@ -79,14 +79,14 @@ namespace App.Controls
         /// Validate TextBox empty.
         /// </summary>
         /// <returns><i>true</i> if textbox's <see cref="P:System.Windows.Controls.TextBox.Text" /> <see cref="P:System.String.Length" /> greater than 0</returns>
-        public bool ValidateText(string e)
+        public bool ValidateText(string fieldName)
         {
             if (string.IsNullOrEmpty(this.Text))
             {
                 // Focus moves to the box before the message shows, so the user returns to the
                 // empty field.
                 this.Focus();
-                MessageDialogs.ShowError(e + " 不能為空");
+                MessageDialogs.ShowError(fieldName + " 不能為空");
                 return false;
             }
 
@@ -104,9 +104,9 @@ namespace App.Controls
         /// <summary>
         /// Sets whether the adorner border is shown.
         /// </summary>
-        public void SetValidationEnabled(bool e)
+        public void SetValidationEnabled(bool value)
         {
-            this.validationEnabled = e;
+            this.validationEnabled = value;
             this.UpdateAdornerVisibility();
         }
 
@@ -147,7 +147,7 @@ namespace App.Controls
         /// <summary>
         /// Clears textbox.
         /// </summary>
-        private void OnResetButtonMouseUp(object e, MouseButtonEventArgs args)
+        private void OnResetButtonMouseUp(object sender, MouseButtonEventArgs e)
         {
             this.Clear();
         }

@@ -63,9 +63,9 @@ namespace App.Controls
 
             // Finds where to draw the divider line: at the Custom entry if offered, otherwise at 次数;
             // with neither in the list no divider is added.
-            int cbbi = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.Custom));
-            if (cbbi == -1) cbbi = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.次数));
-            if (cbbi != -1) separatorCombo.InsertSeparator(cbbi);
+            int dividerIndex = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.Custom));
+            if (dividerIndex == -1) dividerIndex = separatorCombo.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.次数));
+            if (dividerIndex != -1) separatorCombo.InsertSeparator(dividerIndex);
 
             separatorCombo.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(OnSeparatorTypeChanged);
 
@@ -179,27 +179,27 @@ namespace App.Controls
             // between read and write, the combine is retried on the fresh list.
             add
             {
-                EventHandler eventHandler = this.changed;
-                EventHandler eventHandler2;
+                EventHandler current = this.changed;
+                EventHandler expected;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    EventHandler eventHandler3 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref this.changed, eventHandler3, eventHandler2);
+                    expected = current;
+                    EventHandler combined = (EventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.changed, combined, expected);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != expected);
             }
             remove
             {
-                EventHandler eventHandler = this.changed;
-                EventHandler eventHandler2;
+                EventHandler current = this.changed;
+                EventHandler expected;
                 do
                 {
-                    eventHandler2 = eventHandler;
-                    EventHandler eventHandler3 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange(ref this.changed, eventHandler3, eventHandler2);
+                    expected = current;
+                    EventHandler remaining = (EventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref this.changed, remaining, expected);
                 }
-                while (eventHandler != eventHandler2);
+                while (current != expected);
             }
         }
         /// <summary>
