@@ -13,9 +13,9 @@ internal sealed class UpdateInfo
     private int build;
     private System.DateTime releaseDate;
 
-    private string label = string.Empty;
+    private string releaseNotesUrl = string.Empty;
 
-    private string notes = string.Empty;
+    private string versionSignature = string.Empty;
 
     private System.Collections.Generic.List<string> tags;
 
@@ -54,13 +54,13 @@ internal sealed class UpdateInfo
 
 
 
-    public string Label()
+    public string ReleaseNotesUrl()
     {
-        return this.label;
+        return this.releaseNotesUrl;
     }
-    public void Label(string value)
+    public void ReleaseNotesUrl(string value)
     {
-        this.label = value;
+        this.releaseNotesUrl = value;
     }
 
 
@@ -73,13 +73,13 @@ internal sealed class UpdateInfo
         this.releaseDate = value;
     }
 
-    public string Notes()
+    public string VersionSignature()
     {
-        return this.notes;
+        return this.versionSignature;
     }
-    public void Notes(string value)
+    public void VersionSignature(string value)
     {
-        this.notes = value;
+        this.versionSignature = value;
     }
 
 
@@ -109,11 +109,11 @@ internal sealed class UpdateInfo
         this.Minor(XmlUtil.GetXElementIntValue(element, "MinorVersion", 0));
         this.Build(XmlUtil.GetXElementIntValue(element, "Build", 0));
 
-        this.Label(XmlUtil.GetXElementValue(element, "ReleaseNotesLatestUrl", string.Empty));
+        this.ReleaseNotesUrl(XmlUtil.GetXElementValue(element, "ReleaseNotesLatestUrl", string.Empty));
 
         this.ReleaseDate(XmlUtil.GetXElementDateTimeValue(element, "ReleaseDate", default(System.DateTime)));
 
-        this.Notes(XmlUtil.GetXElementValue(element, "VersionSignature", string.Empty));
+        this.VersionSignature(XmlUtil.GetXElementValue(element, "VersionSignature", string.Empty));
 
         this.Is64Bit = XmlUtil.GetXElementValue(element, "Is64Bit", string.Empty);
 
