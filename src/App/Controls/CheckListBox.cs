@@ -387,14 +387,14 @@ namespace App.Controls
         /// </summary>
         public void AddItemClickedHandler(ObjectEventHandler handler)
         {
-            ObjectEventHandler handler2;
-            ObjectEventHandler tempHandler = _itemClicked;
+            ObjectEventHandler expected;
+            ObjectEventHandler current = _itemClicked;
             do
             {
-                handler2 = tempHandler;
-                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Combine(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemClicked, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Combine(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemClicked, newValue, expected);
+            } while (current != expected);
         }
 
         /// <summary>
@@ -402,66 +402,66 @@ namespace App.Controls
         /// </summary>
         public void RemoveItemClickedHandler(ObjectEventHandler handler)
         {
-            ObjectEventHandler handler2;
-            ObjectEventHandler tempHandler = _itemClicked;
+            ObjectEventHandler expected;
+            ObjectEventHandler current = _itemClicked;
             do
             {
-                handler2 = tempHandler;
-                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Remove(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemClicked, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Remove(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemClicked, newValue, expected);
+            } while (current != expected);
         }
 
 
         private ObjectEventHandler _itemRightClicked;
         public void AddItemRightClickedHandler(ObjectEventHandler handler)
         {
-            ObjectEventHandler handler2;
-            ObjectEventHandler tempHandler = _itemRightClicked;
+            ObjectEventHandler expected;
+            ObjectEventHandler current = _itemRightClicked;
             do
             {
-                handler2 = tempHandler;
-                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Combine(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemRightClicked, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Combine(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemRightClicked, newValue, expected);
+            } while (current != expected);
         }
 
         public void RemoveItemRightClickedHandler(ObjectEventHandler handler)
         {
-            ObjectEventHandler handler2;
-            ObjectEventHandler tempHandler = _itemRightClicked;
+            ObjectEventHandler expected;
+            ObjectEventHandler current = _itemRightClicked;
             do
             {
-                handler2 = tempHandler;
-                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Remove(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemRightClicked, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Remove(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemRightClicked, newValue, expected);
+            } while (current != expected);
         }
 
 
         private ObjectEventHandler _itemFocused;
         public void AddItemFocusedHandler(ObjectEventHandler handler)
         {
-            ObjectEventHandler handler2;
-            ObjectEventHandler tempHandler = _itemFocused;
+            ObjectEventHandler expected;
+            ObjectEventHandler current = _itemFocused;
             do
             {
-                handler2 = tempHandler;
-                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Combine(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemFocused, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Combine(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemFocused, newValue, expected);
+            } while (current != expected);
         }
 
         public void RemoveItemFocusedHandler(ObjectEventHandler handler)
         {
-            ObjectEventHandler handler2;
-            ObjectEventHandler tempHandler = _itemFocused;
+            ObjectEventHandler expected;
+            ObjectEventHandler current = _itemFocused;
             do
             {
-                handler2 = tempHandler;
-                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Remove(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemFocused, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ObjectEventHandler newValue = (ObjectEventHandler)Delegate.Remove(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemFocused, newValue, expected);
+            } while (current != expected);
         
         }
 
@@ -469,52 +469,52 @@ namespace App.Controls
         private MouseEventHandler _dragStarted;
         public void AddDragStartedHandler(MouseEventHandler handler)
         {
-            MouseEventHandler handler2;
-            MouseEventHandler tempHandler = _dragStarted;
+            MouseEventHandler expected;
+            MouseEventHandler current = _dragStarted;
             do
             {
-                handler2 = tempHandler;
-                MouseEventHandler newValue = (MouseEventHandler)Delegate.Combine(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _dragStarted, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                MouseEventHandler newValue = (MouseEventHandler)Delegate.Combine(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _dragStarted, newValue, expected);
+            } while (current != expected);
         }
 
         public void RemoveDragStartedHandler(MouseEventHandler handler)
         {
-            MouseEventHandler handler2;
-            MouseEventHandler tempHandler = _dragStarted;
+            MouseEventHandler expected;
+            MouseEventHandler current = _dragStarted;
             do
             {
-                handler2 = tempHandler;
-                MouseEventHandler newValue = (MouseEventHandler)Delegate.Remove(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _dragStarted, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                MouseEventHandler newValue = (MouseEventHandler)Delegate.Remove(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _dragStarted, newValue, expected);
+            } while (current != expected);
         }
 
 
         private ContextMenuEventHandler _itemContextMenuOpening;
         public void AddItemContextMenuOpeningHandler(ContextMenuEventHandler handler)
         {
-            ContextMenuEventHandler handler2;
-            ContextMenuEventHandler tempHandler = _itemContextMenuOpening;
+            ContextMenuEventHandler expected;
+            ContextMenuEventHandler current = _itemContextMenuOpening;
             do
             {
-                handler2 = tempHandler;
-                ContextMenuEventHandler newValue = (ContextMenuEventHandler)Delegate.Combine(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemContextMenuOpening, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ContextMenuEventHandler newValue = (ContextMenuEventHandler)Delegate.Combine(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemContextMenuOpening, newValue, expected);
+            } while (current != expected);
         }
 
         public void RemoveItemContextMenuOpeningHandler(ContextMenuEventHandler handler)
         {
-            ContextMenuEventHandler handler2;
-            ContextMenuEventHandler tempHandler = _itemContextMenuOpening;
+            ContextMenuEventHandler expected;
+            ContextMenuEventHandler current = _itemContextMenuOpening;
             do
             {
-                handler2 = tempHandler;
-                ContextMenuEventHandler newValue = (ContextMenuEventHandler)Delegate.Remove(handler2, handler);
-                tempHandler = System.Threading.Interlocked.CompareExchange(ref _itemContextMenuOpening, newValue, handler2);
-            } while (tempHandler != handler2);
+                expected = current;
+                ContextMenuEventHandler newValue = (ContextMenuEventHandler)Delegate.Remove(expected, handler);
+                current = System.Threading.Interlocked.CompareExchange(ref _itemContextMenuOpening, newValue, expected);
+            } while (current != expected);
         }
 
 

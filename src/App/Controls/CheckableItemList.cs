@@ -66,7 +66,7 @@ namespace App.Controls {
 			return labelSelector;
 		}
 
-		public void SetIconSelector(Func<object, string> selector) {
+		public void SetLabelSelector(Func<object, string> selector) {
 			labelSelector = selector;
 		}
 

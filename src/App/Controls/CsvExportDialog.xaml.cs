@@ -64,21 +64,20 @@ namespace App.Controls
         private void Initialize()
         {
             this.isInitializing = true;
-            // The overloads of InitializeText are picked by argument type; this one sets the file
-            // path text.
-            this.InitializeText(this.GetDocument().FileName);
+            // Sets the file path text.
+            this.InitializePath(this.GetDocument().FileName);
             // The panel offers every separator type, as the load dialog does, before the stored
             // separator is applied to it.
             this.SeparatorPanel.SetSeparatorTypes(Array.Empty<TextSeparatorType>());
-            this.InitializeText(this.GetDocument().GetTextSeparator());
-            this.InitializeText(this.GetDocument().GetDecimalSeparator());
-            this.InitializeText(this.GetDocument().GetWrapTextMode());
-            this.InitializeText(this.GetDocument().GetTextEncoding());
+            this.InitializeTextSeparator(this.GetDocument().GetTextSeparator());
+            this.InitializeDecimalSeparator(this.GetDocument().GetDecimalSeparator());
+            this.InitializeWrapTextMode(this.GetDocument().GetWrapTextMode());
+            this.InitializeTextEncoding(this.GetDocument().GetTextEncoding());
             // The byte order mark setting is only loaded when the stored encoding can write one;
             // otherwise the check box keeps its default.
             if (this.GetTextEncoding().CanWriteBom)
             {
-                this.InitializeCheckbox(this.GetDocument().GetWriteBom());
+                this.InitializeWriteBom(this.GetDocument().GetWriteBom());
             }
             this.InitializeTrimCheckbox(this.GetDocument().GetTrimValues());
             this.isInitializing = false;
@@ -194,7 +193,7 @@ namespace App.Controls
         }
 
         /* Sets the passed in path. */
-        private void InitializeText(String text)
+        private void InitializePath(String text)
         {
             this.FileEditor.Text = text;
         }
@@ -206,7 +205,7 @@ namespace App.Controls
         }
 
         /* Initializes the passed in text separator. */
-        private void InitializeText(TextSeparator textSeparator)
+        private void InitializeTextSeparator(TextSeparator textSeparator)
         {
             this.SeparatorPanel.SetSeparator(textSeparator);
         }
@@ -218,7 +217,7 @@ namespace App.Controls
         }
 
         /* Initializes the passed in decimal separator. */
-        private void InitializeText(DecimalSeparator decimalSeparator)
+        private void InitializeDecimalSeparator(DecimalSeparator decimalSeparator)
         {
             this.DecimalSeparatorCombo.Initialize(decimalSeparator);
         }
@@ -230,7 +229,7 @@ namespace App.Controls
         }
 
         /* Initializes the passed in wrap mode. */
-        private void InitializeText(WrapTextMode wrapTextMode)
+        private void InitializeWrapTextMode(WrapTextMode wrapTextMode)
         {
             this.WrapModeCombo.Initialize(wrapTextMode);
         }
@@ -242,7 +241,7 @@ namespace App.Controls
         }
 
         /* Initializes the passed in text encoding. */
-        private void InitializeText(TextEncoding textEncoding)
+        private void InitializeTextEncoding(TextEncoding textEncoding)
         {
             this.EncodingPicker.SetEncoding(textEncoding);
         }
@@ -256,7 +255,7 @@ namespace App.Controls
         }
 
         /* Initializes the passed in bool for writing the byte order mark. */
-        private void InitializeCheckbox(Boolean writeBom)
+        private void InitializeWriteBom(Boolean writeBom)
         {
             this.BomCheckBox.IsChecked = writeBom;
         }

@@ -43,7 +43,7 @@ namespace App.Controls
             // source is read without a null check.
             if (this.IsAutoLoad() && !string.IsNullOrEmpty(this.GetSelectedFile().Source.GetFirstFullPathOrEmpty()))
             {
-                this.Presenter.bbw();
+                this.Presenter.RefreshPreview();
             }
         }
 
@@ -68,7 +68,7 @@ namespace App.Controls
         {
             try
             {
-                this.Presenter.bbr(this.GetSelectedFile());
+                this.Presenter.ShowFile(this.GetSelectedFile());
             }
             catch (Exception exception)
             {
@@ -78,11 +78,11 @@ namespace App.Controls
 
         private bool TryAccept()
         {
-            if (!this.Presenter.cer())
+            if (!this.Presenter.ValidateSettings())
             {
                 return false;
             }
-            this.Presenter.bbs();
+            this.Presenter.ApplySettings();
             return true;
         }
 
@@ -115,7 +115,6 @@ namespace App.Controls
 
         public static bool ShowFileDialog(FileItem file, Window owner, bool autoLoad, string title)
         {
-            bool? nullable;
             FileDialog dialog = new FileDialog();
             dialog.SetSelectedFile(file);
             dialog.Owner = owner;
@@ -126,7 +125,7 @@ namespace App.Controls
             }
             // True only when the dialog returned true; cancel or closing without a result both
             // give false.
-            return ((nullable = dialog.ShowDialog()).GetValueOrDefault() == true) && nullable.HasValue;
+            return dialog.ShowDialog() == true;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace App.Controls
         public FileDialogPresenter()
         {
             Button previewButton = new Button() { Content = "Preview", MinWidth = 75 };
-            previewButton.Click += (sender, e) => bbw();
+            previewButton.Click += (sender, e) => RefreshPreview();
 
             WrapPanel options = new WrapPanel();
             foreach (UIElement element in new UIElement[]
@@ -66,7 +66,7 @@ namespace App.Controls
         /// <summary>
         /// Shows the settings of the file.
         /// </summary>
-        public void bbr(FileItem value)
+        public void ShowFile(FileItem value)
         {
             file = value;
             settings = file.Profile.Settings().Clone();
@@ -87,11 +87,11 @@ namespace App.Controls
         /// Reads the first rows of the source with the settings shown, with all its columns, whose
         /// names are then offered to check; a source that cannot be read shows why instead.
         /// </summary>
-        public void bbw()
+        public void RefreshPreview()
         {
             try
             {
-                if (!cer())
+                if (!ValidateSettings())
                 {
                     return;
                 }
@@ -126,7 +126,7 @@ namespace App.Controls
         /// <summary>
         /// Whether the settings shown can be used.
         /// </summary>
-        public bool cer()
+        public bool ValidateSettings()
         {
             int lines;
             if (!int.TryParse(skipLinesBox.Text, out lines) || lines < 0)
@@ -147,7 +147,7 @@ namespace App.Controls
         /// <summary>
         /// Hands the settings shown to the file.
         /// </summary>
-        public void bbs()
+        public void ApplySettings()
         {
             ReadControls();
             file.Profile.Settings(settings);

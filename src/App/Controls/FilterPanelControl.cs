@@ -15,15 +15,15 @@ namespace App.Controls {
         readonly Hyperlink hyperlink;
         readonly Run run;
         Point? hyperlinkStartPoint;
-        MouseEventHandler? mouseMove;
+        MouseEventHandler? mouseDragged;
         RoutedEventHandler? clicked;
-        KeyEventHandler? previewKeyDown;
+        KeyEventHandler? keyDown;
 
         public FilterPanelControl() {
             Padding = new System.Windows.Thickness(0);
             hyperlink = new Hyperlink();
             hyperlink.Click += OnHyperlinkActivated;
-            hyperlink.KeyDown += OnHyperlinkActivated;
+            hyperlink.KeyDown += OnHyperlinkKeyDown;
             // Preview events are used so the drag start is recorded before the hyperlink handles
             // the press itself.
             hyperlink.PreviewMouseDown += OnHyperlinkMouseDown;
@@ -75,16 +75,16 @@ namespace App.Controls {
                 OnMouseDragged(e);
             }
         }
-        public void AddMouseHandler(MouseEventHandler handler) {
+        public void AddMouseDraggedHandler(MouseEventHandler handler) {
             // Delegate.Combine and Remove accept null, so adding to or removing from an empty list
             // needs no check; removing a handler never added leaves the list unchanged.
-            mouseMove = (MouseEventHandler?) Delegate.Combine(mouseMove, handler);
+            mouseDragged = (MouseEventHandler?) Delegate.Combine(mouseDragged, handler);
         }
-        public void RemoveMouseHandler(MouseEventHandler handler) {
-            mouseMove = (MouseEventHandler?) Delegate.Remove(mouseMove, handler);
+        public void RemoveMouseDraggedHandler(MouseEventHandler handler) {
+            mouseDragged = (MouseEventHandler?) Delegate.Remove(mouseDragged, handler);
         }
         protected void OnMouseDragged(MouseEventArgs e) {
-            mouseMove?.Invoke(this, e);
+            mouseDragged?.Invoke(this, e);
         }
         /// <summary>
         /// Runs on every change, including bindings, since the property binds two ways by default;
@@ -119,10 +119,10 @@ namespace App.Controls {
             }
         }
         public void AddKeyHandler(KeyEventHandler handler) {
-            previewKeyDown = (KeyEventHandler?) Delegate.Combine(previewKeyDown, handler);
+            keyDown = (KeyEventHandler?) Delegate.Combine(keyDown, handler);
         }
         public void RemoveKeyHandler(KeyEventHandler handler) {
-            previewKeyDown = (KeyEventHandler?) Delegate.Remove(previewKeyDown, handler);
+            keyDown = (KeyEventHandler?) Delegate.Remove(keyDown, handler);
         }
 
         protected void OnClicked(RoutedEventArgs e) {
@@ -135,17 +135,16 @@ namespace App.Controls {
                 OnClicked(e);
                 e.Handled = true;
             } else {
-                previewKeyDown?.Invoke(this, e);
+                keyDown?.Invoke(this, e);
             }
         }
         void OnHyperlinkActivated(object sender, RoutedEventArgs e) {
             OnClicked(e);
         }
         /// <summary>
-        /// Overload on KeyEventArgs picks up the hyperlink's KeyDown, while the RoutedEventArgs one
-        /// takes Click.
+        /// Takes the hyperlink's KeyDown.
         /// </summary>
-        void OnHyperlinkActivated(object sender, KeyEventArgs e) {
+        void OnHyperlinkKeyDown(object sender, KeyEventArgs e) {
             OnLinkKeyDown(e);
         }
     }

@@ -251,7 +251,7 @@ namespace App.Controls
 
 		public void SetLabelSelector(Func<object, string> selector)
 		{
-			this.listModel.SetIconSelector(selector);
+			this.listModel.SetLabelSelector(selector);
 		}
 
 		public bool ApplyFilter(Action onEmpty)
