@@ -47,7 +47,7 @@ internal static class ClipboardHelper
     }
     public static void CopyCellText(DataGridControl grid)
     {
-        var text = grid.GetHeaderText();
+        var text = grid.GetCursorCellText();
         if (text != null)
         {
             CopyToClipboard(text);
@@ -57,7 +57,7 @@ internal static class ClipboardHelper
 
     public static bool CanCopySelectedColumn(DataGridControl grid)
     {
-        return grid.IsReadOnly() && grid.GetItemCount() > 0 && grid.GetCursorColumn() > -1 && grid.GetSelectedColumns().Contains(grid.GetCursorColumn());
+        return grid.HasColumnSelection() && grid.GetItemCount() > 0 && grid.GetCursorColumn() > -1 && grid.GetSelectedColumns().Contains(grid.GetCursorColumn());
     }
     /// <summary>
     /// async void: exceptions inside are caught here, since a caller cannot await this method.
@@ -108,7 +108,7 @@ internal static class ClipboardHelper
 
     public static bool IsColumnSelected(DataGridControl grid)
     {
-        return grid.IsReadOnly() && grid.GetCursorColumn() > -1 && grid.GetSelectedColumns().Contains(grid.GetCursorColumn());
+        return grid.HasColumnSelection() && grid.GetCursorColumn() > -1 && grid.GetSelectedColumns().Contains(grid.GetCursorColumn());
     }
 
     public static void CopyLines(System.Collections.Generic.List<string> lines)

@@ -161,12 +161,12 @@ internal sealed partial class MainWindow : Window, IUpdateChecker
         sidebar.AddProfileColumnsChanged(saveFilters);
         sidebar.AddProfileColumnSortChanged(saveFilters);
         sidebar.AddProfileColumnWidthChanged(saveFilters);
-        grid.Grid.SetRowUpdateAction((column, width) =>
+        grid.Grid.SetOnColumnResized((column, width) =>
         {
             profile.Columns().Find(dataset.Fields[column].Name).SetMaxLength(width);
             AppStartup.GetSessionStore().AddOrUpdate(profile);
         });
-        grid.Grid.SetRefreshAction(column => sidebar.AddOrSelectColumnAndShowCounts(dataset.Fields[column].Name));
+        grid.Grid.SetOnHeaderClicked(column => sidebar.AddOrSelectColumnAndShowCounts(dataset.Fields[column].Name));
         grid.SetDoubleClickHandler(() =>
         {
             int row = grid.Grid.GetCursorRow();

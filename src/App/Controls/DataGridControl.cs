@@ -10,18 +10,18 @@ namespace App.Controls
 {
    /// <summary>
    /// Hosts a GridPanel inside a DragScrollViewer and exposes the panel's settings as paired
-   /// Get/Set methods or properties. It re-raises the viewer's drag and scroll events, and the
-   /// grid's preview mouse down, through four handler lists that hosts join with the Add/Remove
-   /// methods below.
+   /// Get/Set methods or properties. It re-raises the mouse-downs on the viewer's two scroll
+   /// bars, the viewer's scroll changes and the grid's preview mouse down, through four handler
+   /// lists that hosts join with the Add/Remove methods below.
    /// </summary>
    internal class DataGridControl : UserControl
    {
       private GridCanvas grid;
       private DragScrollViewer scrollViewer;
-      private MouseButtonEventHandler mouseDown;
-      private MouseButtonEventHandler mouseUp;
+      private MouseButtonEventHandler primaryScrollBarMouseDown;
+      private MouseButtonEventHandler secondaryScrollBarMouseDown;
       private ScrollChangedEventHandler scrollChanged;
-      private MouseButtonEventHandler mouseDoubleClick;
+      private MouseButtonEventHandler gridPreviewMouseDown;
 
       public DataGridControl()
       {
@@ -30,8 +30,8 @@ namespace App.Controls
          // its content.
          grid = new GridCanvas(this);
          scrollViewer = ControlFactory.CreateScrollViewer(grid, true, null, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
-         scrollViewer.AddDragStartedHandler(HandleDragStarted);
-         scrollViewer.AddDragCompletedHandler(HandleDragCompleted);
+         scrollViewer.AddPrimaryScrollBarMouseDownHandler(HandlePrimaryScrollBarMouseDown);
+         scrollViewer.AddSecondaryScrollBarMouseDownHandler(HandleSecondaryScrollBarMouseDown);
          // Subscribed before ScrollOwner is assigned, so no scroll change raised by the viewer
          // after this point is missed by OnScrollChanged.
          scrollViewer.ScrollChanged += HandleScrollChanged;
@@ -44,8 +44,7 @@ namespace App.Controls
          Content = scrollViewer;
          // FindResource throws if the key cannot be resolved from this element, the application or
          // the theme resources, so construction fails rather than leaving the background unset.
-         object v = FindResource(ResourceStrings.GetString(1641164403));
-         this.Background = (Brush)v;
+         this.Background = (Brush)FindResource(ResourceStrings.GetString(1641164403));
       }
 
       public void ResetPanel()
@@ -53,9 +52,9 @@ namespace App.Controls
          grid.RefreshView();
       }
 
-      public void ResetView(bool first, bool second)
+      public void ResetView(bool clearColumns, bool refresh)
       {
-         grid.ResetView(first, second);
+         grid.ResetView(clearColumns, refresh);
       }
 
       public bool EnsureCellVisible(int column, int row)
@@ -78,7 +77,7 @@ namespace App.Controls
          grid.ScrollToRow(row);
       }
 
-      public ColumnCollection GetSelection()
+      public ColumnCollection GetColumns()
       {
          return grid.GetColumns();
       }
@@ -86,28 +85,28 @@ namespace App.Controls
       /// <summary>
       /// The columns are handed to this control before they are handed to the grid.
       /// </summary>
-      public void SetSelection(ColumnCollection value)
+      public void SetColumns(ColumnCollection value)
       {
          value.SetDataGrid(this);
          grid.SetColumns(value);
       }
 
-      public string GetSelectedText()
+      public string GetFontFamilyName()
       {
          return grid.GetFontFamilyName();
       }
 
-      public void SetSelectedText(string value)
+      public void SetFontFamilyName(string value)
       {
          grid.SetFontFamilyName(value);
       }
 
-      public int GetRowCount()
+      public int GetFontSize()
       {
          return grid.GetFontSize();
       }
 
-      public void SetRowCount(int value)
+      public void SetFontSize(int value)
       {
          grid.SetFontSize(value);
       }
@@ -155,7 +154,7 @@ namespace App.Controls
       /// <summary>
       /// Forwards the grid's HasSelection result unchanged.
       /// </summary>
-      public bool IsReadOnly()
+      public bool HasColumnSelection()
       {
          return grid.HasSelection();
       }
@@ -163,7 +162,7 @@ namespace App.Controls
       /// <summary>
       /// Forwards the grid's HasMultipleSelection result unchanged.
       /// </summary>
-      public bool IsEditing()
+      public bool HasMultipleSelection()
       {
          return grid.HasMultipleSelection();
       }
@@ -188,102 +187,102 @@ namespace App.Controls
          grid.SetCellTextProvider(value);
       }
 
-      public Func<int, int, bool> GetCellValidator()
+      public Func<int, int, bool> GetCellHighlightProvider()
       {
          return grid.GetCellHighlightProvider();
       }
 
-      public void SetCellValidator(Func<int, int, bool> value)
+      public void SetCellHighlightProvider(Func<int, int, bool> value)
       {
          grid.SetCellHighlightProvider(value);
       }
 
-      public Func<int, System.Windows.Media.Brush> GetRowBrushProvider()
+      public Func<int, System.Windows.Media.Brush> GetHeaderBrushProvider()
       {
          return grid.GetHeaderBrushProvider();
       }
 
-      public void SetRowBrushProvider(Func<int, System.Windows.Media.Brush> value)
+      public void SetHeaderBrushProvider(Func<int, System.Windows.Media.Brush> value)
       {
          grid.SetHeaderBrushProvider(value);
       }
 
-      public Action<int, int> GetRowAction()
+      public Action<int, int> GetOnColumnResizing()
       {
          return grid.GetOnColumnResizing();
       }
 
-      public void SetRowAction(Action<int, int> value)
+      public void SetOnColumnResizing(Action<int, int> value)
       {
          grid.SetOnColumnResizing(value);
       }
 
-      public Action<int, int> GetRowUpdateAction()
+      public Action<int, int> GetOnColumnResized()
       {
          return grid.GetOnColumnResized();
       }
 
-      public void SetRowUpdateAction(Action<int, int> value)
+      public void SetOnColumnResized(Action<int, int> value)
       {
          grid.SetOnColumnResized(value);
       }
 
-      public Func<int, int, bool> GetRowSorter()
+      public Func<int, int, bool> GetCanChangeSelection()
       {
          return grid.GetCanChangeSelection();
       }
 
-      public void SetRowSorter(Func<int, int, bool> value)
+      public void SetCanChangeSelection(Func<int, int, bool> value)
       {
          grid.SetCanChangeSelection(value);
       }
 
-      public Action GetSortAction()
+      public Action GetOnActiveCellChanged()
       {
          return grid.GetOnActiveCellChanged();
       }
 
-      public void SetSortAction(Action value)
+      public void SetOnActiveCellChanged(Action value)
       {
          grid.SetOnActiveCellChanged(value);
       }
 
-      public Action GetSortReset()
+      public Action GetOnSelectionSetChanged()
       {
          return grid.GetOnSelectionSetChanged();
       }
 
-      public void SetSortReset(Action value)
+      public void SetOnSelectionSetChanged(Action value)
       {
          grid.SetOnSelectionSetChanged(value);
       }
 
-      public Action<int> GetRefreshAction()
+      public Action<int> GetOnHeaderClicked()
       {
          return grid.GetOnHeaderClicked();
       }
 
-      public void SetRefreshAction(Action<int> value)
+      public void SetOnHeaderClicked(Action<int> value)
       {
          grid.SetOnHeaderClicked(value);
       }
 
-      public Action<int> GetRefreshHandler()
+      public Action<int> GetOnHeaderDoubleClicked()
       {
          return grid.GetOnHeaderDoubleClicked();
       }
 
-      public void SetRefreshHandler(Action<int> value)
+      public void SetOnHeaderDoubleClicked(Action<int> value)
       {
          grid.SetOnHeaderDoubleClicked(value);
       }
 
-      public Action GetRowCallback()
+      public Action GetOnCellActivated()
       {
          return grid.GetOnCellActivated();
       }
 
-      public void SetRowCallback(Action value)
+      public void SetOnCellActivated(Action value)
       {
          grid.SetOnCellActivated(value);
       }
@@ -298,62 +297,62 @@ namespace App.Controls
          grid.SetOnBackgroundDoubleClicked(value);
       }
 
-      public Func<List<int>, System.Collections.IEnumerable> GetRowSource()
+      public Func<List<int>, System.Collections.IEnumerable> GetDragDataProvider()
       {
          return grid.GetDragDataProvider();
       }
 
-      public void SetRowSource(Func<List<int>, System.Collections.IEnumerable> value)
+      public void SetDragDataProvider(Func<List<int>, System.Collections.IEnumerable> value)
       {
          grid.SetDragDataProvider(value);
       }
 
-      public Action<List<DataGridColumn>, int> GetColumnAction()
+      public Action<List<DataGridColumn>, int> GetColumnDropHandler()
       {
          return grid.GetColumnDropHandler();
       }
 
-      public void SetColumnAction(Action<List<DataGridColumn>, int> value)
+      public void SetColumnDropHandler(Action<List<DataGridColumn>, int> value)
       {
          grid.SetColumnDropHandler(value);
       }
 
-      public Action GetRowChangedAction()
+      public Action GetOnDragStarting()
       {
          return grid.GetOnDragStarting();
       }
 
-      public void SetRowChangedAction(Action value)
+      public void SetOnDragStarting(Action value)
       {
          grid.SetOnDragStarting(value);
       }
 
-      public Action GetRowRemovedAction()
+      public Action GetOnDragCompleted()
       {
          return grid.GetOnDragCompleted();
       }
 
-      public void SetRowRemovedAction(Action value)
+      public void SetOnDragCompleted(Action value)
       {
          grid.SetOnDragCompleted(value);
       }
 
-      public Func<int, bool> GetRowFilter()
+      public Func<int, bool> GetChildIndicatorProvider()
       {
          return grid.GetChildIndicatorProvider();
       }
 
-      public void SetRowFilter(Func<int, bool> value)
+      public void SetChildIndicatorProvider(Func<int, bool> value)
       {
          grid.SetChildIndicatorProvider(value);
       }
 
-      public Action<int> GetPageSize()
+      public Action<int> GetOnTreeToggleClicked()
       {
          return grid.GetOnTreeToggleClicked();
       }
 
-      public void SetPageSize(Action<int> value)
+      public void SetOnTreeToggleClicked(Action<int> value)
       {
          grid.SetOnTreeToggleClicked(value);
       }
@@ -368,52 +367,52 @@ namespace App.Controls
          grid.SetCellRenderer(value);
       }
 
-      public Color GetSelectionColor()
+      public Color GetBackgroundColor()
       {
          return grid.GetBackgroundColor();
       }
 
-      public void SetSelectionColor(Color value)
+      public void SetBackgroundColor(Color value)
       {
          grid.SetBackgroundColor(value);
       }
 
-      public Color GetHoverColor()
+      public Color GetRangeSelectionColor()
       {
          return grid.GetRangeSelectionColor();
       }
 
-      public void SetHoverColor(Color value)
+      public void SetRangeSelectionColor(Color value)
       {
          grid.SetRangeSelectionColor(value);
       }
 
-      public Color GetFocusColor()
+      public Color GetTextColor()
       {
          return grid.GetTextColor();
       }
 
-      public void SetFocusColor(Color value)
+      public void SetTextColor(Color value)
       {
          grid.SetTextColor(value);
       }
 
-      public Color GetLineColor()
+      public Color GetRowBackgroundColor()
       {
          return grid.GetRowBackgroundColor();
       }
 
-      public void SetLineColor(Color value)
+      public void SetRowBackgroundColor(Color value)
       {
          grid.SetRowBackgroundColor(value);
       }
 
-      public Color GetHeaderColor()
+      public Color GetHeaderTextColor()
       {
          return grid.GetHeaderTextColor();
       }
 
-      public void SetHeaderColor(Color value)
+      public void SetHeaderTextColor(Color value)
       {
          grid.SetHeaderTextColor(value);
       }
@@ -428,12 +427,12 @@ namespace App.Controls
          grid.SetGridLineColor(value);
       }
 
-      public Color GetBackgroundColor()
+      public Color GetIconColor()
       {
          return grid.GetIconColor();
       }
 
-      public void SetBackgroundColor(Color value)
+      public void SetIconColor(Color value)
       {
          grid.SetIconColor(value);
       }
@@ -448,52 +447,52 @@ namespace App.Controls
          grid.SetActiveHeaderColor(value);
       }
 
-      public Color GetForegroundColor()
+      public Color GetSelectedHeaderColor()
       {
          return grid.GetSelectedHeaderColor();
       }
 
-      public void SetForegroundColor(Color value)
+      public void SetSelectedHeaderColor(Color value)
       {
          grid.SetSelectedHeaderColor(value);
       }
 
-      public Color GetAlternateColor()
+      public Color GetCursorCellColor()
       {
          return grid.GetCursorCellColor();
       }
 
-      public void SetAlternateColor(Color value)
+      public void SetCursorCellColor(Color value)
       {
          grid.SetCursorCellColor(value);
       }
 
-      public Color GetDisabledColor()
+      public Color GetSelectedCellColor()
       {
          return grid.GetSelectedCellColor();
       }
 
-      public void SetDisabledColor(Color value)
+      public void SetSelectedCellColor(Color value)
       {
          grid.SetSelectedCellColor(value);
       }
 
-      public Color GetBorderColor()
+      public Color GetActiveHeaderTextColor()
       {
          return grid.GetActiveHeaderTextColor();
       }
 
-      public void SetBorderColor(Color value)
+      public void SetActiveHeaderTextColor(Color value)
       {
          grid.SetActiveHeaderTextColor(value);
       }
 
-      public Color GetShadowColor()
+      public Color GetCursorCellTextColor()
       {
          return grid.GetCursorCellTextColor();
       }
 
-      public void SetShadowColor(Color value)
+      public void SetCursorCellTextColor(Color value)
       {
          grid.SetCursorCellTextColor(value);
       }
@@ -548,7 +547,7 @@ namespace App.Controls
          grid.SetShowRowNumbers(value);
       }
 
-      public bool IsSelectionEnabled
+      public bool ShowCellFocus
       {
          get
          {
@@ -570,7 +569,7 @@ namespace App.Controls
          grid.SetShowRowBorders(value);
       }
 
-      public bool IsRowSelectionEnabled
+      public bool ShowTreeToggle
       {
          get
          {
@@ -609,27 +608,27 @@ namespace App.Controls
          }
       }
 
-      public ContextMenu GetContextMenu()
+      public ContextMenu GetHeaderContextMenu()
       {
          return grid.GetHeaderContextMenu();
       }
 
-      public void SetContextMenu(ContextMenu value)
+      public void SetHeaderContextMenu(ContextMenu value)
       {
          grid.SetHeaderContextMenu(value);
       }
 
-      public string GetTooltip()
+      public string GetEmptyText()
       {
          return grid.GetEmptyText();
       }
 
-      public void SetTooltip(string value)
+      public void SetEmptyText(string value)
       {
          grid.SetEmptyText(value);
       }
 
-      public string GetHeaderText()
+      public string GetCursorCellText()
       {
          return grid.GetCursorCellText();
       }
@@ -645,15 +644,15 @@ namespace App.Controls
       }
 
       /// <summary>
-      /// Resets AdditionalContentType on every column the current selection enumerates. An empty
-      /// selection changes nothing.
+      /// Resets AdditionalContentType on every column of the grid. With no columns, nothing
+      /// changes.
       /// </summary>
       public void ClearContentTypes()
       {
          // The explicit DataGridColumn type in foreach casts each item. An element of any other
          // type throws InvalidCastException part way through, after earlier columns have already
          // been reset.
-         foreach (DataGridColumn item in GetSelection())
+         foreach (DataGridColumn item in GetColumns())
          {
             item.AdditionalContentType = ArrowKind.None;
          }
@@ -664,42 +663,42 @@ namespace App.Controls
          grid.SetAllColumnWidths(width);
       }
 
-      public void AutoSizeColumn(int first, int second)
+      public void AutoSizeColumn(int column, int maxWidth)
       {
-         grid.AutoSizeColumn(first, second);
-      }
-
-      public int GetFrozenColumnCount()
-      {
-         return grid.GetVisibleRowCount();
-      }
-
-      public int GetFrozenRowCount()
-      {
-         return grid.GetVisibleColumnCount();
+         grid.AutoSizeColumn(column, maxWidth);
       }
 
       public int GetVisibleRowCount()
       {
-         return grid.GetFirstVisibleRow();
+         return grid.GetVisibleRowCount();
       }
 
       public int GetVisibleColumnCount()
       {
-         return grid.GetLastVisibleRow();
+         return grid.GetVisibleColumnCount();
       }
 
       public int GetFirstVisibleRow()
       {
-         return grid.GetFirstVisibleColumn();
+         return grid.GetFirstVisibleRow();
+      }
+
+      public int GetLastVisibleRow()
+      {
+         return grid.GetLastVisibleRow();
       }
 
       public int GetFirstVisibleColumn()
       {
+         return grid.GetFirstVisibleColumn();
+      }
+
+      public int GetLastVisibleColumn()
+      {
          return grid.GetLastVisibleColumn();
       }
 
-      public double ZoomFactor
+      public double RowHeight
       {
          get
          {
@@ -711,7 +710,7 @@ namespace App.Controls
          }
       }
 
-      public double GetRowHeightOverride()
+      public double GetHeaderHeight()
       {
          return grid.GetHeaderHeight();
       }
@@ -744,12 +743,12 @@ namespace App.Controls
 
       public double VerticalOffset => grid.VerticalOffset;
 
-      public double GetColumnWidth(int column)
+      public double GetColumnOffset(int column)
       {
          return grid.GetColumnOffset(column);
       }
 
-      public double GetRowHeight()
+      public double ComputeTotalWidth()
       {
          return grid.ComputeTotalWidth();
       }
@@ -796,75 +795,79 @@ namespace App.Controls
       }
 
       /// <summary>
-      /// Adds the handler to mouseDown without a lock. Each pass combines the handler into the list
-      /// read at the start of the pass, then stores the result only if the field still holds that
-      /// same list. If another thread swapped the field in between, CompareExchange returns the
-      /// newer list, and the loop retries with it, so neither update is lost.
+      /// Adds the handler to primaryScrollBarMouseDown without a lock. Each pass combines the
+      /// handler into the list read at the start of the pass, then stores the result only if the
+      /// field still holds that same list. If another thread swapped the field in between,
+      /// CompareExchange returns the newer list, and the loop retries with it, so neither update
+      /// is lost.
       /// </summary>
-      public void AddMouseDownHandler(MouseButtonEventHandler handler)
+      public void AddPrimaryScrollBarMouseDownHandler(MouseButtonEventHandler handler)
       {
-         MouseButtonEventHandler mouseButtonEventHandler = mouseDown;
-         MouseButtonEventHandler mouseButtonEventHandler2;
+         MouseButtonEventHandler current = primaryScrollBarMouseDown;
+         MouseButtonEventHandler expected;
          do
          {
-            mouseButtonEventHandler2 = mouseButtonEventHandler;
+            expected = current;
             // Delegate.Combine with a null handler returns the existing list, so adding null
             // leaves the handler list as it was. Adding the same handler twice makes it run twice.
-            MouseButtonEventHandler value2 = (MouseButtonEventHandler)Delegate.Combine(mouseButtonEventHandler2, handler);
-            mouseButtonEventHandler = Interlocked.CompareExchange(ref mouseDown, value2, mouseButtonEventHandler2);
+            MouseButtonEventHandler combined = (MouseButtonEventHandler)Delegate.Combine(expected, handler);
+            current = Interlocked.CompareExchange(ref primaryScrollBarMouseDown, combined, expected);
          }
-         while (mouseButtonEventHandler != mouseButtonEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
-      /// Lock-free removal that uses the same compare-and-retry pattern as AddMouseDownHandler.
+      /// Lock-free removal that uses the same compare-and-retry pattern as
+      /// AddPrimaryScrollBarMouseDownHandler.
       /// </summary>
-      public void RemoveMouseDownHandler(MouseButtonEventHandler handler)
+      public void RemovePrimaryScrollBarMouseDownHandler(MouseButtonEventHandler handler)
       {
-         MouseButtonEventHandler mouseButtonEventHandler = mouseDown;
-         MouseButtonEventHandler mouseButtonEventHandler2;
+         MouseButtonEventHandler current = primaryScrollBarMouseDown;
+         MouseButtonEventHandler expected;
          do
          {
-            mouseButtonEventHandler2 = mouseButtonEventHandler;
+            expected = current;
             // Delegate.Remove takes out only the last matching occurrence. If the handler is not
             // in the list, the list comes back unchanged, and the exchange then succeeds without
             // effect.
-            MouseButtonEventHandler value2 = (MouseButtonEventHandler)Delegate.Remove(mouseButtonEventHandler2, handler);
-            mouseButtonEventHandler = Interlocked.CompareExchange(ref mouseDown, value2, mouseButtonEventHandler2);
+            MouseButtonEventHandler remaining = (MouseButtonEventHandler)Delegate.Remove(expected, handler);
+            current = Interlocked.CompareExchange(ref primaryScrollBarMouseDown, remaining, expected);
          }
-         while (mouseButtonEventHandler != mouseButtonEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
-      /// Same compare-and-retry add as AddMouseDownHandler, applied to mouseUp.
+      /// Same compare-and-retry add as AddPrimaryScrollBarMouseDownHandler, applied to
+      /// secondaryScrollBarMouseDown.
       /// </summary>
-      public void AddMouseUpHandler(MouseButtonEventHandler handler)
+      public void AddSecondaryScrollBarMouseDownHandler(MouseButtonEventHandler handler)
       {
-         MouseButtonEventHandler mouseButtonEventHandler = mouseUp;
-         MouseButtonEventHandler mouseButtonEventHandler2;
+         MouseButtonEventHandler current = secondaryScrollBarMouseDown;
+         MouseButtonEventHandler expected;
          do
          {
-            mouseButtonEventHandler2 = mouseButtonEventHandler;
-            MouseButtonEventHandler value2 = (MouseButtonEventHandler)Delegate.Combine(mouseButtonEventHandler2, handler);
-            mouseButtonEventHandler = Interlocked.CompareExchange(ref mouseUp, value2, mouseButtonEventHandler2);
+            expected = current;
+            MouseButtonEventHandler combined = (MouseButtonEventHandler)Delegate.Combine(expected, handler);
+            current = Interlocked.CompareExchange(ref secondaryScrollBarMouseDown, combined, expected);
          }
-         while (mouseButtonEventHandler != mouseButtonEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
-      /// Same compare-and-retry removal as RemoveMouseDownHandler, applied to mouseUp.
+      /// Same compare-and-retry removal as RemovePrimaryScrollBarMouseDownHandler, applied to
+      /// secondaryScrollBarMouseDown.
       /// </summary>
-      public void RemoveMouseUpHandler(MouseButtonEventHandler handler)
+      public void RemoveSecondaryScrollBarMouseDownHandler(MouseButtonEventHandler handler)
       {
-         MouseButtonEventHandler mouseButtonEventHandler = mouseUp;
-         MouseButtonEventHandler mouseButtonEventHandler2;
+         MouseButtonEventHandler current = secondaryScrollBarMouseDown;
+         MouseButtonEventHandler expected;
          do
          {
-            mouseButtonEventHandler2 = mouseButtonEventHandler;
-            MouseButtonEventHandler value2 = (MouseButtonEventHandler)Delegate.Remove(mouseButtonEventHandler2, handler);
-            mouseButtonEventHandler = Interlocked.CompareExchange(ref mouseUp, value2, mouseButtonEventHandler2);
+            expected = current;
+            MouseButtonEventHandler remaining = (MouseButtonEventHandler)Delegate.Remove(expected, handler);
+            current = Interlocked.CompareExchange(ref secondaryScrollBarMouseDown, remaining, expected);
          }
-         while (mouseButtonEventHandler != mouseButtonEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
@@ -872,15 +875,15 @@ namespace App.Controls
       /// </summary>
       public void AddScrollChangedHandler(ScrollChangedEventHandler handler)
       {
-         ScrollChangedEventHandler scrollChangedEventHandler = scrollChanged;
-         ScrollChangedEventHandler scrollChangedEventHandler2;
+         ScrollChangedEventHandler current = scrollChanged;
+         ScrollChangedEventHandler expected;
          do
          {
-            scrollChangedEventHandler2 = scrollChangedEventHandler;
-            ScrollChangedEventHandler value2 = (ScrollChangedEventHandler)Delegate.Combine(scrollChangedEventHandler2, handler);
-            scrollChangedEventHandler = Interlocked.CompareExchange(ref scrollChanged, value2, scrollChangedEventHandler2);
+            expected = current;
+            ScrollChangedEventHandler combined = (ScrollChangedEventHandler)Delegate.Combine(expected, handler);
+            current = Interlocked.CompareExchange(ref scrollChanged, combined, expected);
          }
-         while (scrollChangedEventHandler != scrollChangedEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
@@ -888,67 +891,65 @@ namespace App.Controls
       /// </summary>
       public void RemoveScrollChangedHandler(ScrollChangedEventHandler handler)
       {
-         ScrollChangedEventHandler scrollChangedEventHandler = scrollChanged;
-         ScrollChangedEventHandler scrollChangedEventHandler2;
+         ScrollChangedEventHandler current = scrollChanged;
+         ScrollChangedEventHandler expected;
          do
          {
-            scrollChangedEventHandler2 = scrollChangedEventHandler;
-            ScrollChangedEventHandler value2 = (ScrollChangedEventHandler)Delegate.Remove(scrollChangedEventHandler2, handler);
-            scrollChangedEventHandler = Interlocked.CompareExchange(ref scrollChanged, value2, scrollChangedEventHandler2);
+            expected = current;
+            ScrollChangedEventHandler remaining = (ScrollChangedEventHandler)Delegate.Remove(expected, handler);
+            current = Interlocked.CompareExchange(ref scrollChanged, remaining, expected);
          }
-         while (scrollChangedEventHandler != scrollChangedEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
-      /// Same compare-and-retry add, applied to mouseDoubleClick.
+      /// Same compare-and-retry add, applied to gridPreviewMouseDown.
       /// </summary>
-      public void AddMouseDoubleClickHandler(MouseButtonEventHandler handler)
+      public void AddGridPreviewMouseDownHandler(MouseButtonEventHandler handler)
       {
-         MouseButtonEventHandler mouseButtonEventHandler = mouseDoubleClick;
-         MouseButtonEventHandler mouseButtonEventHandler2;
+         MouseButtonEventHandler current = gridPreviewMouseDown;
+         MouseButtonEventHandler expected;
          do
          {
-            mouseButtonEventHandler2 = mouseButtonEventHandler;
-            MouseButtonEventHandler value2 = (MouseButtonEventHandler)Delegate.Combine(mouseButtonEventHandler2, handler);
-            mouseButtonEventHandler = Interlocked.CompareExchange(ref mouseDoubleClick, value2, mouseButtonEventHandler2);
+            expected = current;
+            MouseButtonEventHandler combined = (MouseButtonEventHandler)Delegate.Combine(expected, handler);
+            current = Interlocked.CompareExchange(ref gridPreviewMouseDown, combined, expected);
          }
-         while (mouseButtonEventHandler != mouseButtonEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
-      /// Same compare-and-retry removal, applied to mouseDoubleClick.
+      /// Same compare-and-retry removal, applied to gridPreviewMouseDown.
       /// </summary>
-      public void RemoveMouseDoubleClickHandler(MouseButtonEventHandler handler)
+      public void RemoveGridPreviewMouseDownHandler(MouseButtonEventHandler handler)
       {
-         MouseButtonEventHandler mouseButtonEventHandler = mouseDoubleClick;
-         MouseButtonEventHandler mouseButtonEventHandler2;
+         MouseButtonEventHandler current = gridPreviewMouseDown;
+         MouseButtonEventHandler expected;
          do
          {
-            mouseButtonEventHandler2 = mouseButtonEventHandler;
-            MouseButtonEventHandler value2 = (MouseButtonEventHandler)Delegate.Remove(mouseButtonEventHandler2, handler);
-            mouseButtonEventHandler = Interlocked.CompareExchange(ref mouseDoubleClick, value2, mouseButtonEventHandler2);
+            expected = current;
+            MouseButtonEventHandler remaining = (MouseButtonEventHandler)Delegate.Remove(expected, handler);
+            current = Interlocked.CompareExchange(ref gridPreviewMouseDown, remaining, expected);
          }
-         while (mouseButtonEventHandler != mouseButtonEventHandler2);
+         while (current != expected);
       }
 
       /// <summary>
-      /// The 'new' modifier hides UIElement.OnMouseDown instead of overriding it. WPF's routed
-      /// MouseDown therefore never reaches this method, and it runs only when HandleDragStarted
-      /// calls it.
+      /// Runs only when HandlePrimaryScrollBarMouseDown calls it.
       /// </summary>
-      protected new virtual void OnMouseDown(MouseButtonEventArgs e)
+      protected virtual void RaisePrimaryScrollBarMouseDown(MouseButtonEventArgs e)
       {
          // The null-conditional invoke reads the field once. A handler removed on another thread
          // during the call can still run this time, and an empty list raises nothing.
-         mouseDown?.Invoke(this, e);
+         primaryScrollBarMouseDown?.Invoke(this, e);
       }
 
       /// <summary>
-      /// Also hides rather than overrides, so only HandleDragCompleted raises mouseUp.
+      /// Runs only when HandleSecondaryScrollBarMouseDown calls it.
       /// </summary>
-      protected new virtual void OnMouseUp(MouseButtonEventArgs e)
+      protected virtual void RaiseSecondaryScrollBarMouseDown(MouseButtonEventArgs e)
       {
-         mouseUp?.Invoke(this, e);
+         secondaryScrollBarMouseDown?.Invoke(this, e);
       }
 
       protected virtual void OnScrollChanged(ScrollChangedEventArgs e)
@@ -957,26 +958,26 @@ namespace App.Controls
       }
 
       /// <summary>
-      /// Hides Control.OnMouseDoubleClick. The routed double-click event does not call it; only
-      /// HandleGridPreviewMouseDown does.
+      /// Runs only when HandleGridPreviewMouseDown calls it.
       /// </summary>
-      protected new virtual void OnMouseDoubleClick(MouseButtonEventArgs e)
+      protected virtual void RaiseGridPreviewMouseDown(MouseButtonEventArgs e)
       {
-         mouseDoubleClick?.Invoke(this, e);
+         gridPreviewMouseDown?.Invoke(this, e);
       }
 
       /// <summary>
-      /// The MouseButtonEventArgs from the viewer's drag start are passed on unchanged, so the
-      /// sender seen by subscribers is this control but the event's source is the viewer's.
+      /// The MouseButtonEventArgs from the viewer's primary scroll bar mouse-down are passed on
+      /// unchanged, so the sender seen by subscribers is this control but the event's source is
+      /// the viewer's.
       /// </summary>
-      private void HandleDragStarted(object sender, MouseButtonEventArgs e)
+      private void HandlePrimaryScrollBarMouseDown(object sender, MouseButtonEventArgs e)
       {
-         OnMouseDown(e);
+         RaisePrimaryScrollBarMouseDown(e);
       }
 
-      private void HandleDragCompleted(object sender, MouseButtonEventArgs e)
+      private void HandleSecondaryScrollBarMouseDown(object sender, MouseButtonEventArgs e)
       {
-         OnMouseUp(e);
+         RaiseSecondaryScrollBarMouseDown(e);
       }
 
       private void HandleScrollChanged(object sender, ScrollChangedEventArgs e)
@@ -991,7 +992,7 @@ namespace App.Controls
       /// </summary>
       private void HandleGridPreviewMouseDown(object sender, MouseButtonEventArgs e)
       {
-         OnMouseDoubleClick(e);
+         RaiseGridPreviewMouseDown(e);
       }
    }
 }

@@ -51,7 +51,7 @@ namespace App.Controls
         /// </summary>
         public void ResetDataset()
         {
-            this.SetDataset((Morph.FSContracts.IDataset) null);
+            this.SetDataset(null);
             this.Grid.ResetView(true, true);
         }
 
@@ -60,33 +60,33 @@ namespace App.Controls
         /// no columns or rows, or either index is out of range. With Width 3 and Length 10, only
         /// columns 0 to 2 and rows 0 to 9 are rendered.
         /// </summary>
-        private Tuple<string, TextAlignment, Brush, Brush> GetCellContent(int index, int rowIndex)
+        private Tuple<string, TextAlignment, Brush, Brush> GetCellContent(int columnIndex, int rowIndex)
         {
-            if ((this.GetDataset() != null) && ((this.GetDataset().Width > 0) && ((this.GetDataset().Length > 0) && (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(index, 0, this.GetDataset().Width - 1, true, true) && Morph.CSContracts.Util.NumberUtil.IsBetween<int>(rowIndex, 0, this.GetDataset().Length - 1, true, true)))))
+            if ((this.GetDataset() != null) && ((this.GetDataset().Width > 0) && ((this.GetDataset().Length > 0) && (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.GetDataset().Width - 1, true, true) && Morph.CSContracts.Util.NumberUtil.IsBetween<int>(rowIndex, 0, this.GetDataset().Length - 1, true, true)))))
             {
                 Morph.FSContracts.ColumnFormat columnFormat;
                 if (this.GetColumnFormatProvider() != null)
                 {
-                    columnFormat = this.GetColumnFormatProvider()(index, rowIndex);
+                    columnFormat = this.GetColumnFormatProvider()(columnIndex, rowIndex);
                 }
                 else
                 {
-                    columnFormat = this.GetDataset().Fields[index].MetaColumn.Format;
+                    columnFormat = this.GetDataset().Fields[columnIndex].MetaColumn.Format;
                 }
-                return Morph.CSContracts.Util.ContractsUtil.GetCellTextAndAlignmentColorWithFormat(this.GetDataset(), columnFormat, index, rowIndex, this.primaryBrush, this.secondaryBrush);
+                return Morph.CSContracts.Util.ContractsUtil.GetCellTextAndAlignmentColorWithFormat(this.GetDataset(), columnFormat, columnIndex, rowIndex, this.primaryBrush, this.secondaryBrush);
             }
             return new Tuple<string, TextAlignment, Brush, Brush>(string.Empty, TextAlignment.Left, null, null);
         }
 
         public ColumnCollection GetColumns() => 
-            this.Grid.GetSelection();
+            this.Grid.GetColumns();
 
-        public string GetSearchText() => 
-            this.Grid.GetSelectedText();
+        public string GetFontFamilyName() => 
+            this.Grid.GetFontFamilyName();
 
-        public void SetSearchText(string text)
+        public void SetFontFamilyName(string text)
         {
-            this.Grid.SetSelectedText(text);
+            this.Grid.SetFontFamilyName(text);
         }
 
         public void SetFocusedIndex(int index)
@@ -94,19 +94,19 @@ namespace App.Controls
             this.Grid.SetCursorColumn(index);
         }
 
-        public void SelectCell(int column, int row)
+        public void EnsureCellVisible(int column, int row)
         {
             this.Grid.EnsureCellVisible(column, row);
         }
 
         public int GetFirstVisibleRow() => 
-            this.Grid.GetVisibleRowCount();
+            this.Grid.GetFirstVisibleRow();
 
         public int GetLastVisibleRow() => 
-            this.Grid.GetVisibleColumnCount();
+            this.Grid.GetLastVisibleRow();
 
-        public string GetStatusText() => 
-            this.Grid.GetHeaderText();
+        public string GetCursorCellText() => 
+            this.Grid.GetCursorCellText();
 
         public SortedSet<int> GetSelectedIndices() => 
             this.Grid.GetSelectedColumns();
@@ -119,7 +119,7 @@ namespace App.Controls
         {
             // When this check fails, an empty list is returned even if the index set holds
             // entries.
-            if (!this.Grid.IsReadOnly())
+            if (!this.Grid.HasColumnSelection())
             {
                 return new List<string>();
             }
@@ -129,13 +129,13 @@ namespace App.Controls
                 while (enumerator.MoveNext())
                 {
                     int current = enumerator.Current;
-                    list.Add(this.Grid.GetSelection()[current].Name);
+                    list.Add(this.Grid.GetColumns()[current].Name);
                 }
             }
             return list;
         }
 
-        public void ScrollToCell(int column, int row)
+        public void SetCursor(int column, int row)
         {
             this.Grid.SetCursor(column, row);
         }
@@ -170,7 +170,7 @@ namespace App.Controls
         public void SetBorder(bool visible)
         {
             // The thickness is 1 on every side when visible and 0 otherwise.
-            this.GridBorder.BorderThickness = new Thickness((double) (visible ? 1 : 0));
+            this.GridBorder.BorderThickness = new Thickness(visible ? 1 : 0);
         }
 
         /// <summary>
@@ -191,11 +191,11 @@ namespace App.Controls
             this.Grid.ContextMenu;
 
         public ContextMenu GetHeaderContextMenu() => 
-            this.Grid.GetContextMenu();
+            this.Grid.GetHeaderContextMenu();
 
-        public void SetContextMenu(ContextMenu menu)
+        public void SetHeaderContextMenu(ContextMenu menu)
         {
-            this.Grid.SetContextMenu(menu);
+            this.Grid.SetHeaderContextMenu(menu);
         }
 
         /// <summary>
@@ -203,9 +203,9 @@ namespace App.Controls
         /// </summary>
         public void SetColumnContentType(int columnIndex, ArrowKind type)
         {
-            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.GetSelection().Count - 1, true, true))
+            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.GetColumns().Count - 1, true, true))
             {
-                this.Grid.GetSelection()[columnIndex].AdditionalContentType = type;
+                this.Grid.GetColumns()[columnIndex].AdditionalContentType = type;
             }
         }
 
@@ -214,10 +214,10 @@ namespace App.Controls
         /// </summary>
         public void SetColumnHighlight(int columnIndex, ColumnHighlightType type, Color? color)
         {
-            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.GetSelection().Count - 1, true, true))
+            if (Morph.CSContracts.Util.NumberUtil.IsBetween<int>(columnIndex, 0, this.Grid.GetColumns().Count - 1, true, true))
             {
-                this.Grid.GetSelection()[columnIndex].AdditionalHighlightType = type;
-                this.Grid.GetSelection()[columnIndex].AdditionalHighlightColor = color;
+                this.Grid.GetColumns()[columnIndex].AdditionalHighlightType = type;
+                this.Grid.GetColumns()[columnIndex].AdditionalHighlightColor = color;
             }
         }
 
@@ -229,20 +229,20 @@ namespace App.Controls
             this.columnFormatProvider = func;
         }
 
-        public Action<int, int> GetCellClickHandler() => 
-            this.Grid.GetRowAction();
+        public Action<int, int> GetColumnResizingHandler() => 
+            this.Grid.GetOnColumnResizing();
 
-        public void SetCellClickHandler(Action<int, int> func)
+        public void SetColumnResizingHandler(Action<int, int> func)
         {
-            this.Grid.SetRowAction(func);
+            this.Grid.SetOnColumnResizing(func);
         }
 
-        public Action GetRefreshHandler() => 
-            this.Grid.GetRowCallback();
+        public Action GetCellActivatedHandler() => 
+            this.Grid.GetOnCellActivated();
 
-        public void SetRefreshHandler(Action func)
+        public void SetCellActivatedHandler(Action func)
         {
-            this.Grid.SetRowCallback(func);
+            this.Grid.SetOnCellActivated(func);
         }
 
         public Action GetDoubleClickHandler() => 
@@ -253,28 +253,28 @@ namespace App.Controls
             this.Grid.SetCellCallback(func);
         }
 
-        public Action<int> GetRowActivatedHandler() => 
-            this.Grid.GetRefreshHandler();
+        public Action<int> GetHeaderDoubleClickHandler() => 
+            this.Grid.GetOnHeaderDoubleClicked();
 
-        public void SetRowActivatedHandler(Action<int> func)
+        public void SetHeaderDoubleClickHandler(Action<int> func)
         {
-            this.Grid.SetRefreshHandler(func);
+            this.Grid.SetOnHeaderDoubleClicked(func);
         }
 
-        public Action GetSortHandler() => 
-            this.Grid.GetSortAction();
+        public Action GetActiveCellChangedHandler() => 
+            this.Grid.GetOnActiveCellChanged();
 
-        public void SetSortHandler(Action func)
+        public void SetActiveCellChangedHandler(Action func)
         {
-            this.Grid.SetSortAction(func);
+            this.Grid.SetOnActiveCellChanged(func);
         }
 
-        public Action GetCopyHandler() => 
-            this.Grid.GetRowChangedAction();
+        public Action GetDragStartingHandler() => 
+            this.Grid.GetOnDragStarting();
 
-        public void SetCopyHandler(Action func)
+        public void SetDragStartingHandler(Action func)
         {
-            this.Grid.SetRowChangedAction(func);
+            this.Grid.SetOnDragStarting(func);
         }
 
         public Morph.FSContracts.IDataset GetDataset() => 
@@ -301,7 +301,7 @@ namespace App.Controls
                     // For example, with a provider the width comes from the field name alone, so
                     // two fields with the same name get the same width.
                     int width = (this.GetColumnWidthProvider() != null) ? this.GetColumnWidthProvider()(field.Name) : field.MetaColumn.Width;
-                    this.Grid.GetSelection().Add(new Morph.Controls.DataGrid.DataGridColumn(field.Name, width));
+                    this.Grid.GetColumns().Add(new Morph.Controls.DataGrid.DataGridColumn(field.Name, width));
                 }
                 this.Grid.SetItemCount(this.GetDataset().Length);
             }
@@ -325,19 +325,19 @@ namespace App.Controls
 
         public static void ApplyPrimaryTheme(DataGridControl grid)
         {
-            grid.SetSelectionColor((Color) grid.FindResource("h33c3fd17b8241d3267400c9c955a9c5b"));
-            grid.SetHoverColor((Color) grid.FindResource("h1f71bf0a2c8a049a73102828aca110fa"));
-            grid.SetFocusColor((Color) grid.FindResource("h965206ca03ad1ff7fcd14b277804aa84"));
-            grid.SetLineColor((Color) grid.FindResource("h3478b08b6d655ee809b4abb8a8e8b672"));
+            grid.SetBackgroundColor((Color) grid.FindResource("h33c3fd17b8241d3267400c9c955a9c5b"));
+            grid.SetRangeSelectionColor((Color) grid.FindResource("h1f71bf0a2c8a049a73102828aca110fa"));
+            grid.SetTextColor((Color) grid.FindResource("h965206ca03ad1ff7fcd14b277804aa84"));
+            grid.SetRowBackgroundColor((Color) grid.FindResource("h3478b08b6d655ee809b4abb8a8e8b672"));
             grid.ResetPanel();
         }
 
         public static void ApplySecondaryTheme(DataGridControl grid)
         {
-            grid.SetSelectionColor((Color) grid.FindResource("h0e8f27c7fff58b54fdea2451f3762253"));
-            grid.SetHoverColor((Color) grid.FindResource("h1fc2f7a1d29c45dc9cd46e6dad4017a8"));
-            grid.SetFocusColor((Color) grid.FindResource("h908c53a5f76c3cf79e3114a9a73c8364"));
-            grid.SetLineColor((Color) grid.FindResource("hfdbc5690a5badc21bc749c6fb7301755"));
+            grid.SetBackgroundColor((Color) grid.FindResource("h0e8f27c7fff58b54fdea2451f3762253"));
+            grid.SetRangeSelectionColor((Color) grid.FindResource("h1fc2f7a1d29c45dc9cd46e6dad4017a8"));
+            grid.SetTextColor((Color) grid.FindResource("h908c53a5f76c3cf79e3114a9a73c8364"));
+            grid.SetRowBackgroundColor((Color) grid.FindResource("hfdbc5690a5badc21bc749c6fb7301755"));
             grid.ResetPanel();
         }
 

@@ -45,8 +45,8 @@ namespace App.Controls
     private bool dragging;
     private bool moved;
     private System.Windows.Controls.Orientation scrollOrientation = System.Windows.Controls.Orientation.Vertical;
-    private System.Windows.Input.MouseButtonEventHandler dragStartedHandlers;
-    private System.Windows.Input.MouseButtonEventHandler dragCompletedHandlers;
+    private System.Windows.Input.MouseButtonEventHandler primaryScrollBarMouseDownHandlers;
+    private System.Windows.Input.MouseButtonEventHandler secondaryScrollBarMouseDownHandlers;
     #endregion
 
     #region 2]生成&初期化
@@ -66,14 +66,14 @@ namespace App.Controls
       if (WpfUtil.IsDesignMode()) return;
       //テンプレートの描画
       this.Template =
-        (System.Windows.Controls.ControlTemplate)(this.FindResource(((object)(ResourceStrings.GetString((int)1641160903)))));
+        (System.Windows.Controls.ControlTemplate)this.FindResource(ResourceStrings.GetString(1641160903));
       // The template must be applied before FindName can return its named parts; without it the
       // scroll bar and grid lookups below return null.
       this.ApplyTemplate();
       //スクロールバー取得
-      primaryScrollBar = (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(ResourceStrings.GetString((int)1641160927), this);
+      primaryScrollBar = (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(ResourceStrings.GetString(1641160927), this);
       secondaryScrollBar =
-        (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(ResourceStrings.GetString((int)1641160764), this);
+        (System.Windows.Controls.Primitives.ScrollBar)this.Template.FindName(ResourceStrings.GetString(1641160764), this);
       //イベント設定
       primaryScrollBar.PreviewMouseDown += this.OnPrimaryScrollBarMouseDown;
       secondaryScrollBar.PreviewMouseDown += this.OnSecondaryScrollBarMouseDown;
@@ -81,7 +81,7 @@ namespace App.Controls
       secondaryScrollBar.Scroll += (sender, args) => ScrollToHorizontalOffset(args.NewValue);
       //背景設定のために取得
       backgroundGrid =
-        (System.Windows.Controls.Grid)this.Template.FindName(ResourceStrings.GetString((int)1641160723), this);
+        (System.Windows.Controls.Grid)this.Template.FindName(ResourceStrings.GetString(1641160723), this);
       //背景
       if (backgroundBrush != null)
       {
@@ -103,7 +103,7 @@ namespace App.Controls
     {
       // Records the press point for the threshold test in OnMouseMove; it is cleared once the
       // threshold is passed, so each press can start at most one drag.
-      this.dragStartPoint = (new System.Nullable<System.Windows.Point>(e.GetPosition(this)));
+      this.dragStartPoint = e.GetPosition(this);
       SetHasMoved((false));
       base.OnMouseLeftButtonDown(e);
     }
@@ -155,9 +155,9 @@ namespace App.Controls
     /// <summary>
     /// 背景を設定（setterのみ）
     /// </summary>
-    public void SetBackgroundBrush(System.Windows.Media.Brush e)
+    public void SetBackgroundBrush(System.Windows.Media.Brush value)
     {
-      backgroundBrush = e;
+      backgroundBrush = value;
       // Before OnInitialized the grid is still null; the brush is then applied during
       // initialization.
       if (backgroundGrid != null)
@@ -177,9 +177,9 @@ namespace App.Controls
     /// <summary>
     /// 主スクロールバーの一行移動量を設定
     /// </summary>
-    public void SetPrimarySmallChange(double e)
+    public void SetPrimarySmallChange(double value)
     {
-      primaryScrollBar.SmallChange = e;
+      primaryScrollBar.SmallChange = value;
     }
     /// <summary>
     /// 主スクロールバーの一ページあたりのスクロール量を取得
@@ -191,9 +191,9 @@ namespace App.Controls
     /// <summary>
     /// 主スクロールバーの一ページあたりのスクロール量を設定
     /// </summary>
-    public void SetPrimaryLargeChange(double e)
+    public void SetPrimaryLargeChange(double value)
     {
-      primaryScrollBar.LargeChange = e;
+      primaryScrollBar.LargeChange = value;
     }
     /// <summary>
     /// 副スクロールバーの一行移動量を取得
@@ -205,9 +205,9 @@ namespace App.Controls
     /// <summary>
     /// 副スクロールバーの一行移動量を設定
     /// </summary>
-    public void SetSecondarySmallChange(double e)
+    public void SetSecondarySmallChange(double value)
     {
-      secondaryScrollBar.SmallChange = e;
+      secondaryScrollBar.SmallChange = value;
     }
     /// <summary>
     /// 副スクロールバーの一ページあたりのスクロール量を取得
@@ -219,9 +219,9 @@ namespace App.Controls
     /// <summary>
     /// 副スクロールバーの一ページあたりのスクロール量を設定
     /// </summary>
-    public void SetSecondaryLargeChange(double e)
+    public void SetSecondaryLargeChange(double value)
     {
-      secondaryScrollBar.LargeChange = e;
+      secondaryScrollBar.LargeChange = value;
     }
     /// <summary>
     /// ドラッグスクロールを行う要素を返す
@@ -243,9 +243,9 @@ namespace App.Controls
     /// <summary>
     /// 自動スクロールの間隔[ミリ秒]を設定します。
     /// </summary>
-    public void SetAutoScrollInterval(int e)
+    public void SetAutoScrollInterval(int value)
     {
-      autoScrollInterval = e;
+      autoScrollInterval = value;
     }
     /// <summary>
     /// 自動スクロールを開始する端からのオフセットを取得します。
@@ -257,9 +257,9 @@ namespace App.Controls
     /// <summary>
     /// 自動スクロールを開始する端からのオフセットを設定します。
     /// </summary>
-    public void SetEdgeZoneSize(int e)
+    public void SetEdgeZoneSize(int value)
     {
-      edgeZoneSize = e;
+      edgeZoneSize = value;
     }
     /// <summary>
     /// 自動スクロール時のスクロール量を取得します。
@@ -271,9 +271,9 @@ namespace App.Controls
     /// <summary>
     /// 自動スクロール時のスクロール量を設定します。
     /// </summary>
-    public void SetAutoScrollStep(int e)
+    public void SetAutoScrollStep(int value)
     {
-      autoScrollStep = e;
+      autoScrollStep = value;
     }
 
     /// <summary>
@@ -339,16 +339,16 @@ namespace App.Controls
     /// <summary>
     /// 自動スクロールの方向を判定（Point）
     /// </summary>
-    public void UpdateScrollDirection(System.Windows.Point e)
+    public void UpdateScrollDirection(System.Windows.Point position)
     {
       if (this.ScrollOrientation == System.Windows.Controls.Orientation.Vertical)
       {
         // When the scroll bar is hidden the direction is left unchanged, so the value from the
         // last call stays in effect.
         if (this.ComputedVerticalScrollBarVisibility == System.Windows.Visibility.Visible)
-          if (e.Y.IsBetween(0, this.GetEdgeZoneSize()))
+          if (position.Y.IsBetween(0, this.GetEdgeZoneSize()))
             this.autoScrollDirection = -1;
-          else if (e.Y.IsBetween(this.ViewportHeight - this.GetEdgeZoneSize(), this.ViewportHeight))
+          else if (position.Y.IsBetween(this.ViewportHeight - this.GetEdgeZoneSize(), this.ViewportHeight))
             this.autoScrollDirection = 1;
           else
             this.autoScrollDirection = 0;
@@ -356,9 +356,9 @@ namespace App.Controls
       else
       {
         if (this.ComputedHorizontalScrollBarVisibility == System.Windows.Visibility.Visible)
-          if (e.X.IsBetween(0, this.GetEdgeZoneSize()))
+          if (position.X.IsBetween(0, this.GetEdgeZoneSize()))
             this.autoScrollDirection = -1;
-          else if (e.X.IsBetween(this.ViewportWidth - this.GetEdgeZoneSize(), this.ViewportWidth))
+          else if (position.X.IsBetween(this.ViewportWidth - this.GetEdgeZoneSize(), this.ViewportWidth))
             this.autoScrollDirection = 1;
           else
             this.autoScrollDirection = 0;
@@ -391,9 +391,9 @@ namespace App.Controls
     {
       return dragEnabled;
     }
-    public void SetDragEnabled(bool e)
+    public void SetDragEnabled(bool value)
     {
-      dragEnabled = e;
+      dragEnabled = value;
     }
 
     /// <summary>
@@ -403,9 +403,9 @@ namespace App.Controls
     {
       return dragging;
     }
-    private void SetDragging(bool e)
+    private void SetDragging(bool value)
     {
-      dragging = e;
+      dragging = value;
     }
 
     /// <summary>
@@ -415,9 +415,9 @@ namespace App.Controls
     {
       return this.moved;
     }
-    private void SetHasMoved(bool e)
+    private void SetHasMoved(bool value)
     {
-      this.moved = e;
+      this.moved = value;
     }
     #endregion
 
@@ -425,7 +425,7 @@ namespace App.Controls
     /// <summary>
     /// ドラッグスクロールを開始するか判定
     /// </summary>
-    private bool CanStartDrag(System.Windows.Point e)
+    private bool CanStartDrag(System.Windows.Point position)
     {
       // A drag starts only when it is enabled, a target exists, the content overflows in at least
       // one direction, and the press hit the target itself rather than a child.
@@ -434,7 +434,7 @@ namespace App.Controls
         // マウス押下位置にあるコントロールがドラッグ対象のコントロールか判断する
         if (this.ExtentWidth > this.ViewportWidth || this.ExtentHeight > this.ViewportHeight)
         {
-          return (WpfUtil.ObjectFromPoint(this, e) == this.GetDragTarget());
+          return (WpfUtil.ObjectFromPoint(this, position) == this.GetDragTarget());
         }
       }
       return (false);
@@ -442,14 +442,14 @@ namespace App.Controls
     /// <summary>
     /// ドラッグ操作を開始します。
     /// </summary>
-    private void BeginDrag(System.Windows.Point e)
+    private void BeginDrag(System.Windows.Point position)
     {
       if (!this.IsDragging())
       {
         // Saves the cursor so EndDrag can restore it after the scroll-all cursor shown during the
         // drag.
         this.savedCursor = this.GetDragTarget().Cursor;
-        this.lastDragPoint = e;
+        this.lastDragPoint = position;
         // Capture keeps moves and the release arriving while the pointer is outside the control.
         this.GetDragTarget().CaptureMouse();
         this.GetDragTarget().Cursor = System.Windows.Input.Cursors.ScrollAll;
@@ -460,12 +460,12 @@ namespace App.Controls
     /// <summary>
     /// スクロールを行います。
     /// </summary>
-    private void ScrollByDrag(System.Windows.Point e)
+    private void ScrollByDrag(System.Windows.Point position)
     {
       // The offset moves opposite to the pointer, so dragging down by 20 moves the vertical offset
       // up by 20 and the content follows the pointer.
-      double scrollX = e.X - this.lastDragPoint.X;
-      double scrollY = e.Y - this.lastDragPoint.Y;
+      double scrollX = position.X - this.lastDragPoint.X;
+      double scrollY = position.Y - this.lastDragPoint.Y;
       if (scrollX != 0)
       {
         // 左右方向スクロール
@@ -477,7 +477,7 @@ namespace App.Controls
         ScrollToVerticalOffset(VerticalOffset - scrollY);
       }
       // ドラッグ位置を退避します。
-      this.lastDragPoint = e;
+      this.lastDragPoint = position;
 
       // スクロールしたかどうかを判定
       if (!this.HasMoved())
@@ -505,27 +505,26 @@ namespace App.Controls
     /// <summary>
     /// 主スクロールバークリック時
     /// </summary>
-    public void AddDragStartedHandler(System.Windows.Input.MouseButtonEventHandler e)
+    public void AddPrimaryScrollBarMouseDownHandler(System.Windows.Input.MouseButtonEventHandler handler)
     {
-      this.dragStartedHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Combine(this.dragStartedHandlers, e);
+      this.primaryScrollBarMouseDownHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Combine(this.primaryScrollBarMouseDownHandlers, handler);
     }
     /// <summary>
     /// 主スクロールバークリック時
     /// </summary>
-    public void RemoveDragStartedHandler(System.Windows.Input.MouseButtonEventHandler e)
+    public void RemovePrimaryScrollBarMouseDownHandler(System.Windows.Input.MouseButtonEventHandler handler)
     {
-      this.dragStartedHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Remove(this.dragStartedHandlers, e);
+      this.primaryScrollBarMouseDownHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Remove(this.primaryScrollBarMouseDownHandlers, handler);
     }
 
     //主スクロールバーのイベント発生
-    protected void OnDragStarted(System.Windows.Input.MouseButtonEventArgs e) { if (this.dragStartedHandlers != null) this.dragStartedHandlers(this, e); }
+    protected void RaisePrimaryScrollBarMouseDown(System.Windows.Input.MouseButtonEventArgs e) { if (this.primaryScrollBarMouseDownHandlers != null) this.primaryScrollBarMouseDownHandlers(this, e); }
     /// <summary>
-    /// Raised on PreviewMouseDown of the primary scroll bar from the template; no drag scroll is
-    /// involved.
+    /// Raised on PreviewMouseDown of the primary scroll bar from the template.
     /// </summary>
     private void OnPrimaryScrollBarMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs args)
     {
-      this.OnDragStarted(args);
+      this.RaisePrimaryScrollBarMouseDown(args);
     }
     #endregion
 
@@ -533,26 +532,26 @@ namespace App.Controls
     /// <summary>
     /// 副スクロールバークリック時
     /// </summary>
-    public void AddDragCompletedHandler(System.Windows.Input.MouseButtonEventHandler e)
+    public void AddSecondaryScrollBarMouseDownHandler(System.Windows.Input.MouseButtonEventHandler handler)
     {
-      this.dragCompletedHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Combine(this.dragCompletedHandlers, e);
+      this.secondaryScrollBarMouseDownHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Combine(this.secondaryScrollBarMouseDownHandlers, handler);
     }
     /// <summary>
     /// 副スクロールバークリック時
     /// </summary>
-    public void RemoveDragCompletedHandler(System.Windows.Input.MouseButtonEventHandler e)
+    public void RemoveSecondaryScrollBarMouseDownHandler(System.Windows.Input.MouseButtonEventHandler handler)
     {
-      this.dragCompletedHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Remove(this.dragCompletedHandlers, e);
+      this.secondaryScrollBarMouseDownHandlers = (System.Windows.Input.MouseButtonEventHandler)System.Delegate.Remove(this.secondaryScrollBarMouseDownHandlers, handler);
     }
 
     //副スクロールバーのイベント発生
-    protected void OnDragCompleted(System.Windows.Input.MouseButtonEventArgs e) { if (this.dragCompletedHandlers != null) this.dragCompletedHandlers(this, e); }
+    protected void RaiseSecondaryScrollBarMouseDown(System.Windows.Input.MouseButtonEventArgs e) { if (this.secondaryScrollBarMouseDownHandlers != null) this.secondaryScrollBarMouseDownHandlers(this, e); }
     /// <summary>
     /// Raised on PreviewMouseDown of the secondary scroll bar from the template.
     /// </summary>
     private void OnSecondaryScrollBarMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs args)
     {
-      this.OnDragCompleted(args);
+      this.RaiseSecondaryScrollBarMouseDown(args);
     }
     #endregion
 

@@ -45,13 +45,13 @@ namespace App.Controls
     public ProfileFieldControl()
     {
       this.InitializeComponent();
-      this.profileGrid.GetSelection().Add(new Morph.Controls.DataGrid.DataGridColumn("Value", 120));
-      this.profileGrid.GetSelection().Add(new Morph.Controls.DataGrid.DataGridColumn("Count", 80));
+      this.profileGrid.GetColumns().Add(new Morph.Controls.DataGrid.DataGridColumn("Value", 120));
+      this.profileGrid.GetColumns().Add(new Morph.Controls.DataGrid.DataGridColumn("Count", 80));
       this.profileGrid.SetCellFormatter(this.GetFieldViewItem);
       this.profileGrid.SetCellRenderer(this.DrawItemBackground);
-      this.profileGrid.SetRefreshAction(this.SortListBox);
-      this.profileGrid.SetRowCallback(this.SelectField);
-      this.profileGrid.SetRowUpdateAction(this.ValuesListBoxScrollBarValueChanged);
+      this.profileGrid.SetOnHeaderClicked(this.SortListBox);
+      this.profileGrid.SetOnCellActivated(this.SelectField);
+      this.profileGrid.SetOnColumnResized(this.ValuesListBoxScrollBarValueChanged);
       this.appliedIcon.Source = ImageLoader.Load(@"Bilder\Applied.png");
     }
 
@@ -350,12 +350,12 @@ namespace App.Controls
     {
       get
       {
-        return this.profileGrid.GetSelection()[0].Width;
+        return this.profileGrid.GetColumns()[0].Width;
       }
 
       set
       {
-        this.profileGrid.GetSelection()[0].Width = value;
+        this.profileGrid.GetColumns()[0].Width = value;
       }
     }
 
@@ -363,12 +363,12 @@ namespace App.Controls
     {
       get
       {
-        return this.profileGrid.GetSelection()[1].Width;
+        return this.profileGrid.GetColumns()[1].Width;
       }
 
       set
       {
-        this.profileGrid.GetSelection()[1].Width = value;
+        this.profileGrid.GetColumns()[1].Width = value;
       }
     }
 
@@ -569,11 +569,11 @@ namespace App.Controls
         var columnIndex = this.sortField == SortField.Value ? 0 : 1;
         if (this.sortOrder == SortOrder.Asc)
         {
-          this.profileGrid.GetSelection()[columnIndex].AdditionalContentType = ArrowKind.Up;
+          this.profileGrid.GetColumns()[columnIndex].AdditionalContentType = ArrowKind.Up;
         }
         else if (this.sortOrder == SortOrder.Desc)
         {
-          this.profileGrid.GetSelection()[columnIndex].AdditionalContentType = ArrowKind.Down;
+          this.profileGrid.GetColumns()[columnIndex].AdditionalContentType = ArrowKind.Down;
         }
 
         this.fieldView.Sort(new SortSetting(this.sortField, this.sortOrder), CancellationToken.None);

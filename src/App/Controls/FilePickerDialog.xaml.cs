@@ -33,7 +33,7 @@ namespace App.Controls {
 		}
 
 		private void SetupColumns() {
-			FileListView.GetSelection().Clear();
+			FileListView.GetColumns().Clear();
 			FileListView.AddColumn(ResourceStrings.GetString(1641168231), ResourceStrings.GetString(1641168427), 250, TextAlignment.Left, ResourceStrings.GetString(1641167524));
 			FileListView.AddColumn(ResourceStrings.GetString(1641167945), ResourceStrings.GetString(1641167954), 50, TextAlignment.Left, string.Empty);
 			if (!ShowMissingOnly.IsChecked.Value) {

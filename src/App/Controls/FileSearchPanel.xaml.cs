@@ -34,7 +34,7 @@ namespace App.Controls {
         void InitializeFileList() {
             fileList.SetItemType(typeof(FileDefinition.FileListItem));
             fileList.SetTypeAheadProperty(nameof(FileDefinition.FileListItem.FileName));
-            fileList.GetSelection().Clear();
+            fileList.GetColumns().Clear();
             fileList.AddColumn(nameof(FileDefinition.FileListItem.FileName), nameof(FileDefinition.FileListItem.FileName), 250, TextAlignment.Left, nameof(FileDefinition.FileListItem.FilePath));
             fileList.AddColumn(nameof(FileDefinition.FileListItem.Size), nameof(FileDefinition.FileListItem.Size), 50, TextAlignment.Left, string.Empty);
             fileList.AddColumn(nameof(FileDefinition.FileListItem.Modified), nameof(FileDefinition.FileListItem.Modified), 100, TextAlignment.Right, nameof(FileDefinition.FileListItem.Modified));

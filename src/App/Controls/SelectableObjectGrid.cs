@@ -41,12 +41,12 @@ namespace App.Controls
       LoadBrushes();
 
       //内部的なイベント登録
-      SetCellFormatter((System.Func<int, int, System.Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush>>)this.GetCellContent);
+      SetCellFormatter(this.GetCellContent);
       // Registers the callbacks that the base grid uses to draw cells, handle header clicks and
       // read or toggle row checks.
-      SetRefreshAction((System.Action<int>)this.OnColumnHeaderClicked);
-      SetRowFilter((System.Func<int, bool>)this.IsRowChecked);
-      SetPageSize((System.Action<int>)this.ToggleRowCheck);
+      SetOnHeaderClicked(this.OnColumnHeaderClicked);
+      SetChildIndicatorProvider(this.IsRowChecked);
+      SetOnTreeToggleClicked(this.ToggleRowCheck);
 
       // Text input is handled at the TextCompositionManager level so typed characters drive the
       // type-ahead search.
@@ -105,19 +105,19 @@ namespace App.Controls
     /// <summary>
     /// 高速アクセサを設定します。
     /// </summary>
-    public void SetItemType(System.Type e)
+    public void SetItemType(System.Type itemType)
     {
       // Without this call property values are read through ReflectionUtil instead of the fast
       // getter.
-      this.propertyGetter = new FastPropertyGetter(e);
+      this.propertyGetter = new FastPropertyGetter(itemType);
     }
     /// <summary>
     /// ObjectDataGridのカラムを追加します。
     /// </summary>
-    public ObjectGridColumn AddColumn(string e, string header, int width, System.Windows.TextAlignment alignment, string sortPropertyName)
+    public ObjectGridColumn AddColumn(string name, string propertyName, int width, System.Windows.TextAlignment alignment, string sortPropertyName)
     {
-      ObjectGridColumn column = new ObjectGridColumn(e, header, width, alignment, sortPropertyName);
-      GetSelection().Add(column);
+      ObjectGridColumn column = new ObjectGridColumn(name, propertyName, width, alignment, sortPropertyName);
+      GetColumns().Add(column);
       return column;
     }
     /// <summary>
@@ -130,12 +130,12 @@ namespace App.Controls
     /// <summary>
     /// ItemsSourceを設定します。
     /// </summary>
-    public void SetItems(System.Collections.IList e)
+    public void SetItems(System.Collections.IList newItems)
     {
       // A reference comparison, so passing the same list after changing its contents keeps the
       // checked items.
-      bool changed = (this.items != e);
-      items = e;
+      bool changed = (this.items != newItems);
+      items = newItems;
       SetItemCount(items != null ? items.Count : 0);
 
       if (changed)
@@ -165,13 +165,13 @@ namespace App.Controls
     /// <summary>
     /// カレントを設定します。
     /// </summary>
-    public void SetSelectedItem(object e)
+    public void SetSelectedItem(object item)
     {
-      if (e != null)
+      if (item != null)
       {
         // Throws when no list is set; for an item not in the list IndexOf returns -1, which clears
         // the current row.
-        SetCursor(GetCursorColumn(), GetItems().IndexOf(e));
+        SetCursor(GetCursorColumn(), GetItems().IndexOf(item));
       }
       else
       {
@@ -182,44 +182,44 @@ namespace App.Controls
     /// <summary>
     /// 指定の行のオブジェクトの指定のプロパティの値を取得します。
     /// </summary>
-    public object GetCellValue(int e, string propertyName)
+    public object GetCellValue(int row, string propertyName)
     {
       // An empty property name returns the row object itself, so a column with no property shows
       // the item's ToString.
-      return (GetPropertyValue(items[e], propertyName));
+      return (GetPropertyValue(items[row], propertyName));
     }
     /// <summary>
     /// 指定のオブジェクトの指定のプロパティの値を取得します。
     /// </summary>
-    public object GetPropertyValue(object e, string propertyName)
+    public object GetPropertyValue(object item, string propertyName)
     {
       if (string.IsNullOrEmpty(propertyName) == false)
       {
         if (propertyGetter != null)
         {
-          return (propertyGetter.Get(e, propertyName));
+          return (propertyGetter.Get(item, propertyName));
         }
         else
         {
-          return (ReflectionUtil.GetPropertyValue(e, propertyName));
+          return (ReflectionUtil.GetPropertyValue(item, propertyName));
         }
       }
       else
       {
-        return (e);
+        return (item);
       }
     }
     #endregion
 
     #region 内部イベントハンドラ
     private System.Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush> GetCellContent(
-  int e, int row)
+  int columnIndex, int row)
     {
       // Out-of-range cells are drawn empty and left-aligned, so a stale row count cannot index
       // past the list.
-      if (row.IsBetween((0), (GetItemCount() - 1)) && e.IsBetween((0), (GetSelection().Count - 1)))
+      if (row.IsBetween((0), (GetItemCount() - 1)) && columnIndex.IsBetween((0), (GetColumns().Count - 1)))
       {
-        ObjectGridColumn column = (GetSelection()[e] as ObjectGridColumn);
+        ObjectGridColumn column = (GetColumns()[columnIndex] as ObjectGridColumn);
         string text = string.Empty;
         object value = GetCellValue(row, column.PropertyName);
         if (value != null)
@@ -229,7 +229,7 @@ namespace App.Controls
         System.Windows.Media.Brush background = null;
         // Priority runs current cell, then current row, then empty value; the current row never
         // gets the empty-value brush.
-        if (e == GetCursorColumn() && row == GetCursorRow())
+        if (columnIndex == GetCursorColumn() && row == GetCursorRow())
         {
           background = this.IsKeyboardFocusWithin ? focusedCurrentCellBrush : unfocusedCurrentCellBrush;
         }
@@ -252,13 +252,13 @@ namespace App.Controls
         new System.Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush>(
           string.Empty, System.Windows.TextAlignment.Left, null, null));
     }
-    private void OnColumnHeaderClicked(int e)
+    private void OnColumnHeaderClicked(int columnIndex)
     {
       if (IsSortingEnabled())
       {
-        if (e.IsBetween((0), (GetSelection().Count - 1)))
+        if (columnIndex.IsBetween((0), (GetColumns().Count - 1)))
         {
-          ObjectGridColumn column = (GetSelection()[e] as ObjectGridColumn);
+          ObjectGridColumn column = (GetColumns()[columnIndex] as ObjectGridColumn);
 
           ObjectGridColumn current = GetSortingColumn();
           // Only one column may carry a sort direction; GetSortingColumn uses SingleOrDefault and
@@ -272,11 +272,11 @@ namespace App.Controls
           // unsorted.
           if (column.SortDirection == null)
           {
-            column.SortDirection = (System.ComponentModel.ListSortDirection?)System.ComponentModel.ListSortDirection.Ascending;
+            column.SortDirection = System.ComponentModel.ListSortDirection.Ascending;
           }
           else
           {
-            column.SortDirection = (System.ComponentModel.ListSortDirection?)(column.SortDirection == System.ComponentModel.ListSortDirection.Ascending ?
+            column.SortDirection = (column.SortDirection == System.ComponentModel.ListSortDirection.Ascending ?
               System.ComponentModel.ListSortDirection.Descending : System.ComponentModel.ListSortDirection.Ascending);
           }
 
@@ -296,22 +296,22 @@ namespace App.Controls
         }
       }
     }
-    private bool IsRowChecked(int e)
+    private bool IsRowChecked(int row)
     {
-      if (e.IsBetween((0), (GetItemCount() - 1)))
+      if (row.IsBetween((0), (GetItemCount() - 1)))
       {
         // チェック機能が有効な場合
         if (IsCheckMode())
         {
           // In check mode the checked state comes from the selection set; otherwise from the
           // filter.
-          return (GetSelectedItems().Contains(items[e]));
+          return (GetSelectedItems().Contains(items[row]));
         } // チェック機能が無効な場合
         else
         {
           // This branch is reached only when IsCheckMode is false, which means the filter is not
           // null.
-          return (GetSelectionFilter().Invoke(items[e]));
+          return (GetSelectionFilter().Invoke(items[row]));
         }
       }
       return (false);
@@ -319,11 +319,11 @@ namespace App.Controls
     /// <summary>
     /// Mirrors the space key handling for clicks on the check cell.
     /// </summary>
-    private void ToggleRowCheck(int e)
+    private void ToggleRowCheck(int row)
     {
-      if (e.IsBetween((0), (GetItemCount() - 1)))
+      if (row.IsBetween((0), (GetItemCount() - 1)))
       {
-        object data = items[e];
+        object data = items[row];
         // チェック機能が有効な場合
         if (IsCheckMode())
         {
@@ -355,9 +355,9 @@ namespace App.Controls
     /// <summary>
     /// ソート機能の有効無効状態を設定（setterのみ）
     /// </summary>
-    public void SetSortingEnabled(bool e)
+    public void SetSortingEnabled(bool value)
     {
-      sortingEnabled = e;
+      sortingEnabled = value;
     }
     /// <summary>
     /// データグリッドをソートします。
@@ -369,7 +369,7 @@ namespace App.Controls
     /// <summary>
     /// データグリッドをソートします。
     /// </summary>
-    private void SortByColumn(ObjectGridColumn e)
+    private void SortByColumn(ObjectGridColumn column)
     {
       // データが無い場合
       if (GetItems() == null)
@@ -379,10 +379,10 @@ namespace App.Controls
       }
 
       // ソートの対象が有る場合
-      if (e != null)
+      if (column != null)
       {
         // ソートの状態が指定されている場合
-        if (e.SortDirection != null)
+        if (column.SortDirection != null)
         {
           // 現在のカレント位置を記憶しておく
           object key = GetSelectedItem();
@@ -390,8 +390,8 @@ namespace App.Controls
           // 並び替えを行う
           System.Collections.ArrayList.Adapter(GetItems()).Sort(
             new FastObjectComparer(
-              (!string.IsNullOrEmpty(e.SortPropertyName) ? e.SortPropertyName : e.PropertyName), propertyGetter,
-              (e.SortDirection == System.ComponentModel.ListSortDirection.Descending)));
+              (!string.IsNullOrEmpty(column.SortPropertyName) ? column.SortPropertyName : column.PropertyName), propertyGetter,
+              (column.SortDirection == System.ComponentModel.ListSortDirection.Descending)));
 
           // The current item is found again after sorting so the cursor stays on the same object;
           // duplicate items return the first match.
@@ -419,7 +419,7 @@ namespace App.Controls
     {
       // Returns null when no column is sorted; every column must be an ObjectGridColumn or the
       // cast throws.
-      return (System.Linq.Enumerable.Cast<ObjectGridColumn>(GetSelection()).SingleOrDefault(e => e.SortDirection != null));
+      return (System.Linq.Enumerable.Cast<ObjectGridColumn>(GetColumns()).SingleOrDefault(e => e.SortDirection != null));
     }
     #endregion
 
@@ -428,9 +428,9 @@ namespace App.Controls
     {
       return typeAheadProperty;
     }
-    public void SetTypeAheadProperty(string e)
+    public void SetTypeAheadProperty(string propertyName)
     {
-      typeAheadProperty = e;
+      typeAheadProperty = propertyName;
     }
     #endregion
 
@@ -445,7 +445,7 @@ namespace App.Controls
       args.Handled = true;
     }
     // メソッド: 文字列先頭一致検索のために文字入力されたらカレントを移動する
-    private void SearchByPrefix(string e)
+    private void SearchByPrefix(string prefix)
     {
       if (string.IsNullOrEmpty(this.GetTypeAheadProperty()))
       {
@@ -456,27 +456,27 @@ namespace App.Controls
       //検索対象の列番号を取得
       int colNo = 0;
       // When no column matches the type-ahead property, the cursor moves to column 0.
-      ObjectGridColumn col = System.Linq.Enumerable.Cast<ObjectGridColumn>(this.GetSelection()).SingleOrDefault(this.IsTypeAheadColumn);
+      ObjectGridColumn col = System.Linq.Enumerable.Cast<ObjectGridColumn>(this.GetColumns()).SingleOrDefault(this.IsTypeAheadColumn);
       if (col != null)
       {
-        colNo = this.GetSelection().IndexOf(col);
+        colNo = this.GetColumns().IndexOf(col);
       }
       //検索開始位置から最終行まで検索
-      if (!this.FindAndSelect(e, startPos, GetItemCount() - 1, colNo) && this.GetCursorRow() > -1)
+      if (!this.FindAndSelect(prefix, startPos, GetItemCount() - 1, colNo) && this.GetCursorRow() > -1)
       {
         //見つからなかったので、先頭から検索開始位置のひとつ前まで検索
-        this.FindAndSelect(e, 0, this.GetCursorRow() - 1, colNo);
+        this.FindAndSelect(prefix, 0, this.GetCursorRow() - 1, colNo);
       }
     }
     private bool FindAndSelect(
-      string e, int startRow, int endRow, int column)
+      string prefix, int startRow, int endRow, int column)
     {
       for (int row = startRow; row <= endRow; row++)
       {
         // The value is read from the type-ahead property even when the chosen column shows another
         // property.
         object value = GetCellValue(row, GetTypeAheadProperty());
-        if (value != null && value.ToString().StringStartsWithCaseInsensitive(e))
+        if (value != null && value.ToString().StringStartsWithCaseInsensitive(prefix))
         {
           SetCursor(column, row);
           return true;
@@ -492,18 +492,18 @@ namespace App.Controls
       return selectionFilter;
     }
 
-    public void SetSelectionFilter(System.Func<object, bool> e)
+    public void SetSelectionFilter(System.Func<object, bool> filter)
     {
-      selectionFilter = e;
+      selectionFilter = filter;
     }
     public System.Action<object> GetSelectionCallback()
     {
       return selectionCallback;
     }
 
-    public void SetSelectionCallback(System.Action<object> e)
+    public void SetSelectionCallback(System.Action<object> callback)
     {
-      selectionCallback = e;
+      selectionCallback = callback;
     }
 
     #endregion
@@ -517,9 +517,9 @@ namespace App.Controls
       return selectedItems;
     }
 
-    public void SetSelectedItems(HashSet<object> e)
+    public void SetSelectedItems(HashSet<object> checkedItems)
     {
-      selectedItems = e;
+      selectedItems = checkedItems;
     }
     /// <summary>
     /// チェック中の項目があればtrueを返す
@@ -586,22 +586,22 @@ namespace App.Controls
     /// </summary>
     private void LoadBrushes()
     {
-      emptyValueBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163850));
+      emptyValueBrush = (Brush)this.FindResource(ResourceStrings.GetString(1641163850));
       // The resource brushes are frozen once here; all grid instances read them on every cell
       // draw.
       emptyValueBrush.Freeze();
-      focusedCurrentCellBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163686));
+      focusedCurrentCellBrush = (Brush)this.FindResource(ResourceStrings.GetString(1641163686));
       focusedCurrentCellBrush.Freeze();
-      focusedCurrentRowBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163654));
+      focusedCurrentRowBrush = (Brush)this.FindResource(ResourceStrings.GetString(1641163654));
       focusedCurrentRowBrush.Freeze();
-      unfocusedCurrentCellBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163744));
+      unfocusedCurrentCellBrush = (Brush)this.FindResource(ResourceStrings.GetString(1641163744));
       unfocusedCurrentCellBrush.Freeze();
-      unfocusedCurrentRowBrush = (Brush)this.FindResource((object)ResourceStrings.GetString((int)1641163714));
+      unfocusedCurrentRowBrush = (Brush)this.FindResource(ResourceStrings.GetString(1641163714));
       unfocusedCurrentRowBrush.Freeze();
     }
-    private bool IsTypeAheadColumn(ObjectGridColumn e)
+    private bool IsTypeAheadColumn(ObjectGridColumn column)
     {
-      return e.PropertyName == this.GetTypeAheadProperty();
+      return column.PropertyName == this.GetTypeAheadProperty();
     }
 
     #endregion

@@ -275,9 +275,9 @@ namespace App.Controls
         /// </summary>
         private void InitializeTable()
         {
-            this.metadataGrid.IsRowSelectionEnabled = this.GetSelectionMode();
+            this.metadataGrid.ShowTreeToggle = this.GetSelectionMode();
             // Selection mode uses slightly taller rows than the read-only view.
-            this.metadataGrid.ZoomFactor = this.GetSelectionMode() ? 21 : 19;
+            this.metadataGrid.RowHeight = this.GetSelectionMode() ? 21 : 19;
             this.metadataGrid.SetItemType(typeof(TableMetadataItem));
             this.metadataGrid.SetTypeAheadProperty(nameof(TableMetadataItem.ColumnName));
 
@@ -309,7 +309,7 @@ namespace App.Controls
         /// </summary>
         private void OnTablePaint(DrawingContext drawingContext, int columnIndex, int rowIndex, System.Windows.Rect cellRect)
         {
-            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetSelection()[columnIndex];
+            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetColumns()[columnIndex];
             TableMetadataItem item = (TableMetadataItem)this.metadataGrid.GetItems()[rowIndex];
             double? barLength = null;
             Brush dataBrush = null;
@@ -367,12 +367,12 @@ namespace App.Controls
         {
             // Ignores double-clicks outside a valid cell, for example on a header or empty space,
             // where the selected index is out of range.
-            if (NumberUtil.IsBetween(this.metadataGrid.GetCursorColumn(), 0, this.metadataGrid.GetSelection().Count - 1, true, true) == false ||
+            if (NumberUtil.IsBetween(this.metadataGrid.GetCursorColumn(), 0, this.metadataGrid.GetColumns().Count - 1, true, true) == false ||
                 NumberUtil.IsBetween(this.metadataGrid.GetCursorRow(), 0, this.metadataGrid.GetItemCount() - 1, true, true) == false)
             {
                 return; 
             }
-            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetSelection()[this.metadataGrid.GetCursorColumn()];
+            ObjectGridColumn column = (ObjectGridColumn)this.metadataGrid.GetColumns()[this.metadataGrid.GetCursorColumn()];
             TableMetadataItem item = (TableMetadataItem)this.metadataGrid.GetItems()[this.metadataGrid.GetCursorRow()];
             // Only Ctrl on its own inverts the filter. Ctrl combined with any other modifier
             // counts as direct.

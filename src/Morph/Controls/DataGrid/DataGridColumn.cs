@@ -80,7 +80,7 @@ namespace Morph.Controls.DataGrid
         {
             get
             {
-                return _additionalContentColor ?? DataGrid.GetFocusColor();
+                return _additionalContentColor ?? DataGrid.GetTextColor();
             }
 
             set
@@ -112,7 +112,7 @@ namespace Morph.Controls.DataGrid
         {
             get
             {
-                return _additionalHighlightColor ?? DataGrid.GetFocusColor();
+                return _additionalHighlightColor ?? DataGrid.GetTextColor();
             }
 
             set
