@@ -22,7 +22,7 @@ namespace App.Controls
   internal sealed partial class ProfileFieldControl : UserControl
   {
     private ProfileFieldView fieldView;
-    private bool isSelected;
+    private bool isInteractive;
     private ProfileDatasetView datasetView;
     private MetaColumn column;
     private SortOrder sortOrder;
@@ -51,7 +51,7 @@ namespace App.Controls
       this.profileGrid.SetCellRenderer(this.DrawItemBackground);
       this.profileGrid.SetOnHeaderClicked(this.SortListBox);
       this.profileGrid.SetOnCellActivated(this.SelectField);
-      this.profileGrid.SetOnColumnResized(this.ValuesListBoxScrollBarValueChanged);
+      this.profileGrid.SetOnColumnResized(this.OnProfileGridColumnResized);
       this.appliedIcon.Source = ImageLoader.Load(@"Bilder\Applied.png");
     }
 
@@ -182,11 +182,11 @@ namespace App.Controls
       {
         // The changes border wins when both applied and pending changes exist; the default border
         // shows only when there are neither.
-        bool updateButtonSelected = this.fieldView.HasAppliedSelection;
-        bool applyButtonSelected = this.fieldView.HasChanges();
-        WpfUtil.SetVisibility(applyButtonSelected, new UIElement[] { changesBorder });
-        WpfUtil.SetVisibility(updateButtonSelected, new UIElement[] { appliedBorder });
-        WpfUtil.SetVisibility(!applyButtonSelected && !updateButtonSelected, new UIElement[] { defaultBorder });
+        bool hasAppliedSelection = this.fieldView.HasAppliedSelection;
+        bool hasChanges = this.fieldView.HasChanges();
+        WpfUtil.SetVisibility(hasChanges, new UIElement[] { changesBorder });
+        WpfUtil.SetVisibility(hasAppliedSelection, new UIElement[] { appliedBorder });
+        WpfUtil.SetVisibility(!hasChanges && !hasAppliedSelection, new UIElement[] { defaultBorder });
       }
       else
       {
@@ -199,12 +199,12 @@ namespace App.Controls
     {
       get
       {
-        return this.isSelected;
+        return this.isInteractive;
       }
 
       set
       {
-        this.isSelected = value;
+        this.isInteractive = value;
         this.toolbar.SetActive(value);
       }
     }
@@ -403,15 +403,15 @@ namespace App.Controls
           // exclusion colour.
           if (isSelectedWithoutValue)
           {
-            backColor = this.SingleValueBackLabel;
+            backColor = this.SingleValueBackBrush;
           }
           else if (isSelected)
           {
-            backColor = this.ExceptionBackLabel;
+            backColor = this.ExclusionBackBrush;
           }
           else if (hasNoValue)
           {
-            backColor = this.NotUsedBackLabel;
+            backColor = this.NotUsedBackBrush;
           }
 
           return new Tuple<string, TextAlignment, Brush, Brush>(ContractsUtil.GetCellText(line.Value, this.column.Format), ContractsUtil.GetCellAlignment(line.Value), backColor, null);
@@ -487,7 +487,7 @@ namespace App.Controls
         NumberUtil.MakeBetween(ref width, 0d, visibleRect.Width);
 
         // The bar is anchored to the right edge of the cell and grows leftwards.
-        drawingContext.DrawRectangle(this.FieldBarBackLabel, null, new Rect(visibleRect.Left + visibleRect.Width - width, visibleRect.Top, width, visibleRect.Height));
+        drawingContext.DrawRectangle(this.FieldBarBrush, null, new Rect(visibleRect.Left + visibleRect.Width - width, visibleRect.Top, width, visibleRect.Height));
       }
     }
 
@@ -645,7 +645,7 @@ namespace App.Controls
       }
     }
 
-    private Brush ExceptionBackLabel
+    private Brush ExclusionBackBrush
     {
       get
       {
@@ -653,7 +653,7 @@ namespace App.Controls
       }
     }
 
-    private Brush NotUsedBackLabel
+    private Brush NotUsedBackBrush
     {
       get
       {
@@ -661,7 +661,7 @@ namespace App.Controls
       }
     }
 
-    private Brush SingleValueBackLabel
+    private Brush SingleValueBackBrush
     {
       get
       {
@@ -669,7 +669,7 @@ namespace App.Controls
       }
     }
 
-    private Brush FieldBarBackLabel
+    private Brush FieldBarBrush
     {
       get
       {
@@ -721,7 +721,7 @@ namespace App.Controls
       this.RaiseResizeCompleted(EventArgs.Empty);
     }
 
-    private void ValuesListBoxScrollBarValueChanged(int oldValue, int newValue)
+    private void OnProfileGridColumnResized(int column, int width)
     {
       this.RaiseResizeCompleted(EventArgs.Empty);
     }

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using CSViewer;
 using FileDefinition = CSViewer.FileDefinition;
 using Morph.CSContracts.Util;
-using wp = Morph.CSContracts.Util.WpfUtil;
 
 namespace App.Controls {
     internal sealed partial class FileSearchPanel: UserControl {
@@ -54,19 +53,17 @@ namespace App.Controls {
             }
             // Each setter can fire its change handler and run a search, so a search may run with a
             // mix of old and new values while these load.
-            SetFolderName(searchSettings.GetSearchString());
+            SetSearchText(searchSettings.GetSearchString());
             SetSelectedExtension(searchSettings.GetSearchExtension());
             SetViewMode(searchSettings.GetSearchMode());
-            // Despite their names these only refresh the extension controls and the mode label; no
-            // click is involved.
-            ChoosePreview_Click();
-            ChooseSearch_Click();
+            UpdateExtensionVisibility();
+            UpdateModeLabel();
         }
-        void ChoosePreview_Click() {
+        void UpdateExtensionVisibility() {
             // Extension choice is shown only in plain text mode.
-            wp.SetVisibility((GetViewMode() == TextMatchMode.PlainText), plainTextLabel, extensionBox);
+            WpfUtil.SetVisibility((GetViewMode() == TextMatchMode.PlainText), plainTextLabel, extensionBox);
         }
-        void ChooseSearch_Click() {
+        void UpdateModeLabel() {
             // Label is picked by the mode's numeric value, in the order search, extension, folder
             // type.
             modeLabel.Text = HelperUtil.Choose<string>((int) GetViewMode(), UIText.SearchFiles, UIText.PreviewByExtension, UIText.PreviewByFolderType);
@@ -77,20 +74,20 @@ namespace App.Controls {
                 // stale results.
                 files = new List<FileDefinition.FileListItem>();
                 if (GetSearchSettings() != null && GetSearchRoot() != null && !string.IsNullOrWhiteSpace(GetSearchRoot())) {
-                    foreach (string path in InputFileSettings.ListMatchingFiles(GetSearchRoot(), GetFolderName(), GetSelectedExtension(), GetViewMode())) {
+                    foreach (string path in InputFileSettings.ListMatchingFiles(GetSearchRoot(), GetSearchText(), GetSelectedExtension(), GetViewMode())) {
                         FileInfo file = new FileInfo(path);
                         files.Add(new FileDefinition.FileListItem(file.FullName, file.Length, file.LastWriteTime));
                     }
                 }
                 fileList.SetItems(files);
                 countText.Text = ContractsUtil.QuantityString(files.Count, UIText.File) + UIText.InFilesWithFileType;
-                wp.SetVisibility(false, errorBanner);
+                WpfUtil.SetVisibility(false, errorBanner);
             } catch (Exception ex) {
                 fileList.SetItems(null);
                 fileList.ResetView(false, true);
                 countText.Text = string.Empty;
                 errorBanner.Text = ex.Message;
-                wp.SetVisibility(true, errorBanner);
+                WpfUtil.SetVisibility(true, errorBanner);
             }
         }
         public string GetExtensionFilter() {
@@ -106,11 +103,11 @@ namespace App.Controls {
             // Changing the source and selection raises the selection handler, which runs a search.
             extensionBox.SelectedIndex = 0;
         }
-        string GetFolderName() {
+        string GetSearchText() {
             return pathBox.Text;
         }
-        void SetFolderName(string folder) {
-            pathBox.Text = folder;
+        void SetSearchText(string text) {
+            pathBox.Text = text;
         }
         public string GetSelectedExtension() {
             // Throws when nothing is selected, as SelectedValue is then null; the catch in
@@ -133,8 +130,8 @@ namespace App.Controls {
         }
         void ViewMode_Changed(object sender, EventArgs e) {
             GetSearchSettings().SetSearchMode(GetViewMode());
-            ChoosePreview_Click();
-            ChooseSearch_Click();
+            UpdateExtensionVisibility();
+            UpdateModeLabel();
             RunSearch();
         }
         void ChooseFolder_TextChanged(object sender, TextChangedEventArgs e) {
